@@ -1,0 +1,7 @@
+using System.Windows;
+
+using TreehouseObjectLib;
+
+namespace Solidworks.UI
+{
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace TreehouseModel
+{
+    [Serializable()]
+    public class DocumentTemplateList : List<DocumentTemplate>
+    {
+
+    };
+}

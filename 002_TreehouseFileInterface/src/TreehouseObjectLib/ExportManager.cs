@@ -1,0 +1,6 @@
+using TreehouseObjectLib;
+using TreehouseModel;
+
+namespace TreehouseObjectLib
+{
+}

@@ -1,0 +1,31 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace TreehouseLibrary
+{
+    public partial class RegistrationMainWindow : Window
+    {
+        public RegistrationMainWindow()
+        {
+            this.InitializeComponent();
+        }
+
+        private void Next_Click(object sender, RoutedEventArgs e)
+        {
+            // The RegistrationPage built here is never shown; the window only hides and closes.
+            RegistrationPage theReg = new RegistrationPage();
+            this.Hide();
+            this.Close();
+        }
+
+        private void RegisterLater_Click(object sender, RoutedEventArgs e)
+        {
+            // Setting DialogResult is valid only if the window was opened with ShowDialog, and it
+            // also closes the window.
+            this.DialogResult = false;
+            this.Close();
+        }
+
+
+    }
+}
