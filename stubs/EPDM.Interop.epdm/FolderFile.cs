@@ -1,0 +1,133 @@
+// Stand-in for the vault client API: the folders and files of the plain vault over a local folder
+// (see Vault.cs). A file's local copy is the file in the vault folder; its versions are counted in VaultData.
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+
+namespace EPDM.Interop.epdm
+{
+    public partial interface IEdmFolder5 : IEdmObject5
+    {
+        string LocalPath { get; }
+        /// <summary>Null for the root folder.</summary>
+        IEdmFolder5 ParentFolder { get; }
+        IEdmFile5[] GetFiles();
+        IEdmFolder5[] GetSubFolders();
+        /// <summary>The file of that name in this folder, null when there is none.</summary>
+        IEdmFile5 GetFile(string bsFileName);
+    }
+
+    public partial interface IEdmFolder6 : IEdmFolder5
+    {
+    }
+
+    public partial interface IEdmFile5 : IEdmObject5
+    {
+        int CurrentVersion { get; }
+        /// <summary>The version of the local copy.</summary>
+        int GetLocalVersionNo(ref object poFolderIDorPath);
+        IEdmFolder5 ParentFolder { get; }
+        string GetLocalPath(int lFolderID);
+        bool IsLocked { get; }
+        /// <summary>Checks the file out; throws when it is checked out already.</summary>
+        void LockFile(int lFolderID, int lParentWnd, int lEdmLockFlags = 0);
+        /// <summary>Checks the file in: its local copy becomes the next version.</summary>
+        void UnlockFile(int lParentWnd, string bsComment, int lEdmUnlockFlags = 0);
+        /// <summary>
+        /// Brings the local copy up to the current version; when poPathOrFolderID names another
+        /// folder, copies the file there (under bsNewName when given).
+        /// </summary>
+        void GetFileCopy(int lParentWnd, ref object poVersionNoOrRevisionName, ref object poPathOrFolderID, int lEdmGetFlags = 0, string bsNewName = "");
+    }
+
+    internal sealed partial class EdmFolder : IEdmFolder6
+    {
+        private readonly EdmVault5 vault;
+
+        public EdmFolder(EdmVault5 vault, int id, string path)
+        {
+            this.vault = vault;
+            ID = id;
+            LocalPath = path;
+        }
+
+        public int ID { get; }
+        public string LocalPath { get; }
+        public string Name => Path.GetFileName(LocalPath);
+        public EdmObjectType ObjectType => EdmObjectType.EdmObject_Folder;
+
+        public IEdmFolder5 ParentFolder => vault.Data.RelPath(LocalPath).Length == 0 ? null : vault.GetFolderFromPath(Path.GetDirectoryName(LocalPath));
+
+        public IEdmFile5[] GetFiles()
+        {
+            IEdmFolder5 folder;
+            return Directory.GetFiles(LocalPath).OrderBy(p => p).Select(p => vault.GetFileFromPath(p, out folder)).Where(f => f != null).ToArray();
+        }
+
+        public IEdmFolder5[] GetSubFolders()
+        {
+            return Directory.GetDirectories(LocalPath).OrderBy(p => p).Select(vault.GetFolderFromPath).ToArray();
+        }
+
+        public IEdmFile5 GetFile(string bsFileName)
+        {
+            IEdmFolder5 folder;
+            return vault.GetFileFromPath(Path.Combine(LocalPath, bsFileName), out folder);
+        }
+    }
+
+    internal sealed partial class EdmFile : IEdmFile5
+    {
+        private readonly EdmVault5 vault;
+        internal readonly FileRecord Record;
+
+        public EdmFile(EdmVault5 vault, FileRecord record)
+        {
+            this.vault = vault;
+            Record = record;
+        }
+
+        public int ID => Record.Id;
+        public string Name => Path.GetFileName(Record.RelPath);
+        public EdmObjectType ObjectType => EdmObjectType.EdmObject_File;
+        public int CurrentVersion => Record.Version;
+        public bool IsLocked => Record.Locked;
+        public IEdmFolder5 ParentFolder => vault.GetObject(EdmObjectType.EdmObject_Folder, Record.FolderId) as IEdmFolder5;
+
+        public int GetLocalVersionNo(ref object poFolderIDorPath) => Record.LocalVersion;
+
+        public string GetLocalPath(int lFolderID) => vault.Data.FullPath(Record.RelPath);
+
+        public void LockFile(int lFolderID, int lParentWnd, int lEdmLockFlags = 0)
+        {
+            if (Record.Locked)
+                throw new COMException("The file is checked out: " + Name);
+            Record.Locked = true;
+            vault.Data.Save();
+        }
+
+        public void UnlockFile(int lParentWnd, string bsComment, int lEdmUnlockFlags = 0)
+        {
+            if (!Record.Locked)
+                throw new COMException("The file is not checked out: " + Name);
+            Record.Locked = false;
+            Record.LocalVersion = ++Record.Version;
+            vault.Data.Save();
+        }
+
+        public void GetFileCopy(int lParentWnd, ref object poVersionNoOrRevisionName, ref object poPathOrFolderID, int lEdmGetFlags = 0, string bsNewName = "")
+        {
+            string source = GetLocalPath(Record.FolderId);
+            string target = poPathOrFolderID is int ? vault.Data.FolderPath((int)poPathOrFolderID) : poPathOrFolderID as string;
+            target = target == null ? null : VaultData.Normalize(target);
+            if (!string.IsNullOrEmpty(target) && !string.Equals(Path.GetFullPath(target), Path.GetDirectoryName(source), StringComparison.OrdinalIgnoreCase))
+            {
+                File.Copy(source, Path.Combine(target, string.IsNullOrEmpty(bsNewName) ? Name : bsNewName), true);
+                return;
+            }
+            Record.LocalVersion = Record.Version;
+            vault.Data.Save();
+        }
+    }
+}
