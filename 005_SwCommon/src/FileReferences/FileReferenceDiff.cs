@@ -1,6 +1,5 @@
 using SW.Common.Logger;
 using SW.Common.Interfaces;
-using SW.Common.Interfaces.Data;
 using System;
 
 namespace SW.Common.FileReferences

@@ -2,7 +2,6 @@ using SW.Common.Logger;
 using SW.Common.Interfaces;
 using System.Collections.Generic;
 using System.Linq;
-using SW.Common.Interfaces.Data;
 
 namespace SW.Common.FileReferences
 {

@@ -1,5 +1,4 @@
 using SW.Common.Interfaces;
-using SW.Common.Interfaces.Data;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -3,12 +3,9 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 
-using MITEVEX.Common.Comparer;
-using MITEVEX.Common.FileReferences;
-using MITEVEX.Common.Helpers;
-using MITEVEX.Common.Localization;
-using MITEVEX.Common.Controls;
-using MITEVEX.Common.Bom;
+using SW.Common.FileReferences;
+using SW.Common.Helpers;
+using SW.Common.Bom;
 
 namespace Sw.Common.Forms
 {

@@ -103,14 +103,14 @@ namespace SW.Common.Configs.Sections
             var epdmFields = new FieldsConfiguration();
             if (fromPdm != null)
             {
-                foreach (var fld in fromPdm)
+                foreach (FieldConfiguration fld in fromPdm)
                 {
                     epdmFields.AddElement(fld.Name, fld);
                 }
             }
             if (toPdm != null)
             {
-                foreach (var fld in toPdm) //we deliberately allow to override "FROM EPDM" fields with "TO EPDM" fields if they're from the same context. This probably is not a problem, but it's better to mention this just in case
+                foreach (FieldConfiguration fld in toPdm) //we deliberately allow to override "FROM EPDM" fields with "TO EPDM" fields if they're from the same context. This probably is not a problem, but it's better to mention this just in case
                 {
                     epdmFields.AddElement(fld.Name, fld);
                 }

@@ -1,15 +1,11 @@
 using System.Windows;
 using epdmconnector;
-using MITEVEX.Common.Helpers;
-using MITEVEX.Common.Printing;
-using MITEVEX.Common;
+using SW.Common.Helpers;
+using SW.Common;
 using System.ServiceModel;
-using MITEVEX.Common.Diagnostics;
-using MITEVEX.Common.Properties;
-using MITEVEX.Common.Localization;
 
 
-namespace MITEVEX.Common
+namespace SW.Common
 {
     /// <summary>
     /// Empty application class; the XAML markup names a different class, so nothing here is wired

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 
-using MITEVEX.Common;
+using SW.Common;
 
 
-namespace MITEVEX.Common
+namespace SW.Common
 {
     public class GlobalConst
     {

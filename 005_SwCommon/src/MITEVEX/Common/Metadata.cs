@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 
-namespace MITEVEX.Common
+namespace SW.Common
 {
     /// <summary>
     /// Two-level store, metaset then property, saved as XML with one element per metaset and one

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 
-namespace MITEVEX.Common
+namespace SW.Common
 {
     public class PDMConfigSection
     {

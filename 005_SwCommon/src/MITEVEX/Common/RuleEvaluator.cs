@@ -3,12 +3,12 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Linq;
-using MITEVEX.Common.Exceptions;
-using MITEVEX.Common.Helpers.Validate;
-using MITEVEX.Common.Interfaces;
-using StringExtension = MITEVEX.Common.Helpers.Validate.StringExtension;
+using SW.Common.Exceptions;
+using SW.Common.Helpers.Validate;
+using SW.Common.Interfaces;
+using StringExtension = SW.Common.Helpers.Validate.StringExtension;
 
-namespace MITEVEX.Common
+namespace SW.Common
 {
     /// <summary>
     /// Evaluates Rule expressions.

@@ -4,11 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using MITEVEX.Common.Helpers.Validate;
-using MITEVEX.Common.Localization;
-using MITEVEX.Common.Exceptions;
+using SW.Common.Helpers.Validate;
+using SW.Common.Exceptions;
 
-namespace MITEVEX.Common
+namespace SW.Common
 {
     public class StringUtil
     {

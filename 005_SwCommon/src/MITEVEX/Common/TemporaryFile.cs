@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace MITEVEX.Common
+namespace SW.Common
   {
   public sealed class TemporaryFile : IDisposable
     {
