@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using SW.Common.Configs.Sections;
 using SW.Common.Helpers;
 using SW.Common.Helpers.Validate;
+using SW.Common.Interfaces;
 using System.Linq;
 using SW.Common.Logger;
 
@@ -61,7 +62,7 @@ namespace DORVODOR
             // has not moved the caret yet.
             txtEdfValue.Tag = 0;
 
-            if (editFieldDlgParams.Field.MappingDirection == FieldMappingDirection.PdmToSwe)
+            if (editFieldDlgParams.Field.MappingDirection == FieldMappingDirection.ToPDM)
             {
                 lblTarget.Content = string.Format("{0} {1}", $"SOLIDWORKS PDM {editFieldDlgParams.Field.GetTargetContext()}", "variable");
                 lblSource.Content = string.Format("{0}", "SOLIDWORKS Electrical variable");

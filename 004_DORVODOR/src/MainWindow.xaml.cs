@@ -850,7 +850,7 @@ namespace DORVODOR
             EpdmObjectConfigurationBase selected = GetSelectedFileOrFolder();
             FieldConfiguration rule = new FieldConfiguration
             {
-                MappingDirection = isToPdm ? FieldMappingDirection.ToSwPdm : FieldMappingDirection.FromSwPdm,
+                MappingDirection = isToPdm ? FieldMappingDirection.ToPDM : FieldMappingDirection.FromPDM,
                 ParentObjectConfig = selected
             };
             EditMappingRule(isToPdm, rule, false);
@@ -876,7 +876,7 @@ namespace DORVODOR
                 return;
             }
             FieldConfiguration rule = renderer.FieldMapping;
-            EditMappingRule(rule.MappingDirection == FieldMappingDirection.ToSwPdm, rule, true);
+            EditMappingRule(rule.MappingDirection == FieldMappingDirection.ToPDM, rule, true);
         }
 
         private void DeleteRuleBtn_Click(object sender, RoutedEventArgs e)
@@ -891,7 +891,7 @@ namespace DORVODOR
             {
                 // The rule is removed from the list that matches its current direction on its
                 // parent object.
-                FieldsConfiguration rulesList = rule.MappingDirection == FieldMappingDirection.FromSwPdm ? rule.ParentObjectConfig.FromSwPdm : rule.ParentObjectConfig.ToSwPdm;
+                FieldsConfiguration rulesList = rule.MappingDirection == FieldMappingDirection.FromPDM ? rule.ParentObjectConfig.FromSwPdm : rule.ParentObjectConfig.ToSwPdm;
                 UpdateFieldCollection(rule.Name, MappingView, rulesList, null, true);
                 RefreshMappingView();
             }
@@ -905,7 +905,7 @@ namespace DORVODOR
                 return;
             }
             FieldConfiguration rule = renderer.FieldMapping;
-            FieldMappingDirection newDirection = rule.MappingDirection == FieldMappingDirection.FromSwPdm ? FieldMappingDirection.ToSwPdm : FieldMappingDirection.FromSwPdm;
+            FieldMappingDirection newDirection = rule.MappingDirection == FieldMappingDirection.FromPDM ? FieldMappingDirection.ToPDM : FieldMappingDirection.FromPDM;
             string ruleName = rule.Name;
             // The parent moves the rule between its direction lists. The view entry is then
             // replaced by name so it shows the new direction.
@@ -925,6 +925,25 @@ namespace DORVODOR
         private void btnBrowseForLibFolder_Click(object sender, RoutedEventArgs e)
         {
             BrowseForFolder(txtLibraryFolder, ResourceHelper.GetResourceString("SelectLibraryFolderPrompt"));
+        }
+
+        private void btnBrowseForLibraries_Click(object sender, RoutedEventArgs e)
+        {
+            // The libraries are the subfolders of the library folder in the vault. An empty
+            // selection, shown as all libraries, selects them all.
+            epdmconnector.IEpdmConnectionManager connection = GetCurrentVaultConnection();
+            IEdmFolder5 libraryFolder = connection.GetPDMVaultInstance()?.GetFolderFromPath(Path.Combine(connection.RootFolderPath, txtLibraryFolder.Text));
+            List<string> libraries = libraryFolder?.GetSubFolders().Select(folder => folder.Name).ToList() ?? new List<string>();
+            string allLibraries = ResourceHelper.GetResourceString("allSweLibraries");
+            List<string> selected = txtSWELibs.Text.Equals(allLibraries, StringComparison.OrdinalIgnoreCase) ? new List<string>()
+                : txtSWELibs.Text.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(lib => lib.Trim()).ToList();
+            SelectSWELibsForm dialog = new SelectSWELibsForm();
+            dialog.Owner = this;
+            dialog.SetLibraryList(libraries, selected);
+            if (dialog.ShowDialog().GetValueOrDefault())
+            {
+                txtSWELibs.Text = string.IsNullOrEmpty(dialog.SelectedLibs) ? allLibraries : dialog.SelectedLibs;
+            }
         }
 
         private void VaultChanged()
@@ -970,7 +989,7 @@ namespace DORVODOR
             {
                 return;
             }
-            EditMappingRule(rule.MappingDirection == FieldMappingDirection.ToSwPdm, rule, true);
+            EditMappingRule(rule.MappingDirection == FieldMappingDirection.ToPDM, rule, true);
         }
 
         private void btnExportConfigs_Click(object sender, RoutedEventArgs e)

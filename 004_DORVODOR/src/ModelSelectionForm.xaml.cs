@@ -1,4 +1,3 @@
-using SW.Common.Helpers.Dorvodor;
 using SW.Common.Configs.Sections;
 using SW.Common.Logger;
 using System;

@@ -148,11 +148,12 @@ namespace EPDM.Interop.epdm
         }
     }
 
-    internal sealed partial class EdmDictionary : IEdmDictionary5
+    // Public, so that a caller binding late (dynamic) sees its members.
+    public sealed partial class EdmDictionary : IEdmDictionary5
     {
         private readonly EdmVault5 vault;
 
-        public EdmDictionary(EdmVault5 vault, string name)
+        internal EdmDictionary(EdmVault5 vault, string name)
         {
             this.vault = vault;
             Name = name;

@@ -147,7 +147,7 @@ namespace DORVODOR.Helpers
             {
                 // Only two directions are considered. Anything other than ToSwPdm is tested
                 // against ToSwPdm.
-                var direction = FieldMapping.MappingDirection == FieldMappingDirection.ToSwPdm ? FieldMappingDirection.FromSwPdm : FieldMappingDirection.ToSwPdm;
+                var direction = FieldMapping.MappingDirection == FieldMappingDirection.ToPDM ? FieldMappingDirection.FromPDM : FieldMappingDirection.ToPDM;
                 List<MappingRestriction> restrictions;
                 // The restriction list is discarded. Only the yes/no answer is shown.
                 return FieldMapping.ParentObjectConfig.CanChangeRuleMappingDirection(
@@ -166,7 +166,7 @@ namespace DORVODOR.Helpers
         {
             get
             {
-                return FieldMapping.MappingDirection == FieldMappingDirection.ToSwPdm
+                return FieldMapping.MappingDirection == FieldMappingDirection.ToPDM
                     ? FormatWithContext(FieldMapping.Name)
                     : FieldMapping.Value;
             }
@@ -177,7 +177,7 @@ namespace DORVODOR.Helpers
             get
             {
                 // These pack URIs must match resource names compiled into this assembly.
-                return FieldMapping.MappingDirection == FieldMappingDirection.ToSwPdm
+                return FieldMapping.MappingDirection == FieldMappingDirection.ToPDM
                     ? @"/swe_pdm_configUI;component/Resources/left_arrow.png"
                     : @"/swe_pdm_configUI;component/Resources/right_arrow.png";
             }
@@ -209,7 +209,7 @@ namespace DORVODOR.Helpers
         {
             get
             {
-                return FieldMapping.MappingDirection == FieldMappingDirection.FromSwPdm
+                return FieldMapping.MappingDirection == FieldMappingDirection.FromPDM
                          ? FormatWithContext(FieldMapping.Name)
                          : FieldMapping.Value;
             }
