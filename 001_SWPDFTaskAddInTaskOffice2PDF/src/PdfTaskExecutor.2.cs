@@ -4,14 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using SWPDFTaskAddIn.Shared;
 using SWPDFTaskAddIn.Task.Office2PDF.Model;
-using SWPDFTaskAddIn.UI;
-using SWPDFTaskAddIn.Util;
 
 namespace SWPDFTaskAddIn.Task.Office2PDF
 {
-    class PdfTaskExecutor
+    partial class PdfTaskExecutor
     {
            
         /// <summary>

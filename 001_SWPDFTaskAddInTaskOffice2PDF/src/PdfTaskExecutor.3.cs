@@ -1,10 +1,6 @@
 using EPDM.Interop.epdm;
-using SolidWorks.Interop.sldworks;
-using SolidWorks.Interop.swconst;
 using System.Diagnostics.Eventing.Reader;
-using SWPDFTaskAddIn.Task.Office2PDF.Extension;
 using SWPDFTaskAddIn.Task.Office2PDF.Model;
-using Microsoft.Office.Interop.Word;
 
 namespace SWPDFTaskAddIn.Task.Office2PDF
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.IO;
-using DocumentServices.Modules.Mechanical.SolidWorksDocManager;
-using Microsoft.Office.Interop.Word;
 
 using Constants = SWPDFTaskAddIn.Task.Office2PDF.Util.Constants;
 
@@ -15,13 +13,11 @@ using SWPDFTaskAddIn.Task.Office2PDF.Util;
 using EPDM.Interop.epdm;
 using SWPDFTaskAddIn.Task.Office2PDF.Model;
 using SWPDFTaskAddIn.Task.Office2PDF.UI;
-using SWPDFProgram.PDF;
 using System.Runtime.Remoting.Lifetime;
-using SWPDFTaskAddIn.Task.Office2PDF.Admin;
 
 namespace SWPDFTaskAddIn.Task.Office2PDF
 {
-    class PdfTaskExecutor
+    partial class PdfTaskExecutor
     {
         private IEdmVault11 vault_;
         private IEdmTaskInstance instance;

@@ -1,5 +1,4 @@
 using EPDM.Interop.epdm;
-using SWPDF_DraftSight_Addin;
 using System;
 using System.Windows.Forms;
 

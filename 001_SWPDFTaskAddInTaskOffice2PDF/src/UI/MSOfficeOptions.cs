@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using SWPDFTaskAddIn.Task.Office2PDF.Util;
-using SWPDFTaskAddIn.Task.Office2PDF.BO;
 using EPDM.Interop.epdm;
 
 
