@@ -8,6 +8,14 @@ namespace TreehouseFileInterface
         private TreehouseObjectLib.AppSettings Settings;
         private bool startedProcess = false;
 
+        public SWApp(SolidWorks.Interop.sldworks.SldWorks app, bool startedProcess, TreehouseObjectLib.AppSettings settings)
+        {
+            theApp = app;
+            this.startedProcess = startedProcess;
+            Settings = settings;
+            theApp.DestroyNotify += AppDestroyNotify;
+        }
+
         public SolidWorks.Interop.sldworks.SldWorks TheApp
         {
             get { return theApp; }

@@ -962,7 +962,7 @@ namespace TreehouseFileInterface
                         //If this drawing is a reference of the current component (which is again drawing), 
                         //it is a drawing within a drawing. 
                         //Will not associate it as a strange thing.
-                        foreach (var references in document.Value.GetChildComponent())
+                        foreach (DocumentNode references in document.Value.GetChildComponent())
                         {
                             // A drawing that is already a child of a drawing node is not attached
                             // to it again.

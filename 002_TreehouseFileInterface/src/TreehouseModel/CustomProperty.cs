@@ -110,7 +110,7 @@ namespace TreehouseModel
             this.value = info.GetString("value");
             // Older streams have no linkedTo entry, so it is read only from version
             // Linked_Custom_Props_5002 onward; otherwise it stays null.
-            if (SerializationHelper.Singleton.Version >= SerializationHelper.SerialVersion.Linked_Custom_Props_5002)
+            if (SerializationHelper.Singleton.Version >= SerializationHelper.FileVersion.Linked_Custom_Props_5002)
                 this.linkedTo = info.GetString("linkedTo");
         }
 
@@ -357,7 +357,7 @@ namespace TreehouseModel
 
             // Streams older than CustomDate_5000 have no dateString; it stays null and is rebuilt
             // from the fields.
-            if (SerializationHelper.Singleton.Version >= SerializationHelper.SerialVersion.CustomDate_5000)
+            if (SerializationHelper.Singleton.Version >= SerializationHelper.FileVersion.CustomDate_5000)
                 this.dateString = info.GetString("dateString");
         }
 

@@ -1060,7 +1060,7 @@ namespace TreehouseModel
                     {//if we are unable to match any configuration in the stubnodes configurations then just grab whatever is there.
                         var e = stubNode.ConfigurationsThatContainChanges.GetEnumerator();
                         e.MoveNext();
-                        existingConfig = e.Current;
+                        existingConfig = (Configuration)e.Current;
                     }
                     configPair.Value.IncorporateChangesFromStub(existingConfig, importer, Settings);
                 }
@@ -1860,7 +1860,7 @@ namespace TreehouseModel
         /// </summary>
         internal DocumentNode FindExternalReferenceWithNameAndType(string name, DocumentTypeEnum type)
         {
-            foreach (var model in ModelReferences)
+            foreach (DocumentNode model in ModelReferences)
             {
                 if (model.Name.ToLowerInvariant() == name.ToLowerInvariant() && type == (model.DocumentTypeEnum))
                 {

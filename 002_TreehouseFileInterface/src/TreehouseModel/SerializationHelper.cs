@@ -16,7 +16,10 @@ namespace TreehouseModel
             Version0004,
             Version0005,
             Version0010,
-            LastVersion
+            // Custom date strings and linked custom properties are written from Version0010 on.
+            CustomDate_5000 = Version0010,
+            Linked_Custom_Props_5002 = Version0010,
+            LastVersion = Version0010 + 1
         }
 
         FileVersion version;
