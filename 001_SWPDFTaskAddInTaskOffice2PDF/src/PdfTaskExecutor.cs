@@ -11,7 +11,7 @@ namespace SWPDFTaskAddIn.Task.Office2PDF
         {
             Logger.LogMsg("Import logs to vault", Logger.LogLevel.Info);
 
-            string logPath = instance.GetValEx("Office2PDF_ErrorLogPath").ToString();
+            string logPath = instance.GetValEx("Office2PDF_ErrorLogPath")?.ToString();
             // An empty or missing log path setting skips filing and only records an error, so the
             // run continues without logs in the vault.
             if (!string.IsNullOrEmpty(logPath))

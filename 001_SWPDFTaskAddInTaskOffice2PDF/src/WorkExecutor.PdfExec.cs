@@ -100,5 +100,80 @@ namespace SWPDFTaskAddIn.Task.Office2PDF
             // Placeholders not in this table pass through unchanged.
             return script;
         }
+
+        private static string ParseWord(EdmTaskFileInfo.FileType type, IEdmTaskInstance instance, string script)
+        {
+            bool exportAll = true;
+            bool docProp = false;
+            int startPage = 1;
+            int endPage = 1;
+
+            // As in ParsePPT, a missing or empty value keeps the default set above.
+            var all = instance.GetValEx("Office2PDF_MSWordAllPage");
+            if (all != null && !string.IsNullOrEmpty(all.ToString()))
+                exportAll = (bool)all;
+            var prop = instance.GetValEx("Office2PDF_MSWordDocProp");
+            if (prop != null && !string.IsNullOrEmpty(prop.ToString()))
+                docProp = (bool)prop;
+            var start = instance.GetValEx("Office2PDF_MSWordSpecPageStart");
+            if (start != null && !string.IsNullOrEmpty(start.ToString()))
+                startPage = Convert.ToInt32(start);
+            var end = instance.GetValEx("Office2PDF_MSWordSpecPageEnd");
+            if (end != null && !string.IsNullOrEmpty(end.ToString()))
+                endPage = Convert.ToInt32(end);
+
+            var InstanceToken = new Dictionary<string, string>
+            {
+                { "[__MS_WORD_DOC_PROP]", docProp.ToString() },
+                { "[__MS_WORD_EXPORTALL_PAGE]", exportAll.ToString() },
+                { "[__MS_WORD_START_RANGE]", startPage.ToString() },
+                { "[__MS_WORD_END_RANGE]", endPage.ToString() },
+            };
+            foreach (KeyValuePair<string, string> pair in InstanceToken)
+            {
+                script = script.Replace(pair.Key, pair.Value);
+            }
+            return script;
+        }
+
+        private static string ParseExcel(EdmTaskFileInfo.FileType type, IEdmTaskInstance instance, string script)
+        {
+            bool exportAll = true;
+            bool docProp = false;
+            bool ignorePrintArea = false;
+            int startPage = 1;
+            int endPage = 1;
+
+            // As in ParsePPT, a missing or empty value keeps the default set above.
+            var all = instance.GetValEx("Office2PDF_MSExcAllPage");
+            if (all != null && !string.IsNullOrEmpty(all.ToString()))
+                exportAll = (bool)all;
+            var prop = instance.GetValEx("Office2PDF_MSExcelDocProp");
+            if (prop != null && !string.IsNullOrEmpty(prop.ToString()))
+                docProp = (bool)prop;
+            var printArea = instance.GetValEx("Office2PDF_MSExcelPrintArea");
+            if (printArea != null && !string.IsNullOrEmpty(printArea.ToString()))
+                ignorePrintArea = (bool)printArea;
+            var start = instance.GetValEx("Office2PDF_MSExcSpecPageStart");
+            if (start != null && !string.IsNullOrEmpty(start.ToString()))
+                startPage = Convert.ToInt32(start);
+            var end = instance.GetValEx("Office2PDF_MSExcSpecPageEnd");
+            if (end != null && !string.IsNullOrEmpty(end.ToString()))
+                endPage = Convert.ToInt32(end);
+
+            var InstanceToken = new Dictionary<string, string>
+            {
+                { "[__MS_EXCEL_DOC_PROP]", docProp.ToString() },
+                { "[__MS_EXCEL_IGNORE_PRINT_AREA]", ignorePrintArea.ToString() },
+                { "[__MS_EXCEL_EXPORTALL_PAGE]", exportAll.ToString() },
+                { "[__MS_EXCEL_START_RANGE]", startPage.ToString() },
+                { "[__MS_EXCEL_END_RANGE]", endPage.ToString() },
+            };
+            foreach (KeyValuePair<string, string> pair in InstanceToken)
+            {
+                script = script.Replace(pair.Key, pair.Value);
+            }
+            return script;
+        }
     }
 }
