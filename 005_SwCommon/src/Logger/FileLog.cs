@@ -62,10 +62,14 @@ namespace SW.Common.Logger
                 return;
             }
             string fileName = FileName;
+            string directory = Path.GetDirectoryName(fileName);
             string line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{eventType}] {message}{Environment.NewLine}";
             lock (fileLock)
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+                if (!string.IsNullOrEmpty(directory))
+                {
+                    Directory.CreateDirectory(directory);
+                }
                 File.AppendAllText(fileName, line);
             }
         }
