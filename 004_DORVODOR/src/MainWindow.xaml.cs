@@ -85,6 +85,7 @@ namespace DORVODOR
             // The config manager is bound to the current vault's connection. Resolving that
             // connection may prompt for a vault and load its variables.
             SWPDMConfigManager.Init(ConfigProviderFactory.GetVaultConfigProvider(GetCurrentVaultConnection()), true);
+            cmbVault.SelectedItem = currentVaultName;
             // Paste is swallowed in the history-depth box, because PreviewTextInput filters only
             // typed text.
             txtLogStoryDepth.CommandBindings.Add(new CommandBinding(ApplicationCommands.Paste, (sender, args) =>
@@ -173,6 +174,7 @@ namespace DORVODOR
             Logger.Debug("Loading vaults list");
             epdmconnector.EpdmConnectionManager connectionManager = new epdmconnector.EpdmConnectionManager(null, 0, null);
             vaults = connectionManager.GetVaultsList(false);
+            cmbVault.ItemsSource = vaults;
             Logger.Debug("Vaults list: " + StringUtil.ListToString<string>(vaults, ","));
         }
 
@@ -954,6 +956,23 @@ namespace DORVODOR
 
         private void cmbVault_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // Choosing another vault binds the config manager to that vault and shows its settings.
+            string vaultName = cmbVault.SelectedItem as string;
+            if (string.IsNullOrEmpty(vaultName) || vaultName == currentVaultName)
+            {
+                return;
+            }
+            SetVaultName(vaultName);
+            SWPDMConfigManager.Init(ConfigProviderFactory.GetVaultConfigProvider(GetCurrentVaultConnection()), true);
+            string message;
+            if (TryLoadConfig(out message))
+            {
+                SetValuesToForm();
+            }
+            else
+            {
+                MessageBox.Show(message, ResourceHelper.GetResourceString("LoadExceptionCaption"));
+            }
         }
 
         private void btnRootFolderBrowse_Click(object sender, RoutedEventArgs e)
