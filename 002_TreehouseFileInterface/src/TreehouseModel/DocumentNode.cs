@@ -2011,7 +2011,8 @@ namespace TreehouseModel
         {
             Unknown = 0,
             Overwrite = 1,
-            Leave = 2
+            Leave = 2,
+            UNDETERMINED = Unknown, OVERWRITE = Overwrite, DO_NOT_NOTIFY = Leave
         }
 
         public void EnsureAllConfigurationsHaveSameChildren()

@@ -12,6 +12,8 @@ namespace TreehouseModel
         Drawing,
         Attachment,
         WeldmentCutList,
-        Unknown
+        Unknown,
+        InputDrawing = Drawing, LiveXref = Attachment,
+        AffirmationOfIdea = Part, Configuration = Assembly, Context = Drawing, Perspective = Attachment
     }
 }
