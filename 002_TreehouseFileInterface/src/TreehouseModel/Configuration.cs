@@ -198,7 +198,8 @@ namespace TreehouseModel
                 if (comp != null)
                 {
                     comp.AddInstances(instanceCount, isExistingComponent, isSuppressed);
-                    Changed();
+                    if (!isExistingComponent)
+                        Changed();
                     return;
                 }
                 comp = new ChildComponent(child, this, childConfig);
@@ -276,11 +277,16 @@ namespace TreehouseModel
             return comp == null ? 0 : comp.TotalInstanceCount;
         }
 
-        /// <summary>Only instances added since import can be removed.</summary>
+        /// <summary>
+        /// Only instances added since import can be removed, except of a drawing: a drawing cannot
+        /// be suppressed, so all of its instances can be removed.
+        /// </summary>
         public long GetNumberOfChildInstancesThatCanBeRemoved(DocumentNode child, string childConfig)
         {
             ChildComponent comp = GetComponent(child, childConfig);
-            return comp == null ? 0 : comp.NewInstanceCount;
+            if (comp == null)
+                return 0;
+            return child.IsDrawing ? comp.TotalInstanceCount : comp.NewInstanceCount;
         }
 
         public long GetNumberOfNewSuppressedInstancesOfDocument(DocumentNode child)
@@ -373,13 +379,13 @@ namespace TreehouseModel
 
         /// <summary>
         /// Brings the changes that a saved stub of this configuration holds (properties, added
-        /// instances and suppressions, new children) into this configuration read from the file.
+        /// instances and suppressions, new children) into this configuration read from the file:
+        /// each component ends with the instances it has in the file plus those the stub added.
         /// </summary>
         public void IncorporateChangesFromStub(Configuration stub, SWDocumentImporter importer, AppSettings settings)
         {
             if (stub == null)
                 return;
-            stub.RunPostDeserializationProcesses(importer, settings);
             if (stub.customProperties.Count > 0)
             {
                 customProperties.Clear();
@@ -388,18 +394,29 @@ namespace TreehouseModel
             }
             foreach (ChildComponent stubComp in stub.ChildComponents().ToList())
             {
+                // A saved child that stands for a file is matched to the child read from the file;
+                // a child new in the tree is read on and joins this configuration.
                 DocumentNode child = stubComp.Document;
-                if (child.IsExistingDocument)
+                if (child.IsStub)
                     child = childDocuments.Keys.FirstOrDefault(d => string.Equals(d.ExistingFullPath, stubComp.Document.ExistingFullPath, StringComparison.OrdinalIgnoreCase));
+                else
+                    child.RunPostDeserializationProcesses(importer, settings);
                 if (child == null)
                     continue;
                 ChildComponent comp = GetComponent(child, stubComp.ConfigurationName);
-                long added = comp == null ? stubComp.TotalInstanceCount : stubComp.NewInstanceCount;
-                if (added > 0)
-                    AddChild(child, stubComp.ConfigurationName, false, added, false);
+                long change = (comp == null ? 0 : comp.ExistingInstanceCount) + stubComp.NewInstanceCount - (comp == null ? 0 : comp.TotalInstanceCount);
+                if (change > 0)
+                    AddChild(child, stubComp.ConfigurationName, false, change, false);
+                else if (change < 0)
+                    DecrementChild(child, stubComp.ConfigurationName, -change);
                 comp = GetComponent(child, stubComp.ConfigurationName);
-                if (comp != null && stubComp.NewSuppressedCount > 0)
-                    comp.SetSuppressedInstanceCount(Math.Min(comp.SuppressedCount + stubComp.NewSuppressedCount, comp.MaximumSuppressedCount));
+                if (comp != null)
+                {
+                    long suppressed = comp.ExistingSuppressedCount + stubComp.NewSuppressedCount;
+                    suppressed = Math.Max(comp.MinimumSuppressedCount, Math.Min(suppressed, comp.MaximumSuppressedCount));
+                    if (suppressed != comp.SuppressedCount)
+                        comp.SetSuppressedInstanceCount(suppressed);
+                }
             }
         }
 
