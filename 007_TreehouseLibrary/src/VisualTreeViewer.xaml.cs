@@ -447,6 +447,13 @@ namespace TreehouseLibrary
                 this.Resources.MergedDictionaries.Add(resources);
                 Application.Current.Resources.MergedDictionaries.Add(resources);
             }
+            catch (IOException) when (_resource_lang != "english")
+            {
+                // A language without its own dictionary gets the English strings.
+                ResourceDictionary english = new ResourceDictionary { Source = new Uri("/TreehouseLibrary;component/lang/english/TreehouseStringDictionary.xaml", UriKind.RelativeOrAbsolute) };
+                this.Resources.MergedDictionaries.Add(english);
+                Application.Current.Resources.MergedDictionaries.Add(english);
+            }
             catch (Exception)
             {
                 return false;
