@@ -106,8 +106,8 @@ internal partial class CallbackHandlers: IDisposable
             CustomNodeButton visibilityTreehouse = new CustomNodeButton();
             visibilityTreehouse.Callback = ccallback;
             visibilityTreehouse.IconImage = treehouseIcon;
-            // ALWAYS keeps this button visible without needing a hover.
-            visibilityTreehouse.CustomButtonVisibility = ActionButtonVisibility.ALWAYS;
+            // On keeps this button visible without needing a hover.
+            visibilityTreehouse.CustomButtonVisibility = ActionButtonVisibility.On;
             visibilityTreehouse.Tooltip = "checked out";
             // Only this one slot is set in the fallback. The other slots stay as
             // NodeButtonsConfiguration created them.
@@ -157,11 +157,11 @@ internal partial class CallbackHandlers: IDisposable
             // off.
             appearance.Enabled = true;
             appearance.NodeTemplateName = "ThreeOrMoreNodeTemplate";
-            appearance.ExpanderButtonVisibility = ExpanderButtonVisibility.NODE_HOVERED;
+            appearance.ExpanderButtonVisibility = ExpanderButtonVisibility.VisibleOnHover;
             appearance.TileLeftStripeWidth = 8;
             Color tileLeftStripeColor = Colors.Red;
             appearance.TileLeftStripeColor = tileLeftStripeColor;
-            appearance.CountsVisibility = ActionButtonVisibility.NODE_HOVERED;
+            appearance.CountsVisibility = ActionButtonVisibility.VisibleOnHover;
             appearance.CountsReadOnly = true;
         }
 
@@ -456,8 +456,8 @@ internal partial class CallbackHandlers: IDisposable
         else
         {
             //disable the overlay menu button and the right click menu
-            menuConfiguration.MenuButtonChoice = MenuChoice.DISABLED; //disable overlay button menu
-            menuConfiguration.RightClickChoice = MenuChoice.DISABLED;
+            menuConfiguration.MenuButtonChoice = MenuChoice.None; //disable overlay button menu
+            menuConfiguration.RightClickChoice = MenuChoice.None;
 
             //load a custom icon from application
             BitmapImage tdrop = new BitmapImage(new Uri("pack://application:,,,/TreehouseLibrary;Component/Images/checkin.png", UriKind.RelativeOrAbsolute));
