@@ -200,6 +200,25 @@ namespace Office2PDF.Tests
         }
 
         [Fact]
+        public void OutputPathTokensExpandDatesByTheirFormatAndMissingCardValuesToNothing()
+        {
+            string docs = Directory.CreateDirectory(Path.Combine(root, "Docs")).FullName;
+            File.WriteAllText(Path.Combine(docs, "report.docx"), "text");
+            IEdmFolder5 folder;
+            IEdmFile5 file = vault.GetFileFromPath(Path.Combine(docs, "report.docx"), out folder);
+            var page = new OutputFileDetailsPage();
+            page.LoadData(ref cmd);
+            F<TextBox>(page, "txt_OutputPath").Text = "<RootFolder>/PDF/<FileName>_<#yyyyMMdd#>_<#dd.MM#>_<%Project%>";
+            page.StoreData(ref cmd);
+            var instance = new EdmTaskInstance(vault, "Convert to PDF");
+
+            var run = new PdfTaskExecutor(vault, instance);
+            string path = (string)typeof(PdfTaskExecutor).GetMethod("ParseOutputPath", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(run, new object[] { file.ID, folder.ID, SWPDFTaskAddIn.Task.Office2PDF.Util.Constants.ScriptType.Office2PDF, (string)instance.GetValEx("Office2PDF_OutputPath") });
+            Assert.Equal(root + "/PDF/report_" + DateTime.Now.ToString("yyyyMMdd") + "_" + DateTime.Now.ToString("yyyy-MM-dd") + "_.pdf", path);
+        }
+
+        [Fact]
         public void LaunchPagesWriteTheOptionsTheRunReads()
         {
             var instance = new EdmTaskInstance(vault, "Convert to PDF");
