@@ -28,8 +28,8 @@ namespace TreehouseLibrary
 
         private void helpButton_Click(object sender, RoutedEventArgs e)
         {
-            // Help does nothing unless the main window is a Window1.
-            Window1 window = Application.Current.MainWindow as Window1;
+            // Help does nothing unless a window owns the dialog.
+            Window window = this.Owner;
 
             if (window == null)
                 return;

@@ -91,10 +91,10 @@ namespace TreehouseLibrary
 
                 if (collapsed)
                 {
-                    expandButton.Template = (ControlTemplate)App.Current.FindResource("ExpandButtonTemplate");
+                    expandButton.Template = (ControlTemplate)Application.Current.FindResource("ExpandButtonTemplate");
                     if (ClientInterface.VisualTreeViewer.Settings.ShowQuickHelp == true)
                     {
-                        expandButton.ToolTip = App.Current.FindResource("Shift+Click to expand all descendant components.").ToString();
+                        expandButton.ToolTip = Application.Current.FindResource("Shift+Click to expand all descendant components.").ToString();
                     }
                     else
                     {
@@ -103,10 +103,10 @@ namespace TreehouseLibrary
                 }
                 else
                 {
-                    expandButton.Template = (ControlTemplate)App.Current.FindResource("CollapseButtonTemplate");
+                    expandButton.Template = (ControlTemplate)Application.Current.FindResource("CollapseButtonTemplate");
                     if (ClientInterface.VisualTreeViewer.Settings.ShowQuickHelp == true)
                     {
-                        expandButton.ToolTip = App.Current.FindResource("Shift+Click to collapse all descendant components.").ToString();
+                        expandButton.ToolTip = Application.Current.FindResource("Shift+Click to collapse all descendant components.").ToString();
                     }
                     else
                     {
@@ -162,7 +162,7 @@ namespace TreehouseLibrary
 
             expandButton.Visibility = Visibility.Collapsed;
             expandButton.Focusable = false;
-            expandButton.Template = (ControlTemplate)App.Current.FindResource("CollapseButtonTemplateImage");
+            expandButton.Template = (ControlTemplate)Application.Current.FindResource("CollapseButtonTemplateImage");
             expandButton.Click += ExpandClick;
             AddVisualChild(expandButton);
 
@@ -289,7 +289,7 @@ namespace TreehouseLibrary
                 case VisualSubTree.LayoutLocation.TOP_LEFT:
                     return originPoint;
                 default:
-                    throw new Exception(App.Current.FindResource("Layout point not supported.").ToString());
+                    throw new Exception(Application.Current.FindResource("Layout point not supported.").ToString());
             }
         }
 
@@ -483,7 +483,7 @@ namespace TreehouseLibrary
             // its type in SubTrees, otherwise this throws.
             if (group.LeafCount > 0)
             {
-                throw new Exception(App.Current.FindResource("Attempting to remove a non-empty group.").ToString());
+                throw new Exception(Application.Current.FindResource("Attempting to remove a non-empty group.").ToString());
             }
             leafGroups.Remove(groupType);
             if (!Collapsed)
@@ -501,7 +501,7 @@ namespace TreehouseLibrary
                     }
                     else
                     {
-                        throw new Exception(App.Current.FindResource("Groups are out of sync.").ToString());
+                        throw new Exception(Application.Current.FindResource("Groups are out of sync.").ToString());
                     }
                 }
                 i++;
@@ -1287,7 +1287,7 @@ namespace TreehouseLibrary
             ParentTree.AddNodeIntoGroup(VisualNode.Configuration, VisualNode.CorrespondingChildComponent, ref group);
             if (object.ReferenceEquals(group, ParentTree))
             {
-                throw new Exception(App.Current.FindResource("Attempt to move tree into group failed.").ToString());
+                throw new Exception(Application.Current.FindResource("Attempt to move tree into group failed.").ToString());
             }
         }
 

@@ -12,8 +12,8 @@ namespace TreehouseLibrary
 
         private void Next_Click(object sender, RoutedEventArgs e)
         {
-            // The RegistrationPage built here is never shown; the window only hides and closes.
-            RegistrationPage theReg = new RegistrationPage();
+            // The RegistrationMainPage built here is never shown; the window only hides and closes.
+            RegistrationMainPage theReg = new RegistrationMainPage();
             this.Hide();
             this.Close();
         }

@@ -537,7 +537,7 @@ namespace TreehouseLibrary
       {
         ParentWindow.EndZoomToArea();
       }
-      parentWindow.PrintDisplayTree();
+      parentWindow.PrintDisplayTree(false);
 
     }
     /// <summary>

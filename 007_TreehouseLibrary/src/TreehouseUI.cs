@@ -1,4 +1,3 @@
-using CppInterface;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -8,10 +7,8 @@ using System.Windows.Forms;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Windows.Media.TextFormatting;
-using ClassInterop;
 using System.Windows.Media.Imaging;
 using System.Configuration;
-using TreehouseControlSet;
 using System.Security.Policy;
 using Convert = System.Convert;
 using CheckBox = System.Windows.Controls.CheckBox;

@@ -7,7 +7,6 @@ using System.Windows.Media;
 using TreehouseModel;
 using System.Drawing.Imaging;
 using System.Windows.Input;
-using RTFUtilityLibrary;
 using System.Windows.Documents;
 using System.Collections;
 

@@ -825,7 +825,7 @@ namespace TreehouseLibrary
             {
                 TreehouseModel.HashSet<DocumentNode> dn = new TreehouseModel.HashSet<DocumentNode>();
 
-                foreach (var vn in SelectedVisualNodes)
+                foreach (VisualTreeNode vn in SelectedVisualNodes)
                 {
                     dn.Add(vn.Node);
                 }
@@ -1719,7 +1719,7 @@ namespace TreehouseLibrary
                     configName = firstConfiguration.Name;
             }
 
-            foreach (var item in SelectedVisualNodes)
+            foreach (VisualTreeNode item in SelectedVisualNodes)
             {
                 if (item.Configuration != null && item.Configuration.Name != configName)
                 {

@@ -1,0 +1,31 @@
+using System;
+using System.Windows;
+
+namespace TreehouseLibrary
+{
+    /// <summary>
+    /// The viewer looks its templates, brushes and strings up through Application.Current. A
+    /// native host runs no WPF Application, so one is made here, with the library's dictionaries
+    /// merged into it.
+    /// </summary>
+    public static class AppResources
+    {
+        private static readonly string[] Dictionaries = { };
+
+        public static void EnsureApplicationResources()
+        {
+            if (Application.Current == null)
+                new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+
+            foreach (string name in Dictionaries)
+            {
+                var source = new Uri("/TreehouseLibrary;component/" + name, UriKind.Relative);
+                bool merged = false;
+                foreach (ResourceDictionary d in Application.Current.Resources.MergedDictionaries)
+                    merged |= d.Source == source;
+                if (!merged)
+                    Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = source });
+            }
+        }
+    }
+}
