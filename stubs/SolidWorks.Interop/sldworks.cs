@@ -146,8 +146,16 @@ namespace SolidWorks.Interop.sldworks
 
         public ModelDoc2 INewDocument2(string TemplateName, int PaperSize, double Width, double Height)
         {
-            StandInDocument d = File.Exists(TemplateName) ? StandInDocument.Load(this, TemplateName)
-                : StandInDocument.Create(this, TypeFromExtension(TemplateName));
+            StandInDocument d;
+            try
+            {
+                d = StandInDocument.Load(this, TemplateName);
+            }
+            catch (Exception)
+            {
+                // A template that is missing or not of this stand-in's own format gives a blank document of its type.
+                d = StandInDocument.Create(this, TypeFromExtension(TemplateName));
+            }
             d.Path = "";
             return d;
         }
