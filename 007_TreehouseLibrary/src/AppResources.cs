@@ -10,7 +10,7 @@ namespace TreehouseLibrary
     /// </summary>
     public static class AppResources
     {
-        private static readonly string[] Dictionaries = { };
+        private static readonly string[] Dictionaries = { "NodeTemplates.xaml" };
 
         public static void EnsureApplicationResources()
         {

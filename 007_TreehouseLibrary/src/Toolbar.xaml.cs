@@ -401,6 +401,18 @@ namespace TreehouseLibrary
 
       parentWindow.SaveStructure(true);
     }
+    private void New_Click(object sender, RoutedEventArgs e)
+    {
+      if (parentWindow is null)
+      {
+        return;
+      }
+      if (ParentWindow.CapturingZoomArea)
+      {
+        ParentWindow.EndZoomToArea();
+      }
+      parentWindow.StartNewDocument();
+    }
     private void open_Click(object sender, RoutedEventArgs e)
     {
 
