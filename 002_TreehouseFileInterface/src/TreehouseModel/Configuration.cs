@@ -133,24 +133,7 @@ namespace TreehouseModel
 
         public void SetCustomProperties(List<UnparsedCustomProperty> rawProps)
         {
-            foreach (UnparsedCustomProperty prop in rawProps)
-            {
-                switch (prop.type)
-                {
-                    case UnparsedCustomProperty.PropertyType.Date:
-                        customProperties.Add(new CustomDateProperty(prop.name, prop.value));
-                        break;
-                    case UnparsedCustomProperty.PropertyType.Number:
-                        customProperties.Add(new CustomNumberProperty(prop.name, prop.value));
-                        break;
-                    case UnparsedCustomProperty.PropertyType.String:
-                        customProperties.Add(new CustomStringProperty(prop.name, prop.value, prop.linkedTo));
-                        break;
-                    case UnparsedCustomProperty.PropertyType.YesNo:
-                        customProperties.Add(new CustomYesNoProperty(prop.name, prop.value));
-                        break;
-                }
-            }
+            Document.SetCustomProperties(rawProps, customProperties);
         }
 
         #endregion

@@ -2069,6 +2069,12 @@ namespace TreehouseModel
 
         public void SetCustomProperties(List<UnparsedCustomProperty> rawProps)
         {
+            SetCustomProperties(rawProps, customProperties);
+        }
+
+        /// <summary>Adds the read properties to the document's own set or to one of its configurations' sets.</summary>
+        internal void SetCustomProperties(List<UnparsedCustomProperty> rawProps, HashSet<CustomProperty> customProperties)
+        {
             foreach (UnparsedCustomProperty prop in rawProps)
             {
                 switch (prop.type)
