@@ -35,7 +35,11 @@ namespace TreehouseLibrary
         public Action<TreehouseModel.HashSet<DocumentNode>, bool, string> SetViewedNodes;
         public Action<DocumentNode, bool> NodeSelectedChanged;
 
-        public Thread loadingPopupThread;
+        /// <summary>
+        /// The viewer asks whether this thread is alive after each fit, so it is never null: a
+        /// thread that never starts stands until LaunchLoadingWindow makes the real one.
+        /// </summary>
+        public Thread loadingPopupThread = new Thread(() => { });
         public Window loadingWindow;
         private ThinWindow thinWindow;
 
@@ -149,8 +153,14 @@ namespace TreehouseLibrary
         public void ShowHelp()
         {
             string helpFile = VisualTreeViewer.TreehouseHelpFile();
-            if (File.Exists(helpFile))
+            try
+            {
                 System.Diagnostics.Process.Start(helpFile);
+            }
+            catch
+            {
+                MessageBox.Show(Application.Current.FindResource("Error opening file.").ToString() + "\n" + helpFile);
+            }
         }
 
         /// <summary>

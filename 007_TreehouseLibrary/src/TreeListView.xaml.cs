@@ -37,7 +37,7 @@ namespace TreehouseLibrary
         /// </summary>
         static TreeListView()
         {
-            AllowsColumnReorderProperty = DependencyProperty.Register("AllowsColumnReorder", typeof(bool), typeof(TreeListView), new UIPropertyMetadata(null));
+            AllowsColumnReorderProperty = DependencyProperty.Register("AllowsColumnReorder", typeof(bool), typeof(TreeListView), new UIPropertyMetadata(false));
             ColumnsProperty = DependencyProperty.Register("Columns", typeof(GridViewColumnCollection), typeof(TreeListView), new UIPropertyMetadata(null));
             // Without this override the control would use TreeView's style; its own template must
             // name ScrollViewer_Header and ScrollViewer_Body.
