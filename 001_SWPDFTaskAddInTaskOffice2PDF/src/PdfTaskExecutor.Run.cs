@@ -11,8 +11,6 @@ using Microsoft.CodeAnalysis.VisualBasic;
 using SWPDFTaskAddIn.Task.Office2PDF.Model;
 using SWPDFTaskAddIn.Task.Office2PDF.Properties;
 using SWPDFTaskAddIn.Task.Office2PDF.Util;
-using EdmCallback6Impl = SWPDFTaskAddIn.Task.Office2PDF.Util.Callback.EdmCallback6Impl;
-using EdmUnlockCallbackImpl = SWPDFTaskAddIn.Task.Office2PDF.Util.Callback.EdmUnlockCallbackImpl;
 
 namespace SWPDFTaskAddIn.Task.Office2PDF
 {
@@ -140,34 +138,18 @@ namespace SWPDFTaskAddIn.Task.Office2PDF
             }
         }
 
-        /// <summary>Files this run's log into the vault folder logPath (from the vault's root when relative).</summary>
+        /// <summary>Files this run's log into the vault folder logPath (from the vault's root when relative), as the PDFs are.</summary>
         private void SaveLogsToVault(string logPath, List<EdmTaskFileInfo> files, string instanceGuid)
         {
             Logger.LogMsg(string.Format("{0} of {1} files converted", files.Count(f => f.success), files.Count), Logger.LogLevel.Info);
-            string logFile = Path.Combine(Logger.GetFolder(), Logger.GetFileName());
             string tempLog = Path.Combine(Path.GetTempPath(), "SWPDFTaskAddIn", instanceGuid, instanceGuid + ".log");
             Directory.CreateDirectory(Path.GetDirectoryName(tempLog));
-            File.Copy(logFile, tempLog, true);
-            string target = Path.Combine(Path.Combine(vault_.RootFolderPath, logPath), instanceGuid + ".log");
-
-            IEdmBatchAdd batchAdd = (IEdmBatchAdd)vault_.CreateUtility(EdmUtility.EdmUtil_BatchAdd);
-            EdmCallback6Impl callback = new EdmCallback6Impl();
-            List<EdmSelItem> selItems = new List<EdmSelItem>();
-            int fileID = 0, folderID = 0;
-            Addfile(instance, batchAdd, callback, selItems, Path.GetFileName(target), target, tempLog, ref fileID, ref folderID);
-            EdmFileInfo[] added = null;
-            batchAdd.CommitAdd(0, ref added, 0, callback);
-            if (added != null)
-                selItems.AddRange(added.Select(a => new EdmSelItem { mlDocID = a.mlFileID, mlProjID = a.mlFolderID }));
-            if (selItems.Count == 0)
-                return;
-            IEdmBatchUnlock unlocker = (IEdmBatchUnlock)vault_.CreateUtility(EdmUtility.EdmUtil_BatchUnlock);
-            EdmUnlockCallbackImpl unlockCallback = new EdmUnlockCallbackImpl();
-            EdmSelItem[] selArray = selItems.ToArray();
-            unlocker.AddSelection(vault_ as EdmVault5, ref selArray);
-            unlocker.CreateTree(0, 1, unlockCallback);
-            unlocker.Comment = "";
-            unlocker.UnlockFiles(0, unlockCallback);
+            File.Copy(Path.Combine(Logger.GetFolder(), Logger.GetFileName()), tempLog, true);
+            List<EdmTaskFileInfo> log = new List<EdmTaskFileInfo>
+            {
+                new EdmTaskFileInfo { OutputFilePath = Path.Combine(vault_.RootFolderPath, logPath, instanceGuid + ".log"), TempOutputFilePath = tempLog, success = true }
+            };
+            AddFiles(instance, false, ref log);
         }
 
         /// <summary>The PDFs made are plain files again (not read-only, not temporary) before they are checked in.</summary>
