@@ -377,16 +377,24 @@ namespace TreehouseLibrary
         }
 
         /// <summary>
-        /// The thin window takes this interface over: from here on it drives the thin window's
-        /// viewer.
+        /// The thin window takes this interface over: while it is open, the interface drives the
+        /// thin window's viewer, and the first viewer again once it closes.
         /// </summary>
         private ThinWindow CreateThinWindow(double x, double y, double width, double height, IntPtr owner)
         {
             CloseThinWindow();
-            thinWindow = new ThinWindow(this) { Left = x, Top = y, Width = width, Height = height };
-            new WindowInteropHelper(thinWindow).Owner = owner;
-            thinWindow.Show();
-            return thinWindow;
+            VisualTreeViewer hostViewer = VisualTreeViewer;
+            ThinWindow window = new ThinWindow(this) { Left = x, Top = y, Width = width, Height = height };
+            window.Closed += (s, e) =>
+            {
+                if (thinWindow == window)
+                    thinWindow = null;
+                VisualTreeViewer = hostViewer;
+            };
+            new WindowInteropHelper(window).Owner = owner;
+            thinWindow = window;
+            window.Show();
+            return window;
         }
 
         public bool MoveThinWindow(double x, double y, double width, double height)
@@ -419,7 +427,6 @@ namespace TreehouseLibrary
         public void CloseThinWindow()
         {
             thinWindow?.Close();
-            thinWindow = null;
         }
 
         /// <summary>
