@@ -29,12 +29,12 @@ namespace MfcUnmanagedTreehouseFacade
                 return locals.CppBridge;
 
             VisualTreeViewer viewer = new VisualTreeViewer();
+            viewer.InitializeTreehouseWindowPre();
             CppInterface bridge = viewer.ClientInterface;
             CallbackHandlers handlers = new CallbackHandlers();
             handlers.SetHostWindow(ownerWindow.ToPointer());
 
             bridge.ToolbarButtonCb = handlers.CustomToolbarButtonClicked;
-            bridge.DisplayList = handlers.DisplayList;
             bridge.InitializeListView = handlers.InitializeListView;
             bridge.GetCustomExpanderItemsForNode = handlers.GetCustomExpanderItemsForNode;
             bridge.GetNodeAppearance = handlers.GetNodeAppearance;
@@ -51,6 +51,7 @@ namespace MfcUnmanagedTreehouseFacade
                 WindowStyle = WS_CHILD | WS_VISIBLE | WS_CLIPCHILDREN
             };
             locals.gHwndSource = new HwndSource(parameters) { RootVisual = viewer };
+            viewer.InitializeTreehouseWindowPost();
             return bridge;
         }
 
