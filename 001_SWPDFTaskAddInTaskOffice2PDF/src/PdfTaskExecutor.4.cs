@@ -372,7 +372,7 @@ namespace SWPDFTaskAddIn.Task.Office2PDF
                         }
                         Addfile(instance, batchAdd, callback, selItems, file.SecOutputFilename, file.SecOutputFilePath, file.TempSecOutputFilePath, ref OutputFileID, ref OutputFolderID);
                         file.SecOutputFileID = OutputFileID;
-                        file.SecOutputFileID = OutputFolderID;
+                        file.SecOutputFolderID = OutputFolderID;
                     }
                 }
                 catch (Exception)
