@@ -16,6 +16,9 @@ namespace TreehouseLibrary
         {
             if (Application.Current == null)
                 new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+            // A native host has no entry assembly: relative pack URIs (images/GridCursor.cur) then name this library.
+            if (System.Reflection.Assembly.GetEntryAssembly() == null && Application.ResourceAssembly == null)
+                Application.ResourceAssembly = typeof(AppResources).Assembly;
 
             foreach (string name in Dictionaries)
             {
