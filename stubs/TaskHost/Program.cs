@@ -1,8 +1,9 @@
 // Stand-in for the vault's task host: does the host's part for the task add-in and no more. It loads
 // the add-in from its folder, asks for its info, sends the task setup (the pages shown in a window
-// with --show, else filled from the name=value pairs of the command line) and the setup's OK,
-// launches the task on the files named (vault-relative or full paths), runs it and shows the details
-// page (its list is printed). The vault is the stand-in's plain vault over the folder named first.
+// with --show, else filled from the name=value pairs of the command line) and the setup's OK; then,
+// as the user picking the task's menu command on the files named (vault-relative or full paths), it
+// launches the task, runs it and shows the details page (its list is printed). The vault is the
+// stand-in's plain vault over the folder named first.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,8 +59,13 @@ namespace TaskHost
                 Console.Error.WriteLine("The setup refused its values.");
                 return 1;
             }
-            foreach (EdmTaskMenuCmd menu in props.MenuCmds)
-                Console.WriteLine("Menu command {0}: {1} ({2})", menu.mlCmdID, menu.mbsMenuString, menu.mbsStatusBarHelp);
+            // The user launches the task by picking its menu command on the selected files.
+            if (props.MenuCmds.Length == 0)
+            {
+                Console.Error.WriteLine("The setup gave the task no menu command to launch it with.");
+                return 1;
+            }
+            EdmTaskMenuCmd menu = props.MenuCmds[0];
 
             List<EdmCmdData> files = new List<EdmCmdData>();
             foreach (string name in args.Skip(1).Where(a => a != "--show" && !a.Contains("=")))
@@ -75,9 +81,9 @@ namespace TaskHost
             }
             EdmCmdData[] data = files.ToArray();
             EdmTaskInstance instance = new EdmTaskInstance(vault, TaskName);
-            // The task's menu command, when it has one, is how the user launches it on the selected files.
+            Console.WriteLine("Menu command {0} \"{1}\" ({2}) picked on {3} files", menu.mlCmdID, menu.mbsMenuString, menu.mbsStatusBarHelp, data.Length);
             cmd = Command(EdmCmdType.EdmCmd_TaskLaunch, vault, instance);
-            cmd.mlCmdID = props.MenuCmds.Select(m => m.mlCmdID).FirstOrDefault();
+            cmd.mlCmdID = menu.mlCmdID;
             addIn.OnCmd(ref cmd, ref data);
             if (instance.Pages.Length > 0)
             {
