@@ -90,28 +90,25 @@ namespace SWPDFTaskAddIn.Task.Office2PDF.UI
 
         internal void StoreData(IEdmTaskProperties mpoExtra)
         {
-            if (mpoExtra == null)
-                return;
-
-            mpoExtra.SetValEx("Office2PDF_MSWordAllPage", WordAllPagesradioButton.Checked);
-            mpoExtra.SetValEx("Office2PDF_MSWordSpecPage", WordPageRangeradioButton.Checked);
-            mpoExtra.SetValEx("Office2PDF_MSWordAllowUSer", AllowUserChangescheckBox.Checked);
-            mpoExtra.SetValEx("Office2PDF_MSWordDocProp", WordDocPropCheckBox.Checked);
-            mpoExtra.SetValEx("Office2PDF_MSWordSpecPageStart", Convert.ToString(WordSpecPageStartUPDown.Value));
-            mpoExtra.SetValEx("Office2PDF_MSWordSpecPageEnd", Convert.ToString(WordSpecPageEndUPDown.Value));
+            if (mpoExtra != null)
+                StoreData(mpoExtra.SetValEx);
         }
 
         internal void StoreData(IEdmTaskInstance mpoExtra)
         {
-            if (mpoExtra == null)
-                return;
+            if (mpoExtra != null)
+                StoreData(mpoExtra.SetValEx);
+        }
 
-            mpoExtra.SetValEx("Office2PDF_MSWordAllPage", WordAllPagesradioButton.Checked);
-            mpoExtra.SetValEx("Office2PDF_MSWordSpecPage", WordPageRangeradioButton.Checked);
-            mpoExtra.SetValEx("Office2PDF_MSWordAllowUSer", AllowUserChangescheckBox.Checked);
-            mpoExtra.SetValEx("Office2PDF_MSWordDocProp", WordDocPropCheckBox.Checked);
-            mpoExtra.SetValEx("Office2PDF_MSWordSpecPageStart", Convert.ToString(WordSpecPageStartUPDown.Value));
-            mpoExtra.SetValEx("Office2PDF_MSWordSpecPageEnd", Convert.ToString(WordSpecPageEndUPDown.Value));
+        /// <summary>The same keys into the task's properties (setup) or into a task instance (launch).</summary>
+        private void StoreData(Action<string, object> setValEx)
+        {
+            setValEx("Office2PDF_MSWordAllPage", WordAllPagesradioButton.Checked);
+            setValEx("Office2PDF_MSWordSpecPage", WordPageRangeradioButton.Checked);
+            setValEx("Office2PDF_MSWordAllowUSer", AllowUserChangescheckBox.Checked);
+            setValEx("Office2PDF_MSWordDocProp", WordDocPropCheckBox.Checked);
+            setValEx("Office2PDF_MSWordSpecPageStart", Convert.ToString(WordSpecPageStartUPDown.Value));
+            setValEx("Office2PDF_MSWordSpecPageEnd", Convert.ToString(WordSpecPageEndUPDown.Value));
         }
 
         /// <summary>Only whole positive page numbers can be typed.</summary>
