@@ -94,7 +94,6 @@ namespace EPDM.Interop.epdm
         public string StatusMessage => (string)GetValEx("@message");
         public int ProgressMax => (int?)GetValEx("@progressMax") ?? 0;
         public int ProgressPos => (int?)GetValEx("@progressPos") ?? 0;
-        public string ProgressText => (string)GetValEx("@progressText");
 
         public object GetValEx(string bsValName) => vault.Data.GetTaskValue(MapName, bsValName);
 

@@ -1,7 +1,7 @@
-// The vault API's declarations in 001's epdm.cs (compiled here as a linked file) carry [TypeIdentifier],
-// the mark of interop types embedded into their caller. This assembly is referenced, not embedded, so in
-// its namespace that name resolves to this inert attribute and the types stay plain public types that
-// the callers can see.
+// Stand-in for the interop mark [TypeIdentifier]: the vault API's declarations in 001's epdm.cs
+// (compiled here as a linked file) carry it, the mark of interop types embedded into their caller.
+// This assembly is referenced, not embedded, so in its namespace that name resolves to this inert
+// attribute and the types stay plain public types that the callers can see.
 using System;
 
 namespace EPDM.Interop.epdm
