@@ -10,12 +10,7 @@ namespace EPDM.Interop.epdm
     public partial interface IEdmFolder5 : IEdmObject5
     {
         string LocalPath { get; }
-        /// <summary>Null for the root folder.</summary>
-        IEdmFolder5 ParentFolder { get; }
-        IEdmFile5[] GetFiles();
         IEdmFolder5[] GetSubFolders();
-        /// <summary>The file of that name in this folder, null when there is none.</summary>
-        IEdmFile5 GetFile(string bsFileName);
     }
 
     public partial interface IEdmFolder6 : IEdmFolder5
@@ -27,7 +22,6 @@ namespace EPDM.Interop.epdm
         int CurrentVersion { get; }
         /// <summary>The version of the local copy.</summary>
         int GetLocalVersionNo(ref object poFolderIDorPath);
-        IEdmFolder5 ParentFolder { get; }
         string GetLocalPath(int lFolderID);
         bool IsLocked { get; }
         /// <summary>Checks the file out; throws when it is checked out already.</summary>
@@ -55,25 +49,10 @@ namespace EPDM.Interop.epdm
         public int ID { get; }
         public string LocalPath { get; }
         public string Name => Path.GetFileName(LocalPath);
-        public EdmObjectType ObjectType => EdmObjectType.EdmObject_Folder;
-
-        public IEdmFolder5 ParentFolder => vault.Data.RelPath(LocalPath).Length == 0 ? null : vault.GetFolderFromPath(Path.GetDirectoryName(LocalPath));
-
-        public IEdmFile5[] GetFiles()
-        {
-            IEdmFolder5 folder;
-            return Directory.GetFiles(LocalPath).OrderBy(p => p).Select(p => vault.GetFileFromPath(p, out folder)).Where(f => f != null).ToArray();
-        }
 
         public IEdmFolder5[] GetSubFolders()
         {
             return Directory.GetDirectories(LocalPath).OrderBy(p => p).Select(vault.GetFolderFromPath).ToArray();
-        }
-
-        public IEdmFile5 GetFile(string bsFileName)
-        {
-            IEdmFolder5 folder;
-            return vault.GetFileFromPath(Path.Combine(LocalPath, bsFileName), out folder);
         }
     }
 
@@ -90,10 +69,8 @@ namespace EPDM.Interop.epdm
 
         public int ID => Record.Id;
         public string Name => Path.GetFileName(Record.RelPath);
-        public EdmObjectType ObjectType => EdmObjectType.EdmObject_File;
         public int CurrentVersion => Record.Version;
         public bool IsLocked => Record.Locked;
-        public IEdmFolder5 ParentFolder => vault.GetObject(EdmObjectType.EdmObject_Folder, Record.FolderId) as IEdmFolder5;
 
         public int GetLocalVersionNo(ref object poFolderIDorPath) => Record.LocalVersion;
 

@@ -29,7 +29,6 @@ namespace EPDM.Interop.epdm
     {
         int ID { get; }
         string Name { get; }
-        EdmObjectType ObjectType { get; }
     }
 
     public partial interface IEdmDictionary5 : IEdmObject5
@@ -41,11 +40,9 @@ namespace EPDM.Interop.epdm
 
     public partial interface IEdmVault5
     {
-        string Name { get; }
         bool IsLoggedIn { get; }
         string RootFolderPath { get; }
         EdmLanguage Language { get; }
-        IEdmFolder5 RootFolder { get; }
         /// <summary>Logs in to the vault of that name; throws a COMException when there is no such vault.</summary>
         void LoginAuto(string bsVaultName, int lParentWnd);
         /// <summary>The names of the vaults on this machine (all of them, or those logged in to).</summary>
@@ -88,11 +85,9 @@ namespace EPDM.Interop.epdm
             }
         }
 
-        public string Name => Path.GetFileName(Data.Root);
         public bool IsLoggedIn => root != null;
         public string RootFolderPath => Data.Root;
         public EdmLanguage Language => Data.Language;
-        public IEdmFolder5 RootFolder => GetFolderFromPath(Data.Root);
 
         public void LoginAuto(string bsVaultName, int lParentWnd)
         {
@@ -161,7 +156,6 @@ namespace EPDM.Interop.epdm
 
         public int ID => 0;
         public string Name { get; }
-        public EdmObjectType ObjectType => EdmObjectType.EdmObject_Dictionary;
 
         public bool StringGetAt(string bsKey, out string pbsRetValue)
         {
@@ -175,27 +169,20 @@ namespace EPDM.Interop.epdm
         }
     }
 
-    /// <summary>Takes the hooks and menu commands an add-in asks for; the task host reads them back.</summary>
+    /// <summary>Takes the hooks an add-in asks for; the task host reads them back.</summary>
     public partial interface IEdmCmdMgr5
     {
         void AddHook(EdmCmdType eCmdType, object poUserData = null);
-        void AddCmd(int lCmdID, string bsCmdName, int lEdmMenuFlags = 0, string bsStatusBarHelp = "");
     }
 
     public partial class EdmCmdMgr : IEdmCmdMgr5
     {
         public System.Collections.Generic.List<EdmCmdType> Hooks { get; } = new System.Collections.Generic.List<EdmCmdType>();
-        public System.Collections.Generic.List<EdmTaskMenuCmd> Commands { get; } = new System.Collections.Generic.List<EdmTaskMenuCmd>();
 
         public void AddHook(EdmCmdType eCmdType, object poUserData = null)
         {
             if (!Hooks.Contains(eCmdType))
                 Hooks.Add(eCmdType);
-        }
-
-        public void AddCmd(int lCmdID, string bsCmdName, int lEdmMenuFlags = 0, string bsStatusBarHelp = "")
-        {
-            Commands.Add(new EdmTaskMenuCmd { mlCmdID = lCmdID, mbsMenuString = bsCmdName, mlEdmMenuFlags = lEdmMenuFlags, mbsStatusBarHelp = bsStatusBarHelp });
         }
     }
 }
