@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using epdmconnector;
 using SW.Common.Configs;
 using SW.Common.Configs.Providers;
@@ -27,16 +25,7 @@ namespace DORVODOR.Tests
             File.WriteAllText(Path.Combine(_vaultRoot, ".vault-data.xml"),
                 "<vault><variable name=\"Description\" /><variable name=\"Number\" /><serial name=\"DrawingNo\" /></vault>");
             Environment.SetEnvironmentVariable("EPDM_VAULT_ROOT", _vaultRoot);
-            // Mono has no WPF: the config loaders' type cache gets the SW.Common types that load.
-            FieldInfo cache = typeof(ConfigReflectionHelper).GetField("_allClasses", BindingFlags.NonPublic | BindingFlags.Static);
-            try
-            {
-                cache.SetValue(null, typeof(ConfigReflectionHelper).Assembly.GetTypes());
-            }
-            catch (ReflectionTypeLoadException ex)
-            {
-                cache.SetValue(null, ex.Types.Where(t => t != null).ToArray());
-            }
+            SW.Common.Tests.LoadableTypes.Seed();
         }
 
         public void Dispose()
