@@ -354,12 +354,16 @@ namespace TreehouseLibrary
         }
 
         /// <summary>
-        /// Setting Expanded refills the expander panels of each tile of the node.
+        /// Setting Expanded refills the expander panels of each tile of the node. It is set
+        /// without its storyboard, which would grow an open tile by another step.
         /// </summary>
         private void RefreshExpanders(string nodePath)
         {
+            bool noAnimation = AutoSizeNoAnimation;
+            AutoSizeNoAnimation = true;
             foreach (VisualTreeNode vtn in VisualTreeViewer.GetVisuals(nodePath))
                 vtn.Expanded = vtn.Expanded;
+            AutoSizeNoAnimation = noAnimation;
         }
 
         public Window LaunchThinWindow(string fullPath, double x, double y, double width, double height, IntPtr hParent)
