@@ -7,8 +7,8 @@ namespace TreehouseLibrary
 {
     /// <summary>
     /// A TextBox that, while IsEllipsisEnabled and not focused, shows its text cut to the box's
-    /// width with a trailing ellipsis. LongText keeps the whole text; focusing the box shows it
-    /// again for editing. With UseLongTextForToolTip a cut text gets the whole text as tool tip.
+    /// width with a trailing ellipsis. The whole text is kept, and focusing the box shows it
+    /// again. With UseLongTextForToolTip a cut text gets the whole text as tool tip.
     /// </summary>
     public class TextBoxWithEllipsis : TextBox
     {
@@ -24,12 +24,6 @@ namespace TreehouseLibrary
 
         public bool IsEllipsisEnabled { get; set; }
         public bool UseLongTextForToolTip { get; set; }
-
-        public string LongText
-        {
-            get { return longText; }
-            set { Text = value; Shorten(); }
-        }
 
         protected override void OnGotKeyboardFocus(System.Windows.Input.KeyboardFocusChangedEventArgs e)
         {
