@@ -60,9 +60,9 @@ namespace MfcUnmanagedTreehouseFacade
         {
             int key = ownerWindow.ToInt32();
             ManagedLocals locals = ManagedLocals.GetManagedLocals(key);
-            ManagedLocals.RemoveManagedLocals(key);
             if (locals == null)
                 return;
+            ManagedLocals.RemoveManagedLocals(key);
             if (locals.gHwndSource != null)
             {
                 locals.gHwndSource.RootVisual = null;
