@@ -107,7 +107,7 @@ namespace TreehouseExcelExporter
                 sheet.Cell(r, firstColumn + 2).Value = (long)row[2];
                 sheet.Cell(r, firstColumn + 3).Value = doc.Filename;
                 sheet.Cell(r, firstColumn + 4).Value = doc.DocumentType;
-                sheet.Cell(r, firstColumn + 5).Value = doc.ExistingFullPath ?? doc.SaveAsNewPath ?? "";
+                sheet.Cell(r, firstColumn + 5).Value = (string.IsNullOrEmpty(doc.ExistingFullPath) ? doc.SaveAsNewPath : doc.ExistingFullPath) ?? "";
                 if (levelIndex > 0)
                 {
                     int level = (int)row[levelIndex];
