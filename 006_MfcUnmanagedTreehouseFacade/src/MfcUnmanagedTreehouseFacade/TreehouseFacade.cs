@@ -30,6 +30,8 @@ namespace MfcUnmanagedTreehouseFacade
 
             VisualTreeViewer viewer = new VisualTreeViewer();
             viewer.InitializeTreehouseWindowPre();
+            // The template picker is filled from the settings' template folders; Post reads it.
+            viewer.UpdateTemplateList();
             CppInterface bridge = viewer.ClientInterface;
             CallbackHandlers handlers = new CallbackHandlers();
             handlers.SetHostWindow(ownerWindow.ToPointer());
