@@ -175,7 +175,9 @@ namespace TreehouseModel
         public void AddChild(DocumentNode child, string childConfig, bool isSuppressed, long instanceCount, bool isExistingComponent)
         {
             ChildComponent comp;
-            lock (childDocuments)
+            // The importer reads configurations in parallel, and each adds the same child
+            // documents, so the child's parent relationships are changed under its lock.
+            lock (child)
             {
                 comp = GetComponent(child, childConfig);
                 if (comp != null)
@@ -191,8 +193,8 @@ namespace TreehouseModel
                 if (!childDocuments.TryGetValue(child, out byConfig))
                     childDocuments[child] = byConfig = new Dictionary<string, ChildComponent>();
                 byConfig[childConfig] = comp;
+                child.AddParentChildRelationship(this, comp);
             }
-            child.AddParentChildRelationship(this, comp);
             if (child.IsDrawing && !drawings.Contains(child))
             {
                 drawings.Add(child);
@@ -307,8 +309,7 @@ namespace TreehouseModel
 
         private void Changed()
         {
-            if (Document.IsExistingDocument)
-                Document.AddConfigurationThatContainsChange(this);
+            Document.AddConfigurationThatContainsChange(this);
         }
 
         #endregion
@@ -378,14 +379,20 @@ namespace TreehouseModel
             foreach (ChildComponent stubComp in stub.ChildComponents().ToList())
             {
                 // A saved child that stands for a file is matched to the child read from the file;
-                // a child new in the tree is read on and joins this configuration.
+                // one that the file does not hold (added in the tree) is read from its own file, and
+                // a child new in the tree is read on; both join this configuration.
                 DocumentNode child = stubComp.Document;
-                if (child.IsStub)
-                    child = childDocuments.Keys.FirstOrDefault(d => string.Equals(d.ExistingFullPath, stubComp.Document.ExistingFullPath, StringComparison.OrdinalIgnoreCase));
-                else
+                if (!child.IsStub)
                     child.RunPostDeserializationProcesses(importer, settings);
-                if (child == null)
-                    continue;
+                else
+                {
+                    child = childDocuments.Keys.FirstOrDefault(d => string.Equals(d.ExistingFullPath, stubComp.Document.ExistingFullPath, StringComparison.OrdinalIgnoreCase));
+                    if (child == null)
+                    {
+                        stubComp.Document.RunPostDeserializationProcesses(importer, settings);
+                        child = stubComp.Document.CorrespondingLoadedDocument;
+                    }
+                }
                 ChildComponent comp = GetComponent(child, stubComp.ConfigurationName);
                 long change = (comp == null ? 0 : comp.ExistingInstanceCount) + stubComp.NewInstanceCount - (comp == null ? 0 : comp.TotalInstanceCount);
                 if (change > 0)
@@ -408,6 +415,24 @@ namespace TreehouseModel
         public override string ToString()
         {
             return Name;
+        }
+
+        /// <summary>
+        /// A configuration is known by its name within its document. The saved stub of an existing
+        /// document and the document read from the same file are one document, so the changed
+        /// configurations that a read document takes over from its stub leave when its own are solidified.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            Configuration other = obj as Configuration;
+            return other != null && other.Name == Name && (other.Document == Document ||
+                ((Document.IsStub || other.Document.IsStub) && Document.ExistingFullPath != ""
+                 && string.Equals(Document.ExistingFullPath, other.Document.ExistingFullPath, StringComparison.OrdinalIgnoreCase)));
+        }
+
+        public override int GetHashCode()
+        {
+            return Name == null ? 0 : Name.GetHashCode();
         }
     }
 }

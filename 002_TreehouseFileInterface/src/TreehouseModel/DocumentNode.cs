@@ -1073,7 +1073,8 @@ namespace TreehouseModel
                 {
                     if (doc.existingFullPath == stubChild.existingFullPath)
                     {
-                        doc.IncorporateChangesFromStubNode(stubChild, importer);
+                        if (doc != stubChild.correspondingLoadedDocument)//a child added in the tree was read with its changes as its parent's configurations took it in
+                            doc.IncorporateChangesFromStubNode(stubChild, importer);
                         foundChild = true;
                         break;
                     }
