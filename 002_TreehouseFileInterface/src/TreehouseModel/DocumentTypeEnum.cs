@@ -14,6 +14,7 @@ namespace TreehouseModel
         WeldmentCutList,
         Unknown,
         InputDrawing = Drawing, LiveXref = Attachment,
-        AffirmationOfIdea = Part, Configuration = Assembly, Context = Drawing, Perspective = Attachment
+        // The four kinds that the tree editor sorts its subtrees and leaf groups by: those a leaf group can hold (a drawing never forms one).
+        AffirmationOfIdea = Part, Configuration = Assembly, Context = Attachment, Perspective = WeldmentCutList
     }
 }
