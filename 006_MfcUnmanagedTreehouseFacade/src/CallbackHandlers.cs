@@ -198,7 +198,7 @@ internal partial class CallbackHandlers: IDisposable
 
             // LiveXref rows use the same grey for label and value. Other types pair a grey label
             // with a black value.
-            if (node.DocumentTypeEnum == DocumentTypeEnum.LiveXref)
+            if (node.DocumentTypeEnum == DocumentTypeEnum.Attachment)
             {
                 expanderItem.TextColor = Color.FromArgb(255, 68,68,68);
                 expanderItem.PropValueTextColor = Color.FromArgb(255, 68, 68, 68);

@@ -22,9 +22,9 @@ namespace TreehouseLibrary
         }
 
         /// <summary>
-        /// Non-group items sort first, from 0 to 3 in the order AffirmationOfIdea, Configuration,
-        /// Context, Perspective. Groups of the same types follow, from 4 to 7, and any other type
-        /// sorts last at 8. For example, a Context group gets 6 and goes after a plain Perspective,
+        /// Non-group items sort first, from 0 to 3 in the order Part, Assembly,
+        /// Attachment, WeldmentCutList. Groups of the same types follow, from 4 to 7, and any other type
+        /// sorts last at 8. For example, an Attachment group gets 6 and goes after a plain WeldmentCutList,
         /// which gets 3.
         /// </summary>
         public int Order
@@ -35,19 +35,19 @@ namespace TreehouseLibrary
                 {
                     default:
                         return 8;
-                    case DocumentTypeEnum.AffirmationOfIdea:
+                    case DocumentTypeEnum.Part:
                         if (isGroup)
                             return 4;
                         return 0;
-                    case DocumentTypeEnum.Configuration:
+                    case DocumentTypeEnum.Assembly:
                         if(isGroup) 
                             return 5;
                         return 1;
-                    case DocumentTypeEnum.Context:
+                    case DocumentTypeEnum.Attachment:
                         if(isGroup)
                             return 6;
                         return 2;
-                    case DocumentTypeEnum.Perspective:
+                    case DocumentTypeEnum.WeldmentCutList:
                         if(isGroup)
                             return 7;
                         return 3;

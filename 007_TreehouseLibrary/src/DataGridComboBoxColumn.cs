@@ -52,7 +52,7 @@ namespace TreehouseLibrary
 							// Yes/No values are picked, not typed, so the box is made read-only
 							// and preselected from the current value. Any value other than "No"
 							// preselects Yes.
-							if (propGroup.Exemplar.PropertyType == CustomProperty.PropertyTypes.PROP_YESNO)
+							if (propGroup.Exemplar.PropertyType == CustomProperty.PropertyTypes.YesNo)
 							{
 								comboBox.IsDropDownOpen = true; // open dropdown
 								comboBox.IsEditable = false;
@@ -133,15 +133,15 @@ namespace TreehouseLibrary
 						{
 							// Date and number cells take no entry from the expression list. The
 							// text is cleared and a warning is shown instead.
-							if (propGroup.Exemplar.PropertyType == CustomProperty.PropertyTypes.PROP_DATE ||
-								propGroup.Exemplar.PropertyType == CustomProperty.PropertyTypes.PROP_NUMBER)
+							if (propGroup.Exemplar.PropertyType == CustomProperty.PropertyTypes.Date ||
+								propGroup.Exemplar.PropertyType == CustomProperty.PropertyTypes.Number)
 							{
 								comboBox.Text = ""; // clear out ticks
 								MessageBox.Show(Application.Current.FindResource("Invalid value entered for type").ToString() + " \"" +
 												propGroup.Exemplar.PropertyTypeStr + "\".", Application.Current.FindResource("Treehouse").ToString(), MessageBoxButton.OK, MessageBoxImage.Exclamation);
 								return;
 							}
-							else if (propGroup.Exemplar.PropertyType == CustomProperty.PropertyTypes.PROP_YESNO)
+							else if (propGroup.Exemplar.PropertyType == CustomProperty.PropertyTypes.YesNo)
 							{
 								propGroup.Exemplar.ValueTextExp = comboBox.SelectedItem as string;
 
@@ -149,7 +149,7 @@ namespace TreehouseLibrary
 								if (cell != null && cell.IsEditing)
 									cell.IsEditing = false;
 							}
-							else if (propGroup.Exemplar.PropertyType == CustomProperty.PropertyTypes.PROP_TEXT) // store link notation
+							else if (propGroup.Exemplar.PropertyType == CustomProperty.PropertyTypes.String) // store link notation
 							{
 								var propDialog2 = Window.GetWindow(comboBox) as PropertiesDialog;
 								if (propDialog2 != null)

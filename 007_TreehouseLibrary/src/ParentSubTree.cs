@@ -298,7 +298,7 @@ namespace TreehouseLibrary
         {
             // If it is the root of a visual tree, it can't go into a leaf group
             // If it is a drawing we only want to use a group if the settings say to
-            if (UseLeafGroups == false || componentConfig.Document.DocumentTypeEnum == DocumentTypeEnum.Drawing || componentConfig.Document.DocumentTypeEnum == DocumentTypeEnum.InputDrawing)
+            if (UseLeafGroups == false || componentConfig.Document.DocumentTypeEnum == DocumentTypeEnum.Drawing || componentConfig.Document.DocumentTypeEnum == DocumentTypeEnum.Drawing)
             {
                 return false;
             }

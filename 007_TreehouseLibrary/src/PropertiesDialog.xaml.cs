@@ -535,11 +535,11 @@ namespace TreehouseLibrary
             
             switch (cpg.Exemplar.PropertyType)
             {
-                case CustomProperty.PropertyTypes.DATE:
+                case CustomProperty.PropertyTypes.Date:
                     return new CustomDateProperty(cpg.Exemplar.PropertyName, cpg.Exemplar.ValueTextExp);
-                case CustomProperty.PropertyTypes.NUMBER:
+                case CustomProperty.PropertyTypes.Number:
                     return new CustomNumberProperty(cpg.Exemplar.PropertyName, cpg.Exemplar.ValueTextExp);
-                case CustomProperty.PropertyTypes.STRING:
+                case CustomProperty.PropertyTypes.String:
                     if (cpg.Exemplar.IsValueTextExp)
                     {
                         // Replacing N/A with Value Text Exp is enough as N/A is given preference only if there was no Value/Text Expression
@@ -548,7 +548,7 @@ namespace TreehouseLibrary
                         return new CustomStringProperty(cpg.Exemplar.PropertyName, cpg.Exemplar.EvaluatedValue, cpg.Exemplar.ValueTextExp);
                     }
                     return new CustomStringProperty(cpg.Exemplar.PropertyName, cpg.Exemplar.ValueTextExp, "");
-                case CustomProperty.PropertyTypes.BOOLEAN:
+                case CustomProperty.PropertyTypes.YesNo:
                     return new CustomYesNoProperty(cpg.Exemplar.PropertyName, cpg.Exemplar.ValueTextExp);
             }
             return null;
@@ -943,9 +943,9 @@ namespace TreehouseLibrary
                     int index = currentDataGrid.Items.Count;
                     cpg.IsLastRow = false;
                     // A new property with no type chosen becomes a string.
-                    if (cpg.Exemplar.PropertyType == CustomProperty.PropertyTypes.UNKNOWN)
+                    if (cpg.Exemplar.PropertyType == CustomProperty.PropertyTypes.Unknown)
                     {
-                        cpg.Exemplar.PropertyType = CustomProperty.PropertyTypes.STRING;
+                        cpg.Exemplar.PropertyType = CustomProperty.PropertyTypes.String;
                     }
                     CustomPropertyGroup newProp = new CustomPropertyGroup(index + 1);
                     if (currentDataGrid.Name.Equals("customPropDataGrid"))
@@ -1007,7 +1007,7 @@ namespace TreehouseLibrary
                 return true;
             }
             bool isValid = true;
-            if (type == CustomProperty.PropertyTypes.NUMBER)
+            if (type == CustomProperty.PropertyTypes.Number)
             {
                 try
                 {
@@ -1020,7 +1020,7 @@ namespace TreehouseLibrary
                     isValid = false;
                 }
             }
-            else if (type == CustomProperty.PropertyTypes.DATE)
+            else if (type == CustomProperty.PropertyTypes.Date)
             {
                 DateTime test;
                 CultureInfo c=new CultureInfo(Date.DateReaderThread.CurrentCulture.Name);

@@ -29,7 +29,7 @@ namespace TreehouseLibrary
 		public UICustomProperty(string propName)
 		{
 			propertyName = propName;
-			propertyType = CustomProperty.PropertyTypes.PROP_UNKNOWN;
+			propertyType = CustomProperty.PropertyTypes.Unknown;
 			valueTextExp = "";
 			evaluatedValue = "";
 		}
@@ -66,11 +66,11 @@ namespace TreehouseLibrary
 			// name, and unknown returns an empty string.
 			get
 			{
-				if (propertyType == CustomProperty.PropertyTypes.PROP_TEXT)
+				if (propertyType == CustomProperty.PropertyTypes.String)
 					return Application.Current.FindResource("Text").ToString();
-				else if (propertyType == CustomProperty.PropertyTypes.PROP_YESNO)
+				else if (propertyType == CustomProperty.PropertyTypes.YesNo)
 					return Application.Current.FindResource("Yes or No").ToString();
-				else if (propertyType == CustomProperty.PropertyTypes.PROP_UNKNOWN)
+				else if (propertyType == CustomProperty.PropertyTypes.Unknown)
 					return "";
 				return propertyType.ToString();
 			}
@@ -79,15 +79,15 @@ namespace TreehouseLibrary
 				// Parsing matches the localized resource text exactly. Any other string, including
 				// an empty one, becomes PROP_UNKNOWN.
 				if (value == Application.Current.FindResource("Text").ToString()) // default
-					propertyType = CustomProperty.PropertyTypes.PROP_TEXT;
+					propertyType = CustomProperty.PropertyTypes.String;
 				else if (value == Application.Current.FindResource("Date").ToString())
-					propertyType = CustomProperty.PropertyTypes.PROP_DATE;
+					propertyType = CustomProperty.PropertyTypes.Date;
 				else if (value == Application.Current.FindResource("Number").ToString()) // Text containing numbers...
-					propertyType = CustomProperty.PropertyTypes.PROP_NUMBER;
+					propertyType = CustomProperty.PropertyTypes.Number;
 				else if (value == Application.Current.FindResource("Yes or No").ToString())
-					propertyType = CustomProperty.PropertyTypes.PROP_YESNO;
+					propertyType = CustomProperty.PropertyTypes.YesNo;
 				else
-					propertyType = CustomProperty.PropertyTypes.PROP_UNKNOWN;
+					propertyType = CustomProperty.PropertyTypes.Unknown;
 			}
 		}
 
@@ -295,7 +295,7 @@ namespace TreehouseLibrary
 			if (isHomogeneous && exemplar.PropertiesEqual(customProp))
 			{
 				this.IsHomogeneous = false;
-				if (exemplar.PropertyType == CustomProperty.PropertyTypes.PROP_TEXT) // Text is default if not specified; set default value for now
+				if (exemplar.PropertyType == CustomProperty.PropertyTypes.String) // Text is default if not specified; set default value for now
 				{
 					exemplar.EvaluatedValue = Application.Current.FindResource("Multiple Values").ToString();
 					exemplar.ValueTextExp = Application.Current.FindResource("Multiple Values").ToString();

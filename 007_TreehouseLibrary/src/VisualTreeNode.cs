@@ -4703,7 +4703,7 @@ namespace TreehouseLibrary
         {
             switch (cp.PropertyType)
             {
-                case CustomProperty.PropertyTypes.NUMBER:
+                case CustomProperty.PropertyTypes.Number:
                     {
                         if (((CustomNumberProperty)cp).Value != null)
                         {
@@ -4713,13 +4713,13 @@ namespace TreehouseLibrary
                         break;
                     }
 
-                case CustomProperty.PropertyTypes.STRING:
+                case CustomProperty.PropertyTypes.String:
                     {
                         ((CustomStringProperty)cp).Value = propertyValue;
                         break;
                     }
 
-                case CustomProperty.PropertyTypes.YESNO:
+                case CustomProperty.PropertyTypes.YesNo:
                     {
                         if (propertyValue.ToLower() == "yes")
                         {
@@ -4732,7 +4732,7 @@ namespace TreehouseLibrary
                         break;
                     }
 
-                case CustomProperty.PropertyTypes.DATE:
+                case CustomProperty.PropertyTypes.Date:
                     {
                         if (((CustomDateProperty)cp).Date != null)
                         {
@@ -4752,22 +4752,22 @@ namespace TreehouseLibrary
 
             switch (this.ClientInterface.VisualTreeViewer.Settings.LastSelectedCustomProp.Value)
             {
-                case CustomProperty.PropertyTypes.DATE:
+                case CustomProperty.PropertyTypes.Date:
                     {
                         return new CustomDateProperty(this.ClientInterface.VisualTreeViewer.Settings.LastSelectedCustomProp.Key, value);
                     }
 
-                case CustomProperty.PropertyTypes.NUMBER:
+                case CustomProperty.PropertyTypes.Number:
                     {
                         return new CustomNumberProperty(this.ClientInterface.VisualTreeViewer.Settings.LastSelectedCustomProp.Key, value);
                     }
 
-                case CustomProperty.PropertyTypes.STRING:
+                case CustomProperty.PropertyTypes.String:
                     {
                         return new CustomStringProperty(this.ClientInterface.VisualTreeViewer.Settings.LastSelectedCustomProp.Key, value, "");
                     }
 
-                case CustomProperty.PropertyTypes.YESNO:
+                case CustomProperty.PropertyTypes.YesNo:
                     {
                         return new CustomYesNoProperty(this.ClientInterface.VisualTreeViewer.Settings.LastSelectedCustomProp.Key, value);
                     }

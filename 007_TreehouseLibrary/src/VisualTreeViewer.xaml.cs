@@ -3100,7 +3100,7 @@ namespace TreehouseLibrary
                 if (!dn.SaveAsNewPath.EndsWith("\\") && !dn.SaveAsNewPath.EndsWith("/"))
                     dn.SaveAsNewPath += "\\";
 
-                if (dn.OverwriteAction == DocumentNode.OverwriteActionType.UNDETERMINED)
+                if (dn.OverwriteAction == DocumentNode.OverwriteActionType.Unknown)
                 {
                     ExportConflict eOut = new ExportConflict(dn);
                     if (dn.IsExistingDocument)
@@ -3122,7 +3122,7 @@ namespace TreehouseLibrary
                         else
                         {
                             ++numberOfModelExports;
-                            dn.OverwriteAction = DocumentNode.OverwriteActionType.DO_NOT_NOTIFY;
+                            dn.OverwriteAction = DocumentNode.OverwriteActionType.Leave;
                         }
                     }
 
@@ -3196,7 +3196,7 @@ namespace TreehouseLibrary
             {
                 if (ec.fileExists)
                 {
-                    ec.node.OverwriteAction = DocumentNode.OverwriteActionType.OVERWRITE;
+                    ec.node.OverwriteAction = DocumentNode.OverwriteActionType.Overwrite;
                 }
 
                 if (ec.templateMissing && !File.Exists(ec.node.Template.TemplatePath))

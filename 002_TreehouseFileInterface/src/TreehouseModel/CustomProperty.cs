@@ -51,9 +51,7 @@ namespace TreehouseModel
 
         protected String propertyName;
 
-        public enum PropertyTypes { String, Date, Number, YesNo, Unknown,
-            STRING = String, DATE = Date, NUMBER = Number, YESNO = YesNo, BOOLEAN = YesNo, UNKNOWN = Unknown,
-            PROP_TEXT = String, PROP_DATE = Date, PROP_NUMBER = Number, PROP_YESNO = YesNo, PROP_UNKNOWN = Unknown }
+        public enum PropertyTypes { String, Date, Number, YesNo, Unknown}
         public abstract CustomProperty.PropertyTypes PropertyType { get; }
 
         public abstract CustomProperty Copy();

@@ -2012,8 +2012,7 @@ namespace TreehouseModel
         {
             Unknown = 0,
             Overwrite = 1,
-            Leave = 2,
-            UNDETERMINED = Unknown, OVERWRITE = Overwrite, DO_NOT_NOTIFY = Leave
+            Leave = 2
         }
 
         public void EnsureAllConfigurationsHaveSameChildren()
