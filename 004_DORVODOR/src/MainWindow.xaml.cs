@@ -121,10 +121,11 @@ namespace DORVODOR
             try
             {
                 Logger.Debug("Loading config");
-                // The false argument is passed to all three section loaders alike.
+                // The false argument is passed to all four section loaders alike.
                 _epdm = SWPDMConfigManager.EpdmConfig(false);
                 _swe = SWPDMConfigManager.SweConfig(false);
                 _dorvodor = SWPDMConfigManager.DorvodorConfig(false);
+                _log = SWPDMConfigManager.LogConfig(false);
             }
             catch (Exception ex)
             {
@@ -133,7 +134,7 @@ namespace DORVODOR
                 return false;
             }
             // A partly loaded config counts as a failure, even without an exception.
-            return _epdm != null && _swe != null && _dorvodor != null;
+            return _epdm != null && _swe != null && _dorvodor != null && _log != null;
         }
 
         private epdmconnector.IEpdmConnectionManager GetCurrentVaultConnection()
@@ -274,6 +275,7 @@ namespace DORVODOR
                     // Saving uses the default vault provider, passed as null here; export passes a
                     // file provider instead.
                     SWPDMConfigManager.SaveSWPDMConfiguration(_swe, _epdm, null);
+                    SWPDMConfigManager.SaveConfigurationSection(_log);
                     saved = true;
                 }
                 catch (Exception ex)

@@ -76,6 +76,28 @@ namespace DORVODOR.Tests
         }
 
         [Fact]
+        public void LogSettingsStartAtTheDefaultsAndComeBackFromTheVault()
+        {
+            // The Log tab: a vault without log.config reads the embedded defaults.
+            SWPDMConfigManager.Init(ConfigProviderFactory.GetVaultConfigProvider(Connect()), true);
+            LogConfigurationSection log = SWPDMConfigManager.LogConfig(false);
+            Assert.Equal(@"%TEMP%\SWE-SWPDM\Logs", log.DestinationDirectory);
+            Assert.Equal(3, log.StoryDepth);
+            Assert.Equal("All", log.Severity);
+
+            log.DestinationDirectory = "Logs";
+            log.StoryDepth = 7;
+            log.Severity = "Warning";
+            SWPDMConfigManager.SaveConfigurationSection(log);
+
+            SWPDMConfigManager.Init(ConfigProviderFactory.GetVaultConfigProvider(Connect()), true);
+            log = SWPDMConfigManager.LogConfig(false);
+            Assert.Equal("Logs", log.DestinationDirectory);
+            Assert.Equal(7, log.StoryDepth);
+            Assert.Equal("Warning", log.Severity);
+        }
+
+        [Fact]
         public void ImportReadsTheSectionsThatExportWrote()
         {
             SWPDMConfigManager.Init(ConfigProviderFactory.GetVaultConfigProvider(Connect()), true);

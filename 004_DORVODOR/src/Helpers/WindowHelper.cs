@@ -308,8 +308,8 @@ namespace DORVODOR.Helpers
         }
 
         /// <summary>
-        /// Only window, epdm and swe are required. The log and external data arguments are not read
-        /// by the form loaders.
+        /// Only window, epdm and swe are checked here. The log section is read by the form loaders
+        /// too; the external data argument is not.
         /// </summary>
         private static void CheckParametersAndThrow(MainWindow window, EpdmConfigurationSection epdm, SweConfigurationSection swe)
         {
@@ -396,6 +396,18 @@ namespace DORVODOR.Helpers
             else if (swe.BomExport.BomKind.Equals("ByComponentType"))
             {
                 window.bomTypeByObjectType.IsChecked = true;
+            }
+
+            window.txtLogDestinationDirectory.Text = log.DestinationDirectory;
+            window.txtLogStoryDepth.Text = log.StoryDepth.ToString();
+            // The logger reads the severity ignoring case. An unknown one leaves the selection unchanged.
+            foreach (ComboBoxItem item in window.cmbLogSeverity.Items)
+            {
+                if (item.Content.ToString().Equals(log.Severity, StringComparison.OrdinalIgnoreCase))
+                {
+                    window.cmbLogSeverity.SelectedItem = item;
+                    break;
+                }
             }
         }
 
@@ -631,6 +643,17 @@ namespace DORVODOR.Helpers
             swe.Boms[BOM_CABLES].Location = window.txtBomCablesLocation.Text;
             swe.Boms[BOM_CABLES].Tag = window.txtBomCablesTag.Text;
             swe.Boms[BOM_CABLES].PartID = window.txtBomCablesPartID.Text;
+
+            log.DestinationDirectory = window.txtLogDestinationDirectory.Text;
+            // An empty history depth, or no severity selected, keeps the previous value.
+            if (int.TryParse(window.txtLogStoryDepth.Text, out int storyDepth))
+            {
+                log.StoryDepth = storyDepth;
+            }
+            if (window.cmbLogSeverity.SelectedItem is ComboBoxItem severity)
+            {
+                log.Severity = severity.Content.ToString();
+            }
         }
 
         internal static void ShowFolderDialog(string text, Func<string, string> destinationFunction, string currentPath = null)
