@@ -110,6 +110,7 @@ namespace TreehouseLibrary
 
                 TreehouseClient.Client = this;
                 InitializeComponent();
+                navigatorController = new NavigatorController(navigatorCanvas, visualTree, this, ScrollViewer);
 
                 this.visualTree.Loaded += new RoutedEventHandler(ViewTreeLoaded);
                 this.visualTree.ViewTreeUpdated += new EventHandler(ViewTreeUpdated);
