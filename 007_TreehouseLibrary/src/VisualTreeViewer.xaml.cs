@@ -2783,6 +2783,7 @@ namespace TreehouseLibrary
         {
             try
             {
+                HideWaitDisplay();
                 if (newRoot == null)
                     return;
 
