@@ -364,7 +364,7 @@ namespace TreehouseModel
                 return (DocumentType == "assembly");
             }
         }
-        public bool IsDrawing { get; set; }
+        public bool IsDrawing { get { return (DocumentType == "drawing"); } }
         public bool IsAttachment
         {
             get
