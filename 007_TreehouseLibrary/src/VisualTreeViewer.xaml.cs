@@ -126,7 +126,6 @@ namespace TreehouseLibrary
                 propertiesDialog.DialogClosed += new EventHandler(PropertiesDialogClosed);
 
                 visualTree.ParentView = this;
-                propertiesDialog.ParentView = this;
 
                 Focusable = true;
                 this.AllowDrop = true;
