@@ -799,8 +799,8 @@ namespace TreehouseLibrary
       ClientInterface.VisualTreeViewer.Settings.ShowFileImages = DisplayImagesMenuItem.IsChecked;
 
       // The drawers toggle is re-enabled only if the configuration lists it. The name match
-      // ignores case here, unlike the dictionary lookup. ToolbarConfiguration must not be null.
-      var button = ToolbarConfiguration.ToolbarButtons.Find(tb => tb.Name.Equals(UseDrawersToggleButton.Name, StringComparison.CurrentCultureIgnoreCase));
+      // ignores case here, unlike the dictionary lookup.
+      var button = ToolbarConfiguration?.ToolbarButtons?.Find(tb => tb.Name.Equals(UseDrawersToggleButton.Name, StringComparison.CurrentCultureIgnoreCase));
 
       if (button != null)
       {
@@ -825,7 +825,7 @@ namespace TreehouseLibrary
 
         ClientInterface.VisualTreeViewer.Settings.ShowFileImages = DisplayImagesMenuItem.IsChecked;
 
-        var button = ToolbarConfiguration.ToolbarButtons.Find(tb => tb.Name.Equals(UseDrawersToggleButton.Name, StringComparison.CurrentCultureIgnoreCase));
+        var button = ToolbarConfiguration?.ToolbarButtons?.Find(tb => tb.Name.Equals(UseDrawersToggleButton.Name, StringComparison.CurrentCultureIgnoreCase));
         if (button != null)
         {
           UseDrawersToggleButton.IsEnabled = RootNodeChildCount > 0 && button.Enabled;
