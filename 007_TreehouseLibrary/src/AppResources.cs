@@ -16,7 +16,7 @@ namespace TreehouseLibrary
         {
             if (Application.Current == null)
                 new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
-            // A native host has no entry assembly: relative pack URIs (images/GridCursor.cur) then name this library.
+            // A native host has no entry assembly: relative pack URIs then name this library.
             if (System.Reflection.Assembly.GetEntryAssembly() == null && Application.ResourceAssembly == null)
                 Application.ResourceAssembly = typeof(AppResources).Assembly;
 

@@ -24,11 +24,11 @@ namespace TreehouseLibrary
       switch (type)
       {
         case "part":
-          return "Images\\assemblypart20.png";
+          return "pack://application:,,,/TreehouseLibrary;component/Images/assemblypart20.png";
         case "drawing":
-          return "Images\\drawing20.png";
+          return "pack://application:,,,/TreehouseLibrary;component/Images/drawing20.png";
         case "assembly":
-          return "Images\\assembly20.png";
+          return "pack://application:,,,/TreehouseLibrary;component/Images/assembly20.png";
         default:
           return null;
       }

@@ -770,7 +770,7 @@ namespace TreehouseLibrary
             {
                 if (gridCur == null)
                 {
-                    Stream cursorStream = Application.GetResourceStream(new Uri("images/GridCursor.cur", UriKind.Relative)).Stream;
+                    Stream cursorStream = Application.GetResourceStream(new Uri("/TreehouseLibrary;component/images/GridCursor.cur", UriKind.Relative)).Stream;
                     gridCur = new Cursor(cursorStream);
                 }
                 return gridCur;
