@@ -2188,6 +2188,11 @@ namespace TreehouseLibrary
                 this.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(MouseDownOnNode), true);
                 this.AddHandler(UIElement.MouseUpEvent, new MouseButtonEventHandler(MouseUpOnNode), true);
                 this.AddHandler(UIElement.MouseRightButtonDownEvent, new MouseButtonEventHandler(MouseRightClickOnNode), true);
+                this.AddHandler(UIElement.MouseMoveEvent, new MouseEventHandler(MouseMoveOnNode), true);
+                this.DragEnter += new DragEventHandler(DragOverNode);
+                this.DragOver += new DragEventHandler(DragOverNode);
+                this.DragLeave += new DragEventHandler(DragLeaveNode);
+                this.Drop += new DragEventHandler(DropOnNode);
             }
             catch (Exception)
             {
@@ -4516,6 +4521,82 @@ namespace TreehouseLibrary
         private double Distance(Point p1, Point p2)
         {
             return Math.Sqrt(Math.Pow(p1.X - p2.X, 2) + Math.Pow(p1.Y - p2.Y, 2));
+        }
+
+        /// <summary>
+        /// A press that may drag (MouseDownOnNode) starts dragging the tile once the mouse has
+        /// moved a few pixels with the button down: a move, or a copy with Ctrl. The drag loop
+        /// takes the button's release, so the state that MouseUpOnNode clears is cleared here.
+        /// </summary>
+        private void MouseMoveOnNode(object sender, MouseEventArgs e)
+        {
+            if (!dragging || dragged || TreeViewer.IsDragging || e.LeftButton != MouseButtonState.Pressed
+                || Distance(startMousePosition, e.GetPosition(this)) < SystemParameters.MinimumHorizontalDragDistance)
+            {
+                return;
+            }
+            dragged = true;
+            DataObject data = new DataObject();
+            data.SetData(this);
+            TreeViewer.StartDragInProcAdorner(this, e, TreeViewer, this, false, data, doCopy ? DragDropEffects.Copy : DragDropEffects.Move, startMousePosition, 0.75);
+            MouseUpOnNode(this, null);
+        }
+
+        /// <summary>
+        /// Drag enter and over: the tile shows whether it takes the data (CanDropData), a copy for
+        /// a copy drag, a template or files, else a move.
+        /// </summary>
+        private void DragOverNode(object sender, DragEventArgs e)
+        {
+            DragIsOver = CanDropData(e);
+            e.Effects = !DragIsOver ? DragDropEffects.None : (e.Effects & DragDropEffects.Copy) != 0 ? DragDropEffects.Copy : DragDropEffects.Move;
+            e.Handled = true;
+        }
+
+        private void DragLeaveNode(object sender, DragEventArgs e)
+        {
+            DragIsOver = false;
+        }
+
+        /// <summary>
+        /// A dragged tile is moved here, or one more instance of it is added for a copy; a template
+        /// adds a new child, as VisualTreeViewer.Add does to the selected tile; these drops go on to
+        /// the viewer, which rebuilds the node paths. Part and assembly files are imported as
+        /// children (DocumentImportCompleted); that drop stops here, or the viewer would open it
+        /// as a new tree.
+        /// </summary>
+        private void DropOnNode(object sender, DragEventArgs e)
+        {
+            bool canDrop = CanDropData(e);
+            DragIsOver = false;
+            if (!canDrop)
+            {
+                return;
+            }
+            VisualTreeNode node = e.Data.GetData(typeof(VisualTreeNode)) as VisualTreeNode;
+            DocumentTemplate template = e.Data.GetData(typeof(DocumentTemplate)) as DocumentTemplate;
+            if (node != null && (e.Effects & DragDropEffects.Copy) != 0)
+            {
+                VisualTreeNode.Add(this, node, 1);
+            }
+            else if (node != null)
+            {
+                VisualTreeNode.Move(this, node);
+            }
+            else if (template != null)
+            {
+                DocumentNode child = new DocumentNode(template, TreeViewer.Settings);
+                this.Node.AddChildToConfiguration(this.Configuration.Name, child, child.ActiveConfiguration, false, 1, false, true);
+            }
+            else
+            {
+                e.Handled = true;
+                string[] files = ((string[])e.Data.GetData(DataFormats.FileDrop)).Where(SolidWorksPath.IsFileSolidworksPartOrAssembly).ToArray();
+                if (files.Length > 0)
+                {
+                    new SWDocumentImporter(TreeViewer.Settings).GetDocumentTreeAndInvokeWhenFinished(files, this.Dispatcher, new SWDocumentImporter.DocumentImportDelegateType(DocumentImportCompleted));
+                }
+            }
         }
         /// <summary>
         /// Applies a deferred unselect only when no drag took place, then clears all drag state for
