@@ -1,17 +1,19 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
+using TreehouseModel;
 
 /// <summary>
 /// The requests that the tree editor hands to the host: each goes to the host window kept by
-/// SetHostWindow as a WM_COPYDATA message, whose dwData names the request and whose data is the
-/// node text (UTF-16, zero-terminated).
+/// SetHostWindow as a WM_COPYDATA message, whose dwData names the request and whose data is its
+/// text (UTF-16, zero-terminated).
 /// </summary>
 internal partial class CallbackHandlers
 {
     public const int HostRequestNodeButton = 1;
     public const int HostRequestCheckin = 2;
     public const int HostRequestCheckout = 3;
+    public const int HostRequestContextMenu = 4;
 
     private const int WM_COPYDATA = 0x004A;
 
@@ -41,6 +43,12 @@ internal partial class CallbackHandlers
     public void CheckoutCallback(object sender, RoutedEventArgs e)
     {
         SendToHost(HostRequestCheckout, (sender as FrameworkElement)?.Name ?? "");
+    }
+
+    /// <summary>The node's menu, which the host shows: the node's name and the screen point (x,y), split by a tab.</summary>
+    public void ShowContextMenu(DocumentNode node, System.Drawing.Point screenPoint)
+    {
+        SendToHost(HostRequestContextMenu, node.Name + "\t" + screenPoint.X + "," + screenPoint.Y);
     }
 
     private unsafe void SendToHost(int request, string text)

@@ -44,6 +44,7 @@ namespace MfcUnmanagedTreehouseFacade
             bridge.GetNodeTitles = handlers.GetNodeTitles;
             bridge.GetNodeIconImage = handlers.GetNodeIconImage;
             bridge.GetMenuConfigurationForNode = handlers.GetMenuConfigurationForNode;
+            bridge.ShowContextMenu = handlers.ShowContextMenu;
 
             locals.CppBridge = bridge;
             locals.callbackHandlers = handlers;
