@@ -14,6 +14,7 @@ internal partial class CallbackHandlers
     public const int HostRequestCheckin = 2;
     public const int HostRequestCheckout = 3;
     public const int HostRequestContextMenu = 4;
+    public const int HostRequestToolbarButton = 5;
 
     private const int WM_COPYDATA = 0x004A;
 

@@ -491,11 +491,9 @@ internal partial class CallbackHandlers: IDisposable
     }
 
 
-    public unsafe void CustomToolbarButtonClicked(string friendlyName)
+    public void CustomToolbarButtonClicked(string friendlyName)
     {
-        IntPtr ptr = Marshal.StringToCoTaskMemAnsi(friendlyName);
-
-        sbyte* sz = (sbyte*)ptr.ToPointer();
+        SendToHost(HostRequestToolbarButton, friendlyName);
 
         GC.KeepAlive(this);
     }

@@ -226,10 +226,10 @@ namespace TreehouseLibrary
 
             if (ClientInterface is not null)
             {
-              // ClientInterface holds a single callback, so when there are several Custom buttons
-              // the last one processed wins. ToolBarbutton_Click passes the tooltip, which is the
+              // ClientInterface holds a single callback: the host's when it set one, else the first
+              // Custom button's. ToolBarbutton_Click passes the tooltip, which is the
               // FriendlyName, to tell them apart.
-              ClientInterface.ToolbarButtonCb = item.Callback;
+              ClientInterface.ToolbarButtonCb ??= item.Callback;
             }
            
             ToolbarStackPanel.Children.Add(button);
