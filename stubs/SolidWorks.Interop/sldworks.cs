@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace SolidWorks.Interop.sldworks
 {
@@ -101,7 +102,9 @@ namespace SolidWorks.Interop.sldworks
         public CustomPropertyManager this[string ConfigName] { get { return new StandInPropertyManager(doc, ConfigName); } }
     }
 
-    /// <summary>The plain application: documents by full path, kept in memory until closed.</summary>
+    /// <summary>The plain application: documents by full path, kept in memory until closed. Where
+    /// this assembly is registered for COM, it is created by the ProgId that 002 asks for.</summary>
+    [ComVisible(true), Guid("A905C89C-0BE1-4845-B8B3-EAAA58C6C222"), ProgId("SldWorks.Application")]
     public class SldWorksApp : SldWorks
     {
         private readonly Dictionary<string, StandInDocument> open = new Dictionary<string, StandInDocument>(StringComparer.OrdinalIgnoreCase);

@@ -57,6 +57,16 @@ namespace TreehouseFileInterface
                     sw = Marshal.GetActiveObject(swName) as SolidWorks.Interop.sldworks.SldWorks;
                 }
                 catch { }
+                if (sw == null && !didStartSw && String.IsNullOrEmpty(SolidWorksPath.SolidWorksExecutablePath))
+                {
+                    // No executable is named: the application is created by its ProgId; when that
+                    // fails too, the check after the loop gives the message.
+                    try { sw = Activator.CreateInstance(Type.GetTypeFromProgID(swName)) as SolidWorks.Interop.sldworks.SldWorks; }
+                    catch { }
+                    didStartSw = true;
+                    if (sw == null)
+                        break;
+                }
                 if (sw == null)
                 {
                     // The executable is launched at most once; later passes only wait for it to
