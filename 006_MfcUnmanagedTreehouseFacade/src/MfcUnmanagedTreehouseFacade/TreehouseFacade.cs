@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Documents;
 using System.Windows.Interop;
 
 using TreehouseLibrary;
@@ -18,7 +19,7 @@ namespace MfcUnmanagedTreehouseFacade
         /// <summary>
         /// Creates, for the owner window, its ManagedLocals, the VisualTreeViewer with its
         /// CppInterface, the CallbackHandlers wired into the CppInterface, and the HwndSource that
-        /// holds the view. A second call for the same window returns the interface it has.
+        /// holds the view (under an AdornerDecorator). A second call for the same window returns the interface it has.
         /// </summary>
         public static unsafe ICppInterface CreateTreehouse(IntPtr ownerWindow, int width, int height)
         {
@@ -53,7 +54,8 @@ namespace MfcUnmanagedTreehouseFacade
                 ParentWindow = ownerWindow,
                 WindowStyle = WS_CHILD | WS_VISIBLE | WS_CLIPCHILDREN
             };
-            locals.gHwndSource = new HwndSource(parameters) { RootVisual = viewer };
+            // The viewer's drags show their image in the adorner layer of the decorator above it.
+            locals.gHwndSource = new HwndSource(parameters) { RootVisual = new AdornerDecorator { Child = viewer } };
             viewer.InitializeTreehouseWindowPost();
             return bridge;
         }
