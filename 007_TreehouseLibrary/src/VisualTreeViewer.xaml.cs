@@ -111,6 +111,8 @@ namespace TreehouseLibrary
                 TreehouseClient.Client = this;
                 InitializeComponent();
                 navigatorController = new NavigatorController(navigatorCanvas, visualTree, this, ScrollViewer);
+                AssemblyBubble.ParentWindow = this;
+                NextStepBubble.ParentWindow = this;
 
                 this.visualTree.Loaded += new RoutedEventHandler(ViewTreeLoaded);
                 this.visualTree.ViewTreeUpdated += new EventHandler(ViewTreeUpdated);
