@@ -1,8 +1,10 @@
 // Example of the native host window of the tree editor (the host's part and no more): a window
 // whose handle goes to the facade's entry, so that the tree editor shows in it as a child window.
-// Given a path, it opens that saved tree. The requests that the editor passes to its host
+// It hands the editor its toolbar: the toolbar's own buttons and one Custom button. Given a
+// path, it opens that saved tree. The requests that the editor passes to its host
 // (WM_COPYDATA from CallbackHandlers) show in the title. It needs Windows: WPF does not run here.
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using MfcUnmanagedTreehouseFacade;
@@ -38,6 +40,15 @@ namespace TreeHost
         [DllImport("user32.dll")]
         private static extern bool MoveWindow(IntPtr hWnd, int x, int y, int width, int height, bool repaint);
 
+        // The toolbar's own buttons, by their names in Toolbar.xaml, in the order they show.
+        private static readonly string[] ToolbarButtonNames =
+        {
+            "zoomToArea", "fitAll", "stayZoomed", "ExportToMultipleFolders", "New", "open", "save", "saveAs",
+            "export", "exportToExcel", "UseGroupingToggleButton", "UseDrawersToggleButton", "ShowNodeButtonsButton",
+            "ShowFileImagesToggleButton", "ShowFileIconsToggleButton", "BlackModeToggleButton", "printButton",
+            "nodeStyleButton", "viewOptionsButton", "settings", "help"
+        };
+
         private readonly string treePath;
         private ICppInterface tree;
 
@@ -53,6 +64,12 @@ namespace TreeHost
         {
             base.OnHandleCreated(e);
             tree = TreehouseFacade.CreateTreehouse(Handle, ClientSize.Width, ClientSize.Height);
+            List<ToolbarButton> buttons = new List<ToolbarButton>();
+            foreach (string name in ToolbarButtonNames)
+                buttons.Add(new ToolbarButton { Name = name, Enabled = true });
+            // Its clicks reach this window as the request with dwData 5, naming "Host command".
+            buttons.Add(new ToolbarButton { Name = "Custom", FriendlyName = "Host command", Enabled = true });
+            tree.ConfigureToolbar(new ToolbarConfiguration { Enabled = true, ToolbarButtons = buttons });
             if (treePath != null)
                 tree.OpenTree(treePath);
         }
