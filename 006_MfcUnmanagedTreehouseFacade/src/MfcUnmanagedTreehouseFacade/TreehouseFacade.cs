@@ -19,7 +19,8 @@ namespace MfcUnmanagedTreehouseFacade
         /// <summary>
         /// Creates, for the owner window, its ManagedLocals, the VisualTreeViewer with its
         /// CppInterface, the CallbackHandlers wired into the CppInterface, and the HwndSource that
-        /// holds the view (under an AdornerDecorator). A second call for the same window returns the interface it has.
+        /// holds the view (under an AdornerDecorator). A second call for the same window returns the
+        /// interface it has.
         /// </summary>
         public static unsafe ICppInterface CreateTreehouse(IntPtr ownerWindow, int width, int height)
         {
