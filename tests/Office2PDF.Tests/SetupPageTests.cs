@@ -48,6 +48,7 @@ namespace Office2PDF.Tests
         {
             var page = new MenuCommandPage();
             page.LoadData(ref cmd);
+            Assert.Equal("Tasks\\Convert to PDF", F<TextBox>(page, "txt_MenuCmd").Text);
             F<CheckBox>(page, "chBox_displayMenuCmd").Checked = true;
             F<TextBox>(page, "txt_MenuCmd").Text = "Tasks\\Make PDF";
             F<TextBox>(page, "txt_MenuCmdHelp").Text = "Makes a PDF of each file";

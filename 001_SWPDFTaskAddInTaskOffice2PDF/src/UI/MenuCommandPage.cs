@@ -81,10 +81,10 @@ namespace SWPDFTaskAddIn.Task.Office2PDF.UI
                 chBox_displayMenuCmd.Checked = displayFlag;
 
                 Constants.ScriptType scriptType;
-                // With no stored script type, the page defaults to DWG/DXF, so the DWG/DXF default
+                // With no stored script type, the page defaults to Office to PDF, so the PDF default
                 // texts are shown.
                 if (propertyValues.GetValEx("Office2PDF_Script_Type") == null)
-                    scriptType = Constants.ScriptType.DWGDXFToPDF;
+                    scriptType = Constants.ScriptType.Office2PDF;
                 else
                     scriptType = (Constants.ScriptType)propertyValues.GetValEx("Office2PDF_Script_Type");
 
