@@ -399,7 +399,8 @@ namespace TreehouseFileInterface
             // Call even if !isSaveAsNewDoc since there could still be subassemblies saved as new.
             if (node.IsAssembly)
                 foreach (DocumentNode child in node.GetChildComponent())
-                    CopyDocuments(child);
+                    if (!CopyDocuments(child))
+                        return false;
 
             return true; // copy succeeded
         }
@@ -597,7 +598,7 @@ namespace TreehouseFileInterface
                 // Create/update children
                 foreach (DocumentNode childClass in node.NonDrawingChildren())
                 {
-                    if (!node.IsVirtual && !node.IsMissingComponent)
+                    if (!childClass.IsVirtual && !childClass.IsMissingComponent)
                     {
                         // If assembly is new, or child is instanced in this assembly, create/update it.  There is no particular reason why
                         // we can't always create/update a new child, but there are performance implications.
@@ -642,10 +643,10 @@ namespace TreehouseFileInterface
                                         {
                                             for (int i = 0; i < com.NewInstanceCount; ++i)
                                             {
-                                                // Activates the assembly by its existing path when
+                                                // Activates the assembly by its current path when
                                                 // it is not visible, so components are added to it.
                                                 if (!theDoc.Visible)
-                                                    swApp.TheApp.ActivateDoc(node.ExistingFullPath);
+                                                    swApp.TheApp.ActivateDoc(theDoc.GetPathName());
 
                                                 Component2 componentToExport = theAssemblyDoc.AddComponent4(childDocPath, com.ConfigurationName, 0, 0, 0);
 
