@@ -247,10 +247,10 @@ namespace TreehouseFileInterface
             }
             catch (Exception ex)
             {
+                throw;
             }
             // Any failure while walking, including a rejected version or a component error,
-            // results in null. The exception is not passed to the caller.
-            return null;
+            // is passed to the caller.
         }
 
         private DocumentNode WalkDocument(string documentPath)
@@ -368,8 +368,7 @@ namespace TreehouseFileInterface
                 if (dmConfig2 == null)
                 {
                     // An exception thrown inside Parallel.ForEach reaches the caller wrapped in an
-                    // AggregateException. WalkDocument's catch then turns it into a null result
-                    // for the whole document.
+                    // AggregateException. WalkDocument's catch then passes it on to its caller.
                     throw new DocumentImportException(string.Format(Application.Current.FindResource("Could not retrieve components for {0}").ToString(), docNode.Filename));
                 }
                 object comps = dmConfig2.GetComponents();
@@ -703,6 +702,10 @@ namespace TreehouseFileInterface
                                     if (unres[i] == 1)
                                     {
                                         references.RemoveAt(i);
+                                        if (importedFileName != null && i < importedFileName.Length)
+                                        {
+                                            importedFileName = importedFileName.Where((name, index) => index != i).ToArray();
+                                        }
                                     }
                                 }
                             }
@@ -828,7 +831,7 @@ namespace TreehouseFileInterface
                 {
                     //If drawing folder location is within 'assemblie's folder,
                     //we don't have to search for the drawing. 
-                    if (documentFolder.StartsWith(drawingSearchPath))
+                    if ((documentFolder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).StartsWith(drawingSearchPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
                         explicitlySearchPaths.Add(documentFolder);
                 }
             }
@@ -923,7 +926,7 @@ namespace TreehouseFileInterface
                 foreach (string currentFolder in drawingFolderLocations)
                 {
                     //If the drawing location is within 'assemblies' folder, we can ignore it.
-                    if (folderEnumerator.Current.StartsWith(currentFolder) &&
+                    if (folderEnumerator.Current.StartsWith(currentFolder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar) &&
                         folderEnumerator.Current.Length > currentFolder.Length)
                     {
                         locationsToRemove.Add(folderEnumerator.Current);
@@ -1133,6 +1136,10 @@ namespace TreehouseFileInterface
             }
             catch (Exception ex)
             {
+            }
+            if (doc != null)
+            {
+                doc.CloseDoc();
             }
             return references;
         }
