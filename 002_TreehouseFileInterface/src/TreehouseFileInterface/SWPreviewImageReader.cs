@@ -150,6 +150,9 @@ namespace TreehouseFileInterface
                 catch (ThreadInterruptedException)
                 {
                 }
+                catch (Exception)
+                {
+                }
             }
         }
 
@@ -222,12 +225,12 @@ namespace TreehouseFileInterface
                         byte[] imageBuffer = (byte[])pngImage;
                         System.IO.MemoryStream imageStream = new System.IO.MemoryStream(imageBuffer, 0, imageBuffer.Length, false, false);
                         imageBuffer = null;
-                        // TreatPreviewImage builds its own Bitmap from the same stream, so when
-                        // treatment is on this first bitmap is replaced.
+                        // TreatPreviewImage works on this bitmap, so when treatment is on its
+                        // result replaces it.
                         Bitmap bmp = new Bitmap(imageStream);
                         if (treatPreviewImages)
                         {
-                            bmp = TreatPreviewImage(new Bitmap(imageStream));
+                            bmp = TreatPreviewImage(bmp);
                         }
 
                         // Null means the treated image was entirely background, so no preview is
