@@ -30,8 +30,8 @@ namespace TreehouseFileInterface
         private static SwDMApplication solidworksDocumentManager;
 
         /// <summary>
-        /// The finally block closes the document on every path, including the successful return, so
-        /// callers get a document that has already been closed.
+        /// The document is closed when opening reports an error; on success it is returned open and
+        /// the caller closes it.
         /// </summary>
         private static ISwDMDocument OpenDocument(string filename)
         {
@@ -62,12 +62,13 @@ namespace TreehouseFileInterface
                         throw new Exception(Application.Current.FindResource("Document manager unknown error.").ToString());
                 }
             }
-            finally
+            catch
             {
                 if (swDocument != null)
                 {
                     swDocument.CloseDoc();
                 }
+                throw;
             }
         }
 
@@ -337,9 +338,11 @@ namespace TreehouseFileInterface
 
         public static SWDefaultProperties GetDocumentDefaultPropertiesFromAPI(SWApp swApp, ModelDoc2 doc, bool close)
         {
-            // SummaryInfo indexes are passed to the constructor in the order author 2, keywords 4,
-            // comments 3, title 1, subject 0, matching the Document Manager version below.
-            SWDefaultProperties dp = new SWDefaultProperties(doc.SummaryInfo[2], doc.SummaryInfo[4], doc.SummaryInfo[3], doc.SummaryInfo[1], doc.SummaryInfo[0]);
+            // The summary fields are read by the names the exporter writes them under, in the
+            // constructor's order author, keywords, comments, title, subject, matching the
+            // Document Manager version below.
+            SWDefaultProperties dp = new SWDefaultProperties(doc.SummaryInfo[(int)swSummInfoField_e.swSumInfoAuthor], doc.SummaryInfo[(int)swSummInfoField_e.swSumInfoKeywords],
+                doc.SummaryInfo[(int)swSummInfoField_e.swSumInfoComment], doc.SummaryInfo[(int)swSummInfoField_e.swSumInfoTitle], doc.SummaryInfo[(int)swSummInfoField_e.swSumInfoSubject]);
 
             if (close)
             {
