@@ -185,6 +185,13 @@ namespace TreehouseModel
             this.TotalInstanceCount = newCount;
             if (InstanceCountChanged != null)
                 InstanceCountChanged(this, new ComponentInstanceCountChangeEventArgs(this.TotalInstanceCount));
+
+            if (this.SuppressedCount > this.MaximumSuppressedCount)
+            {
+                this.SuppressedCount = this.MaximumSuppressedCount;
+                if (SuppressedCountChanged != null)
+                    SuppressedCountChanged(this, new ComponentSuppressedCountChangeEventArgs(this.SuppressedCount));
+            }
         }
 
         public void ResetExistingInstanceCount()
@@ -253,9 +260,9 @@ namespace TreehouseModel
 
         public override int GetHashCode()
         {
-            // This hash is based on the reference, while Equals compares values, so two equal
-            // components can land in different hash buckets.
-            return base.GetHashCode();
+            // This hash is based on the configuration name, which Equals also compares, so two
+            // equal components land in the same hash bucket.
+            return (this.ConfigurationName == null) ? 0 : this.ConfigurationName.GetHashCode();
         }
 
         #endregion
