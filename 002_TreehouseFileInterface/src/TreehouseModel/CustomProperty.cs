@@ -430,7 +430,7 @@ namespace TreehouseModel
         {
             CustomDateProperty comp = (obj as CustomDateProperty);
             return (this.propertyName == comp.propertyName)
-                && (this.date.Equals(comp.date));
+                && object.Equals(this.date, comp.date);
         }
 
         public override String StringValue
@@ -526,7 +526,8 @@ namespace TreehouseModel
         {
             CustomNumberProperty comp = (obj as CustomNumberProperty);
             return (this.propertyName == comp.propertyName)
-                && (this.value.value == comp.value.value);
+                && (this.value == null ? comp.value == null
+                    : comp.value != null && this.value.value == comp.value.value);
         }
 
         public override String StringValue
