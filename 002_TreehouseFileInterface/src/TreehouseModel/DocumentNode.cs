@@ -1002,6 +1002,7 @@ namespace TreehouseModel
                                  ActiveConfiguration);
                 AddLoadingMessage(String.Format(Application.Current.FindResource("The configuration {0} that was initially copied from {1} no longer exists. The active configuration has been used instead.").ToString(), configToAdd.Name, copyFromName));
             }
+            added.Add(configToAdd);
             return configCopyName;
         }
         private void IncorporateChangesFromStubNode(DocumentNode stubNode, SWDocumentImporter importer)
@@ -1130,7 +1131,7 @@ namespace TreehouseModel
         }
         public void ClearLoadingMessages()
         {
-            loadingMessages.Clear();
+            loadingMessages?.Clear();
             loadingMessages = null;
         }
         /// <summary>
@@ -1367,7 +1368,7 @@ namespace TreehouseModel
             if (IsExistingDocument)
             {
                 existingPropertyChanged = false;
-                if (AddedConfigurations.Count > 0)
+                if (AddedConfigurations != null && AddedConfigurations.Count > 0)
                 {
                     AddedConfigurations.Clear();
                     nodeChanged = true;
@@ -1576,7 +1577,7 @@ namespace TreehouseModel
                 {
                     if (existingPropertyChanged != value)//will only save out properties for changed configurations. Should make debugging and modifying serialization files easier.
                     {
-                        bool thisOrChild = ThisExistingNodeContainsChanges;
+                        bool thisOrChild = ThisExistingNodeOrChildContainsChanges;
                         existingPropertyChanged = value;
                         if (existingPropertyChanged)
                         {
@@ -1585,7 +1586,7 @@ namespace TreehouseModel
                         }
                         else
                         {
-                            if (thisOrChild && !ThisExistingNodeContainsChanges)
+                            if (thisOrChild && !ThisExistingNodeOrChildContainsChanges)
                                 NotifiyParentsThatNoChangeExists();
                         }
                     }
