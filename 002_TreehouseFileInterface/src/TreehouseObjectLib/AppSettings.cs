@@ -421,9 +421,8 @@ namespace TreehouseObjectLib
             set
             {
                 nodeTemplateStyleOverride = value;
-                // Throws on null because of the ToString call, after the field has already been
-                // set.
-                this.WriteSettings("NodeTemplateStyleOverride", value.ToString());
+                // Null is passed through as is and clears the override.
+                this.WriteSettings("NodeTemplateStyleOverride", value);
             }
             get
             {
