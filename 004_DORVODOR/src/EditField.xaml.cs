@@ -227,6 +227,12 @@ namespace DORVODOR
                         tempNameValue = cmbVariableName.Text;
                     }
                     cmbVariableName.Text = string.Empty;
+                    if (txtEdfName.IsEnabled && !string.IsNullOrWhiteSpace(txtEdfName.Text))
+                    {
+                        tempNameValue = txtEdfName.Text;
+                    }
+                    txtEdfName.IsEnabled = false;
+                    txtEdfName.Text = string.Empty;
                 }
                 else
                 {
