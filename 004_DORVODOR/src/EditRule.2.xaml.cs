@@ -287,7 +287,7 @@ namespace DORVODOR
 
 			try
 			{
-				string[] split = source.Split('.');
+				string[] split = source.Split(new[] { '.' }, 2);
 				// A source with no '.' throws on split[1]; the catch turns that into false, so the
 				// dialog opens empty but stays in replace mode.
 				context = split[0];
