@@ -81,7 +81,7 @@ namespace DORVODOR
                     usedWidth -= (listView.View as GridView).Columns[i].ActualWidth;
                 }
             }
-            (listView.View as GridView).Columns[size].Width = usedWidth >= 0 ? usedWidth - 20 : 0;
+            (listView.View as GridView).Columns[size].Width = usedWidth >= 20 ? usedWidth - 20 : 0;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
