@@ -120,8 +120,8 @@ namespace SW.Common.Bom
             return $"{"BomLine"}: {nameof(FileRefID)}: {FileRefID}, {nameof(Tag)}: {Tag}, {nameof(Quantity)}: {Quantity}";
         }
         /// <summary>
-        /// This constructor leaves Attributes null. The attribute getters tolerate that, but
-        /// IsSuperPart would throw.
+        /// This constructor leaves Attributes null. The attribute getters and IsSuperPart
+        /// tolerate that.
         /// </summary>
         public BomLine(IBaseFileModel file, int quantity)
         {
@@ -140,7 +140,7 @@ namespace SW.Common.Bom
         /// </summary>
         public bool IsSuperPart()
         {           
-            if (this.Attributes.ContainsKey(COMPONENT_TYPE) && this.Attributes[COMPONENT_TYPE].ToString().EqualsWith(SUPERPART))
+            if (this.Attributes != null && this.Attributes.ContainsKey(COMPONENT_TYPE) && this.Attributes[COMPONENT_TYPE].ToString().EqualsWith(SUPERPART))
                 return true;
 
             return false;
