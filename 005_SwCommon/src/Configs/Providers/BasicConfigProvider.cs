@@ -5,6 +5,7 @@ using System.Text;
 using System.Linq;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Globalization;
 using System.Xml.Linq;
 using SW.Common.Configs.Attributes;
 using SW.Common.Configs.Elements;
@@ -307,9 +308,9 @@ namespace SW.Common.Configs.Providers
 
 		protected void SetPropertyValue(PropertyInfo property, object objectInstance, string value)
 		{
-			// Convert.ChangeType uses the current culture, so numbers with decimals may parse
-			// differently across locales.
-			property.SetValue(objectInstance, Convert.ChangeType(value, property.PropertyType), null);
+			// Convert.ChangeType uses the invariant culture, matching the format written by
+			// XAttribute, so numbers parse the same across locales.
+			property.SetValue(objectInstance, Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture), null);
 		}
 
 		protected Type FindConfigSectionClassByName(string sectionName)
