@@ -33,12 +33,12 @@ namespace SW.Common.Configs.Sections
         }
 
         /// <summary>
-        /// A missing context gives null through the null-conditional operator, but a context
-        /// without Fields throws here.
+        /// A missing context, or a context without Fields, gives null through the
+        /// null-conditional operator.
         /// </summary>
         public DorvodorFieldContextConfiguration FindVariableConfiguration(string context, string variable)
         {
-            return Contexts[context]?.Fields[variable];
+            return Contexts[context]?.Fields?[variable];
         }
     }
 }
