@@ -24,7 +24,7 @@ namespace SW.Common.Helpers
                 Guid guid = Guid.Parse(clsid);
 
                 RegistryView regView;
-                string regKey = @"CLSID\{" + clsid + @"}";
+                string regKey = @"CLSID\" + guid.ToString("B");
                 if (registryView.HasValue)
                     regView = registryView.Value;
                 else
