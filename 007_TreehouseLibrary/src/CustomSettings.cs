@@ -207,7 +207,7 @@ namespace TreehouseLibrary
 
                 if (File.Exists(customSettingsPath))
                 {
-                    using (Stream file = new FileStream(customSettingsPath, FileMode.Open))
+                    using (Stream file = new FileStream(customSettingsPath, FileMode.Open, FileAccess.Read))
                     {
                         customSettings = (CustomSettings)CustomSettingsSerializer.Deserialize(file);                        
                     }
