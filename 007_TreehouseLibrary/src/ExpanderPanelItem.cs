@@ -199,14 +199,12 @@ namespace TreehouseLibrary
                 return;
                        
 
-            // This reverses the name encoding. key[0] is the text before the first underscore of
-            // node name + "_" + property name.
+            // The element name encoding cannot be reversed, so the node name is read from the
+            // node itself.
             var valueString =
-                Encoding.UTF8.GetString(Convert.FromBase64String((button.Name ?? string.Empty).Replace('_', '=')));
+                _node.Name ?? string.Empty;
 
-            var key = valueString.Split('_');            
-
-            _item?.ExpanderItemChanged(key[0], _item);
+            _item?.ExpanderItemChanged(valueString, _item);
 
         }
 
