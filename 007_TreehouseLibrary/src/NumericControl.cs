@@ -80,10 +80,10 @@ namespace TreehouseLibrary
         /// <summary>
         /// Converts the user-entered text into a number.
         /// </summary>
-        /// <returns>-1 if user-entered text is not a valid number, otherwise the value of the user-entered text.</returns>
+        /// <returns>NaN if user-entered text is not a valid number, otherwise the value of the user-entered text.</returns>
         private Double IsValidChange()
         {
-            Double num = -1;
+            Double num = Double.NaN;
 
             // Empty string is valid, but won't set any value.
             if (Text.Length == 0 || (Text.Length == 1 && ((Text[0] == '.') || (Text[0] == '-')))) // Leading decimal or negative sign is also ok.
@@ -94,7 +94,7 @@ namespace TreehouseLibrary
             try
             {
                 // Current-culture parsing is tried first and then invariant parsing; a failure of
-                // both yields -1. So a typed -1 is treated as invalid.
+                // both yields NaN.
                 if (!Double.TryParse(Text, out num))
                 {
                     num = Double.Parse(Text, CultureInfo.InvariantCulture);
@@ -102,7 +102,7 @@ namespace TreehouseLibrary
             }
             catch
             {
-                num = -1;
+                num = Double.NaN;
             }
 
             return num;
@@ -111,10 +111,10 @@ namespace TreehouseLibrary
         /// <summary>
         /// Sets the value of the number that was computed to see if the user-entered text was a valid number.
         /// </summary>
-        /// <param name="value">The new value of the number. -1 = no magnitude, invalid value.</param>
+        /// <param name="value">The new value of the number. NaN = no magnitude, invalid value.</param>
         private void UpdateValue(Double value)
         {
-            if (value != -1)
+            if (!Double.IsNaN(value))
             {
                 int savedIndex = this.CaretIndex;
                 this.NumericValue = new DoubleWrapper(value);
@@ -141,7 +141,7 @@ namespace TreehouseLibrary
             // On invalid input the text goes back to the last valid text and the caret moves back
             // one place, where the rejected character was. Setting Text here raises OnTextChanged
             // again with valid text.
-            if (dbl == -1)
+            if (Double.IsNaN(dbl))
             {
                 // The text entered is not valid.  Start by restoring the old text and figuring out the caret position.
                 int caret = CaretIndex - 1; // The text wasn't changed because user entered an invalid character, so need to move back caret current position
@@ -157,7 +157,7 @@ namespace TreehouseLibrary
             {
                 // The first valid text change after construction does not update the value, so the
                 // initial text does not write back to the binding.
-                if (!numberResetting)
+                if (!numberResetting && !(Text.Length == 0 || (Text.Length == 1 && ((Text[0] == '.') || (Text[0] == '-')))))
                 {
                     UpdateValue(dbl);
                 }
