@@ -560,14 +560,20 @@ namespace TreehouseLibrary
             if (UseLeafGroupForComponent(componentConfig))
             {
                 VisualLeafGroup group = null;
-                if (!leafGroups.TryGetValue(componentConfig.Document.DocumentTypeEnum, out group))
+                DocumentTypeEnum groupKey = componentConfig.Document.DocumentTypeEnum;
+                if (!leafGroups.TryGetValue(groupKey, out group))
                 {
-                    return;
+                    if (leafGroups.Count < 1)
+                    {
+                        return;
+                    }
+                    groupKey = leafGroups.Keys.First();
+                    group = leafGroups[groupKey];
                 }
                 group.RemoveLeafRepresentationOfComponent(componentConfig);
                 if (group.LeafCount < 1)
                 {
-                    RemoveLeafGroup(componentConfig.Document.DocumentTypeEnum);
+                    RemoveLeafGroup(groupKey);
                 }
                 return;
             }
@@ -747,7 +753,7 @@ namespace TreehouseLibrary
                 {
                     var parentSubtree = subtree.tree as ParentSubTree;
                     var leafGroup = subtree.tree as VisualLeafGroup;
-                    if (parentSubtree != null && !parentSubtree.allSuppressed || ClientInterface.VisualTreeViewer.Settings.DisplaySuppressedDocs)
+                    if (parentSubtree != null && (parentSubtree.VisualNode.Visibility == Visibility.Visible))
                     {
                         displayedSubtrees.Add(subtree);
                     }
@@ -819,8 +825,8 @@ namespace TreehouseLibrary
         }
         public override bool NodeIsAlreadyAChild(VisualTreeNode vtn)
         {
-            VisualLeafGroup group = null;
-            if (leafGroups.TryGetValue(vtn.Node.DocumentTypeEnum, out group) && group.NodeIsAlreadyAChild(vtn))
+            // Leaves of every type may share the one group, so each group is asked.
+            if (leafGroups.Values.Any(group => group.NodeIsAlreadyAChild(vtn)))
             {
                 return true;
             }
@@ -843,8 +849,7 @@ namespace TreehouseLibrary
             {
                 return false;
             }
-            VisualLeafGroup group = null;
-            if (leafGroups.TryGetValue(doc.DocumentTypeEnum, out group) && group.ExistingFileIsAlreadyAChild(filename))
+            if (leafGroups.Values.Any(group => group.ExistingFileIsAlreadyAChild(filename)))
             {
                 return true;
             }
