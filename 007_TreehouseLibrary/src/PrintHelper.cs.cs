@@ -41,7 +41,7 @@ namespace TreehouseLibrary
             {
                 // The brush shows the whole element, so this rectangle's size sets the scale of
                 // the image; the negative left edge crops the strip.
-                drawingContext.DrawRectangle(sourceBrush, null, new Rect(new Point(-leftMargin, 0), new Point(width * scale, height * scale)));
+                drawingContext.DrawRectangle(sourceBrush, null, new Rect(new Point(-leftMargin * scale, 0), new Point(width * scale, height * scale)));
             }
 
             return visual;
