@@ -1095,6 +1095,7 @@ namespace TreehouseLibrary
                     if (currentDataGrid.Name.Equals("customPropDataGrid"))
                     {
                         customProperties.Remove(c);
+                        NewAddedProperties.Remove(c);
                         i--;
                         
                     }
