@@ -758,7 +758,7 @@ namespace TreehouseLibrary
         private static double GetAngleOff(Point origin, Point point, Rect rectangle)
         {
             Vector closest = new Vector(double.PositiveInfinity, double.PositiveInfinity);
-            Vector secondClosest = default(Vector);
+            Vector secondClosest = new Vector(double.PositiveInfinity, double.PositiveInfinity);
             var points = new Point[]
             {
                 rectangle.BottomLeft,
@@ -768,8 +768,8 @@ namespace TreehouseLibrary
             };
 
             // A corner replaces closest when it is at least as near, and the old closest moves
-            // into secondClosest, so secondClosest always holds the corner that was closest just
-            // before the current one.
+            // into secondClosest; otherwise it replaces secondClosest when nearer than it, so
+            // secondClosest always holds the second-nearest corner.
             foreach (Point p in points)
             {
                 if ((p - origin).LengthSquared <= closest.LengthSquared)
@@ -777,12 +777,21 @@ namespace TreehouseLibrary
                     secondClosest = closest;
                     closest = p - origin;
                 }
+                else if ((p - origin).LengthSquared < secondClosest.LengthSquared)
+                    secondClosest = p - origin;
             }
 
             // Vector.AngleBetween returns signed degrees in the range -180 to 180, measured from
             // closest.
             double toV1 = Vector.AngleBetween(closest, secondClosest);
             double toTarget = Vector.AngleBetween(closest, point - origin);
+
+            // A wedge at negative angles is mirrored so it lies at positive angles.
+            if (toV1 < 0)
+            {
+                toV1 = -toV1;
+                toTarget = -toTarget;
+            }
 
             // Targets between the two corner rays point at the rectangle itself and count as a
             // perfect toss.
