@@ -189,7 +189,7 @@ namespace TreehouseLibrary
             //ask to be informed when the fade ends, but there's no Timeline.Destroyed like I'd expect
             animateOpacity.Completed += opac_Completed;
             storyboard.Children.Add(animateOpacity);
-            storyboard.Begin(this);
+            storyboard.Begin(this, true);
             hidingAnimation = storyboard;
         }
 
