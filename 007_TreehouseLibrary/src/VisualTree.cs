@@ -258,7 +258,7 @@ namespace TreehouseLibrary
             if (!this.ClientInterface?.InRefreshTree ?? false)
                 parentView.BuildNodePaths();
 
-            if (ClientInterface.TopLevelOnly)
+            if (ClientInterface?.TopLevelOnly ?? false)
                 parentView.ShowTopLevel();
         }
 
