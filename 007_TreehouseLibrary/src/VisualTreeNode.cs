@@ -1926,9 +1926,17 @@ namespace TreehouseLibrary
             {
                 return;
             }
+            if (this.ClientInterface?.GetCustomExpanderItemsForNode == null)
+            {
+                return;
+            }
             ExpanderConfiguration eConfig = this.ClientInterface.GetCustomExpanderItemsForNode(this.Node);
+            if (eConfig?.Items == null)
+            {
+                return;
+            }
             int i = 0;
-            foreach (CustomExpanderItem item in eConfig?.Items)
+            foreach (CustomExpanderItem item in eConfig.Items)
             {
                 i++;
                 // i counts the items taken, and the fourth one ends the loop.
@@ -3069,6 +3077,8 @@ namespace TreehouseLibrary
                     ContextMenu ctxM = new ContextMenu();
                     button.ContextMenu = ctxM;
                     LoadMenu(ctxM);
+                    ctxM.PlacementTarget = button;
+                    ctxM.IsOpen = true;
                 }
 
 
@@ -3160,6 +3170,7 @@ namespace TreehouseLibrary
                         b = this.Template.FindName("configurationButton", this) as Button;
                         if (b != null)
                         {
+                            b.Click -= new RoutedEventHandler(ConfigurationButtonClicked);
                             b.Click += new RoutedEventHandler(ConfigurationButtonClicked);
                             b.Margin = marg;
                             if (h > 5)
@@ -3178,6 +3189,7 @@ namespace TreehouseLibrary
                         if (b != null)
                         {
                             b.Margin = marg;
+                            b.Click -= new RoutedEventHandler(PropertiesButtonClick);
                             b.Click += new RoutedEventHandler(PropertiesButtonClick);
                             if (this.Tree != null && this.Tree.TopTree.ParentView.Settings.ShowQuickHelp)
                             {
@@ -3210,6 +3222,7 @@ namespace TreehouseLibrary
                         if (b != null)
                         {
                             b.Margin = marg;
+                            b.Click -= new RoutedEventHandler(EditMode_Click);
                             b.Click += new RoutedEventHandler(EditMode_Click);
                             Panel.SetZIndex(b, 10);
                             if (h > 5)
@@ -3229,6 +3242,7 @@ namespace TreehouseLibrary
                         if (eb2 != null)
                         {
                             eb2.Margin = marg;
+                            eb2.Click -= new RoutedEventHandler(EditMode_Click);
                             eb2.Click += new RoutedEventHandler(EditMode_Click);
                             Panel.SetZIndex(eb2, 0);
                             if (h > 5)
@@ -3248,6 +3262,7 @@ namespace TreehouseLibrary
                     {
                         b = this.Template.FindName("menuButton", this) as Button;
                         b.Margin = marg;
+                        b.Click -= new RoutedEventHandler(MenuButton_Click);
                         b.Click += new RoutedEventHandler(MenuButton_Click);
                         if (h > 5)
                         {
@@ -3262,6 +3277,7 @@ namespace TreehouseLibrary
                     {
                         b = this.Template.FindName("deleteNodeButton", this) as Button;
                         b.Margin = marg;
+                        b.Click -= new RoutedEventHandler(DeleteButtonClick);
                         b.Click += new RoutedEventHandler(DeleteButtonClick);
                         if (h > 5)
                         {
@@ -3480,6 +3496,7 @@ namespace TreehouseLibrary
                 Storyboard.SetTargetProperty(animation,
                         new PropertyPath(FrameworkElement.OpacityProperty));
                 sb.Children.Add(animation);
+                Storyboard expanderSb = sb;
                 Rectangle nodeBorder = FirstInstanceGrid.FindName("nodeBorder") as Rectangle;
                 DockPanel nodePanel = nodeBorder?.FindName("NodeStackPanel") as DockPanel;
                 Grid ImageButtonGrid = nodePanel?.FindName("ImageButtonGrid") as Grid;
@@ -3608,7 +3625,7 @@ namespace TreehouseLibrary
                 {
                     CheckBox expander = BaseButtonGrid?.FindName("ShowHideExpander") as CheckBox;
                     Storyboard.SetTarget(animation, expander);
-                    sb.Begin(expander);
+                    expanderSb.Begin(expander);
                 }
             }
             ShowSuppressedCount();
@@ -4637,6 +4654,10 @@ namespace TreehouseLibrary
         /// </summary>
         private void NameTextChanged(object sender, TextChangedEventArgs e)
         {
+            if ((sender as TextBox)?.IsFocused == true)
+            {
+                IsNameTextBoxInEditMode = true;
+            }
             if (!this.ClientInterface.VisualTreeViewer.Settings.ShowDocumentName)
             {
                 return;
@@ -4882,6 +4903,7 @@ namespace TreehouseLibrary
                     tb.Text = NodeName.Substring(0, ch++) + "...";
                 } while (tb.LineCount <= lineLimit);
                 tb.Text = NodeName.Substring(0, ch - 2) + "...";
+                tb.TextChanged += new TextChangedEventHandler(NameTextChanged);
                 this.nameTooLarge = true;
             }
             ToolTip = ToolTipText;
@@ -5102,6 +5124,10 @@ namespace TreehouseLibrary
                 return;
             }
             IntegerControl IC = sender as IntegerControl;
+            if (!e.NewValue.HasValue)
+            {
+                return;
+            }
             long val = e.NewValue.Value;
             string msg = "";
             if (val < this.CorrespondingChildComponent.MinimumSuppressedCount)
@@ -5466,7 +5492,10 @@ namespace TreehouseLibrary
         private void saveAsNewDoc_Click(object sender, RoutedEventArgs e)
         {
             NodeNameBox tb = this.Template.FindName("nameInput", this) as NodeNameBox;
-            tb.TextChanged -= new TextChangedEventHandler(NameTextChanged);
+            if (tb != null)
+            {
+                tb.TextChanged -= new TextChangedEventHandler(NameTextChanged);
+            }
 
             DocumentNode.RemoveFromExistingDocuments(Node);
 
