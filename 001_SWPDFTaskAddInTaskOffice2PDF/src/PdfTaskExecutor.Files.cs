@@ -103,7 +103,7 @@ namespace SWPDFTaskAddIn.Task.Office2PDF
         /// </summary>
         /// <param name="fileId">The EDM file ID</param>
         /// <param name="folderId">The EDM folder ID</param>
-        /// <param name="type">Script type(CADFILES or CADDRAWINGS)</param>
+        /// <param name="type">Script type (DWGDXFToPDF or Office2PDF)</param>
         /// <param name="path">Path to convert to actual path</param>
         private string ParseOutputPath(int fileId, int folderId, Constants.ScriptType type, string path)
         {
@@ -157,8 +157,8 @@ namespace SWPDFTaskAddIn.Task.Office2PDF
                 object varValue = "";
                 if (index != -1)
                 {
-                    int index2 = path.IndexOf("%>", index);
-                    varName = path.Substring(index + 2, index2 - index - 2);
+                    int closeIndex = path.IndexOf("%>", index);
+                    varName = path.Substring(index + 2, closeIndex - index - 2);
                     ipEnumVar.GetVar(varName, "", out varValue); //assuming that the property is not part of configuration
                     if (varValue is null)
                         ipEnumVar.GetVar(varName, (type == Constants.ScriptType.DWGDXFToPDF) ? "Model" : "@", out varValue); //Hack: assuming properties part of configuraiton are only for dwg. Configuration passed is Model     
@@ -252,10 +252,10 @@ namespace SWPDFTaskAddIn.Task.Office2PDF
                     EdmFileInfo[] files = null;
 
 
-                    IEdmBatchAdd batchAdd1 = vault_.CreateUtility(EdmUtility.EdmUtil_BatchAdd) as IEdmBatchAdd;
+                    IEdmBatchAdd folderAdd = vault_.CreateUtility(EdmUtility.EdmUtil_BatchAdd) as IEdmBatchAdd;
 
-                    batchAdd1.AddFolderPath(Path.GetDirectoryName(OutputFilePath), 0, 0, null, 0);
-                    batchAdd1.CommitAdd(0, ref files, 0, callback);
+                    folderAdd.AddFolderPath(Path.GetDirectoryName(OutputFilePath), 0, 0, null, 0);
+                    folderAdd.CommitAdd(0, ref files, 0, callback);
                     parentFolder = vault_.GetFolderFromPath(Path.GetDirectoryName(OutputFilePath));
                 }
                 // does the user have rights to do so
@@ -271,13 +271,11 @@ namespace SWPDFTaskAddIn.Task.Office2PDF
             }
             else
             {
-                IEdmFile5 ipFile = fileInVault;
-
                 object buf = null;
                 object buf2 = null;
                 // This pulls the vault's local copy so that the SetAttributes call on the next
                 // line has a file to act on.
-                ipFile.GetFileCopy(0, ref buf, ref buf2, 1, "");
+                fileInVault.GetFileCopy(0, ref buf, ref buf2, 1, "");
 
                 File.SetAttributes(OutputFilePath, FileAttributes.Normal);
 
@@ -343,7 +341,7 @@ namespace SWPDFTaskAddIn.Task.Office2PDF
 
 
 
-            EdmFileInfo[] files2 = null;
+            EdmFileInfo[] addedFiles = null;
             List<EdmSelItem> selItems = new List<EdmSelItem>();
             foreach (EdmTaskFileInfo file in files)
             {
@@ -358,7 +356,7 @@ namespace SWPDFTaskAddIn.Task.Office2PDF
                     file.OutputFolderID = OutputFolderID;
                     // A secondary output outside the vault root is only copied. The continue skips
                     // the vault add for it.
-                    if (file.SecOutputFilePath != null && !string.IsNullOrEmpty(file.SecOutputFilePath.ToString()))
+                    if (!string.IsNullOrEmpty(file.SecOutputFilePath))
                     {
                         OutputFileID = 0; OutputFolderID = 0;
                         if (!file.SecOutputFilePath.Contains(vault_.RootFolderPath))
@@ -381,14 +379,14 @@ namespace SWPDFTaskAddIn.Task.Office2PDF
                     Logger.LogMsg("Invalid output path or file name.", Logger.LogLevel.Error);
                 }
             }
-            files2 = null;
-            // A single commit adds everything queued by Addfile. files2 then holds the files that
+            addedFiles = null;
+            // A single commit adds everything queued by Addfile. addedFiles then holds the files that
             // were added.
-            batchAdd.CommitAdd(0, ref files2, 0, callback);
+            batchAdd.CommitAdd(0, ref addedFiles, 0, callback);
             Logger.LogMsg("File add complete!", Logger.LogLevel.Info);
-            if (files2 != null) // if files are added to vault
+            if (addedFiles != null) // if files are added to vault
             {
-                foreach (var fi in files2)
+                foreach (var fi in addedFiles)
                 {
                     EdmSelItem item = new EdmSelItem();
                     // Added files are matched back to their task entries by full path, ignoring

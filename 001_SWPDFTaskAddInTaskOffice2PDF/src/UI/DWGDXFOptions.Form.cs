@@ -42,22 +42,22 @@ namespace SWPDFTaskAddIn.Task.Office2PDF.UI
             // The vault is taken from the first command and kept for later calls.
             if (m_vault is null)
                 m_vault = (IEdmVault11)poCmd.mpoVault;
-            IEdmTaskProperties postooltprops = poCmd.mpoExtra as IEdmTaskProperties;
+            IEdmTaskProperties props = poCmd.mpoExtra as IEdmTaskProperties;
             // When the extra object is not IEdmTaskProperties, nothing is written.
-            if (postooltprops is null)
+            if (props is null)
                 return;
 
-            postooltprops.SetValEx("Office2PDF_DWGOverrideSettings", override_checkBox.Checked);
-            postooltprops.SetValEx("Office2PDF_DWGAllPage", radioAllPages.Checked);
-            postooltprops.SetValEx("Office2PDF_DWGSpecPage", SpecificRadioButton.Checked);
-            postooltprops.SetValEx("Office2PDF_DWGAllowUserSheet", AllowUserSheetRadioButton.Checked);
-            postooltprops.SetValEx("Office2PDF_DWGAllowUserPaper", AllowUserPaperRadioButton.Checked);
-            postooltprops.SetValEx("Office2PDF_DWGAllowUserRef", AllowUserRefRadioButton.Checked);
-            postooltprops.SetValEx("Office2PDF_DWGDocProp", Doc_checkBox.Checked);
-            postooltprops.SetValEx("Office2PDF_DWGCustmSize", CustomButton.Checked);
-            postooltprops.SetValEx("Office2PDF_DWGStandartSize", StandartButton.Checked);
-            postooltprops.SetValEx("Office2PDF_Ver_AsBuilt", radioButton_Ref_Version.Checked);
-            postooltprops.SetValEx("Office2PDF_Latest_Ver", radioButton_Lat_Ver.Checked);
+            props.SetValEx("Office2PDF_DWGOverrideSettings", override_checkBox.Checked);
+            props.SetValEx("Office2PDF_DWGAllPage", radioAllPages.Checked);
+            props.SetValEx("Office2PDF_DWGSpecPage", SpecificRadioButton.Checked);
+            props.SetValEx("Office2PDF_DWGAllowUserSheet", AllowUserSheetRadioButton.Checked);
+            props.SetValEx("Office2PDF_DWGAllowUserPaper", AllowUserPaperRadioButton.Checked);
+            props.SetValEx("Office2PDF_DWGAllowUserRef", AllowUserRefRadioButton.Checked);
+            props.SetValEx("Office2PDF_DWGDocProp", Doc_checkBox.Checked);
+            props.SetValEx("Office2PDF_DWGCustmSize", CustomButton.Checked);
+            props.SetValEx("Office2PDF_DWGStandartSize", StandartButton.Checked);
+            props.SetValEx("Office2PDF_Ver_AsBuilt", radioButton_Ref_Version.Checked);
+            props.SetValEx("Office2PDF_Latest_Ver", radioButton_Lat_Ver.Checked);
             // Both modes write unit, height and width under the same DWGCustmSize keys, so a
             // reader gets one size whatever mode was chosen.
             if (StandartButton.Checked)
@@ -66,21 +66,21 @@ namespace SWPDFTaskAddIn.Task.Office2PDF.UI
                 StandartItem item = (StandartItem)standart_size_comboBox.SelectedItem;
                 // double.ToString() uses the current culture, so the decimal separator stored
                 // depends on the regional settings of the machine that saved it.
-                postooltprops.SetValEx("Office2PDF_DWGCustmSizeUnit", item.unit_index.ToString());
-                postooltprops.SetValEx("Office2PDF_DWGCustmSizeHeight", item.height.ToString());
-                postooltprops.SetValEx("Office2PDF_DWGCustmSizeWidth", item.width.ToString());
-                postooltprops.SetValEx("Office2PDF_StandardPaperSizeIndex", item.ToString());
+                props.SetValEx("Office2PDF_DWGCustmSizeUnit", item.unit_index.ToString());
+                props.SetValEx("Office2PDF_DWGCustmSizeHeight", item.height.ToString());
+                props.SetValEx("Office2PDF_DWGCustmSizeWidth", item.width.ToString());
+                props.SetValEx("Office2PDF_StandardPaperSizeIndex", item.ToString());
             }
             else
             {
                 UnitItem item = (UnitItem)Unit_comboBox.SelectedItem;
-                postooltprops.SetValEx("Office2PDF_DWGCustmSizeUnit", item.unit_index.ToString());
+                props.SetValEx("Office2PDF_DWGCustmSizeUnit", item.unit_index.ToString());
                 // In custom mode the text box contents are stored as typed, without being parsed
                 // or checked.
-                postooltprops.SetValEx("Office2PDF_DWGCustmSizeHeight", Height_text.Text);
-                postooltprops.SetValEx("Office2PDF_DWGCustmSizeWidth", width_text.Text);
+                props.SetValEx("Office2PDF_DWGCustmSizeHeight", Height_text.Text);
+                props.SetValEx("Office2PDF_DWGCustmSizeWidth", width_text.Text);
             }
-            postooltprops.SetValEx("Office2PDF_DWGNamedSheet", Named_Sheet_text.Text);
+            props.SetValEx("Office2PDF_DWGNamedSheet", Named_Sheet_text.Text);
         }
 
 

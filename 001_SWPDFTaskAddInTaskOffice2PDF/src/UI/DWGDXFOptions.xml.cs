@@ -251,19 +251,19 @@ namespace SWPDFTaskAddIn.Task.Office2PDF.UI
           if (Sheet_groupBox.Visible == true)
           {
             Sheet_groupBox.Location = new Point(Sheet_groupBox.Location.X, height);
-            height = height + Sheet_groupBox.Height + 5;
+            height = height + Sheet_groupBox.Height + OFFSET_BETWEEN_GROUP;
           }
 
           if (PaperSize_groupBox.Visible == true)
           {
             PaperSize_groupBox.Location = new Point(PaperSize_groupBox.Location.X, height);
-            height = height + PaperSize_groupBox.Height + 5;
+            height = height + PaperSize_groupBox.Height + OFFSET_BETWEEN_GROUP;
           }
 
           if (SrcFileRef_groupBox.Visible == true)
           {
             SrcFileRef_groupBox.Location = new Point(SrcFileRef_groupBox.Location.X, height);
-            height = height + SrcFileRef_groupBox.Height + 5;
+            height = height + SrcFileRef_groupBox.Height + OFFSET_BETWEEN_GROUP;
           }
 
           // The page shrinks to the stacked height, which is also handed back to the caller

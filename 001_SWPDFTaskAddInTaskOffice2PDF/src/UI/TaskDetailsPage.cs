@@ -40,7 +40,7 @@ namespace SWPDFTaskAddIn.Task.Office2PDF.UI
                 {
                     if (!string.IsNullOrEmpty((instance.GetValEx("Office2PDF_Outputlist")).ToString()))
                     {
-                        List<EdmTaskFileInfo> lstOutputFiles = (List<EdmTaskFileInfo>)XML.DeserializeObject<List<EdmTaskFileInfo>>((string)instance.GetValEx("Office2PDF_Outputlist"));
+                        List<EdmTaskFileInfo> lstOutputFiles = XML.DeserializeObject<List<EdmTaskFileInfo>>((string)instance.GetValEx("Office2PDF_Outputlist"));
                         if (lstOutputFiles != null)
                         {
                             foreach (EdmTaskFileInfo file in lstOutputFiles)
