@@ -91,7 +91,7 @@ namespace DORVODOR
 
             // Uses whichever name input is visible, either the variable combo or the text box.
             var validateFieldName = cmbVariableName.IsVisible ? cmbVariableName.Text : txtEdfName.Text;
-            var isTextBoxNameNotEmpty = false;
+            var isNameRequired = false;
             Control validationControl;
             if (cmbVariableName.IsVisible)
             {
@@ -103,10 +103,10 @@ namespace DORVODOR
             }
             // An empty name is rejected only when the active name control is enabled. A disabled
             // name control allows a blank name.
-            isTextBoxNameNotEmpty =
+            isNameRequired =
                 (txtEdfName.IsEnabled && txtEdfName.IsVisible)
                 || (cmbVariableName.IsVisible && cmbVariableName.IsEnabled);
-            if (validateResult && isTextBoxNameNotEmpty && string.IsNullOrWhiteSpace(validateFieldName))
+            if (validateResult && isNameRequired && string.IsNullOrWhiteSpace(validateFieldName))
             {
                 System.Windows.MessageBox.Show(ResourceHelper.GetResourceString("edfFieldNameEmptyMessage"), ResourceHelper.GetResourceString("edfFieldNameEmptyCaption"));
                 validationControl.Focus();
@@ -152,7 +152,7 @@ namespace DORVODOR
         {
             if (dlgParams.ValueContexts != null)
             {
-                var uc = new EditRuleDlgParams
+                var ruleParams = new EditRuleDlgParams
                 {
                     Contexts = dlgParams.ValueContexts,
                     SourceText = txtEdfValue.Text,
@@ -161,7 +161,7 @@ namespace DORVODOR
                     VaultSerGensList = dlgParams.VaultSerGensList,
                     ModifyCursorPosition = (int)txtEdfValue.Tag < 1
                 };
-                var dlg = new EditRule(uc) { Owner = this };
+                var dlg = new EditRule(ruleParams) { Owner = this };
                 // The rule editor is modal and owned by this window. The value changes only when
                 // it returns true.
                 if (dlg.ShowDialog() ?? false)

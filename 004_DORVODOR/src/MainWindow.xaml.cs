@@ -93,7 +93,7 @@ namespace DORVODOR
                 args.Handled = true;
             }));
             // A null set is passed to CleanupOldLogs; what that selects is up to the logger.
-            SW.Common.Logger.LogManager.CleanupOldLogs((HashSet<string>)null);
+            SW.Common.Logger.LogManager.CleanupOldLogs(null);
             InitDrawingVersionsCombo();
             // Language comes from the vault, so it can only be set after the connection exists.
             // Resources are reloaded so the new language takes effect.

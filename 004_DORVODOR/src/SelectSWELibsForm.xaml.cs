@@ -67,7 +67,7 @@ namespace DORVODOR
         {
             // Index of the last column. That column takes whatever width the other columns leave
             // over.
-            int size = (listView.View as GridView).Columns.Count - 1;
+            int lastColumnIndex = (listView.View as GridView).Columns.Count - 1;
             // Comparing against NaN with == is always false, so this Measure call never runs.
             if (listView.ActualWidth == double.NaN)
             {
@@ -76,12 +76,12 @@ namespace DORVODOR
             double usedWidth = listView.ActualWidth;
             for (int i = 0; i < (listView.View as GridView).Columns.Count; i++)
             {
-                if (i != size)
+                if (i != lastColumnIndex)
                 {
                     usedWidth -= (listView.View as GridView).Columns[i].ActualWidth;
                 }
             }
-            (listView.View as GridView).Columns[size].Width = usedWidth >= 20 ? usedWidth - 20 : 0;
+            (listView.View as GridView).Columns[lastColumnIndex].Width = usedWidth >= 20 ? usedWidth - 20 : 0;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -103,9 +103,9 @@ namespace DORVODOR
                 LibraryListItem li = new LibraryListItem();
                 li.libName = s;
 
-                var hs = selectedLibrarieslist.Contains(li.libName, StringComparer.OrdinalIgnoreCase);
-                hs = hs || selectedLibrarieslist.Count == 0;
-                li.isSelected = hs;
+                var selected = selectedLibrarieslist.Contains(li.libName, StringComparer.OrdinalIgnoreCase);
+                selected = selected || selectedLibrarieslist.Count == 0;
+                li.isSelected = selected;
 
                 LibraryListItems.Add(li);
             }

@@ -700,7 +700,7 @@ namespace DORVODOR.Helpers
                 }
                 if (except == null || !except.Contains(current))
                 {
-                    (controls.Current as Control).IsEnabled = !checkbox.IsChecked.GetValueOrDefault();
+                    current.IsEnabled = !checkbox.IsChecked.GetValueOrDefault();
                 }
             }
         }
