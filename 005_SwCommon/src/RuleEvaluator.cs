@@ -162,11 +162,10 @@ namespace SW.Common
             // Every unresolved token is gathered first, so one exception lists them all.
             if (errors.Count > 0 && !allowEmptyFields)
             {
-                var iEx = new IntegrationException("Some parts of the rule produced empty results.")
+                throw new IntegrationException("Some parts of the rule produced empty results.")
                 {
                     AdditionalData = errors
                 };
-                throw iEx;
             }
             return s;
         }

@@ -40,12 +40,12 @@ namespace SW.Common.Bom
                 return false;
             }
 
-            List<string> unknownFields = new List<string>();
+            List<string> columns = new List<string>();
             // Any read or row-conversion failure is wrapped as ConfigException. Rows added before
             // the failure stay in the BOM.
             try
             {
-                List<Dictionary<string, object>> rows = CsvReaderHelper.Read(fileName, out unknownFields);
+                List<Dictionary<string, object>> rows = CsvReaderHelper.Read(fileName, out columns);
                 for (int i=0; i < rows.Count; i++)
                 {
                     Dictionary<string, object> row = rows[i];

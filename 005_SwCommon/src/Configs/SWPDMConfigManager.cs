@@ -90,8 +90,7 @@ namespace SW.Common.Configs
         public static DorvodorConfigurationSection DorvodorConfig(bool forceRead = false)
         {
             var section = GetConfigurationSection(GetConfigName(DORVODOR), DORVODOR, forceRead);
-            var dorvodorCfg = section as DorvodorConfigurationSection;
-            return dorvodorCfg;
+            return section as DorvodorConfigurationSection;
         }
 
         /// <summary>
@@ -179,13 +178,13 @@ namespace SW.Common.Configs
             }
 
             string configName = GetConfigName(SWE_SWPDM);
-            string sweEpdmConfig = configProvider.SerializeSectionToString(sweConfig);
+            string sweConfigString = configProvider.SerializeSectionToString(sweConfig);
             string epdmConfigString = configProvider.SerializeSectionToString(epdmConfig);
 
             var stb = new StringBuilder();
             stb.AppendLine(@"<?xml version=""1.0"" encoding=""utf-8"" ?>")
                 .AppendLine("<swe-swpdm>")
-                .AppendLine(sweEpdmConfig)
+                .AppendLine(sweConfigString)
                 .AppendLine(epdmConfigString)
                 .AppendLine("</swe-swpdm>");
 

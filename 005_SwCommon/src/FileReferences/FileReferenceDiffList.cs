@@ -50,10 +50,10 @@ namespace SW.Common.FileReferences
             {
                 // Except works on reference identity unless FileReference equality is overridden;
                 // anything not already paired on the modified side becomes an added row.
-                var modifIntersects = modified.References.Except(DiffList.Select(cp => cp.ModifiedReference));
-                foreach (var par in modifIntersects)
+                var addedReferences = modified.References.Except(DiffList.Select(cp => cp.ModifiedReference));
+                foreach (var reference in addedReferences)
                 {
-                    DiffList.Add(NewDiff(null, par));
+                    DiffList.Add(NewDiff(null, reference));
                 }
             }
 
@@ -62,10 +62,10 @@ namespace SW.Common.FileReferences
             {
                 // Every original not yet paired becomes a removed row. The added pass put only
                 // nulls into OriginalReference, so it does not affect this set.
-                var toClear = original.References.Except(DiffList.Select(cp => cp.OriginalReference));
-                foreach (var par in toClear)
+                var removedReferences = original.References.Except(DiffList.Select(cp => cp.OriginalReference));
+                foreach (var reference in removedReferences)
                 {
-                    DiffList.Add(NewDiff(par, null));
+                    DiffList.Add(NewDiff(reference, null));
                 }
             }
             logger.Debug($"{nameof(FileReferenceDiffList)}: Diff size: {DiffList.Count}, Diff Changed state: {Changed}");

@@ -240,7 +240,7 @@ namespace SW.Common.Forms
             _lastOperation = _dialog.Dispatcher.BeginInvoke(action);
             _currentStep++;
             string text = _dialog.Resources[resourceKey]?.ToString() ?? string.Empty;
-            SetText(text.ToString(), _currentStep);
+            SetText(text, _currentStep);
         }
 
         public void SetStepFromResource(int step)

@@ -46,9 +46,7 @@ namespace SW.Common.Helpers
                 //kill quotes around
                 for (var i = 0; i < columns.Count; i++)
                 {
-                    var col = columns[i];
-                    col = StripQuotes(col);
-                    columns[i] = col;
+                    columns[i] = StripQuotes(columns[i]);
                 }
 
                 var count = 0;
@@ -66,12 +64,9 @@ namespace SW.Common.Helpers
 
                     for (var i = 0; i < values.Length; i++)
                     {
-                        var val = values[i];
-                        val = StripQuotes(val);
-
                         // Duplicate header names collapse into one key, and the later column's
                         // value wins.
-                        dictionary[columns[i]] = val;
+                        dictionary[columns[i]] = StripQuotes(values[i]);
                     }
                     result.Add(dictionary);
                     count++;

@@ -45,7 +45,7 @@ namespace SW.Common.Helpers
         public static string GetProductLocationFromInstaller(string productUpgradeCode)
         {
             var productCodeFromUpgradeCode = new StringBuilder();
-            productCodeFromUpgradeCode.EnsureCapacity(39);
+            productCodeFromUpgradeCode.EnsureCapacity(MaxGuidChars + 1);
             // Index 0 takes only the first related product, and any other installed related
             // products are ignored.
             if (MsiEnumRelatedProducts(productUpgradeCode, 0, 0, productCodeFromUpgradeCode) != NoError)

@@ -36,23 +36,23 @@ namespace SW.Common.Helpers
         public static string GetResourceString(string key, params Object[] args)
         {
             // 1. get resources localization resource and substitute  
-            var aux = GetResourceString(key);
+            var format = GetResourceString(key);
             // 2. if localized string wasn't found use key name as string format  
-            if (aux == null)
+            if (format == null)
             {
                 // With no translation the key is shown with numbered placeholders, e.g. key "X"
                 // and two args gives "[Not Found Resource key]: X, arg0 = {0}, arg1 = {1}".
-                aux = "[Not Found Resource key]: " + key;
+                format = "[Not Found Resource key]: " + key;
                 for (int i = 0; i < args?.Length; i++)
                 {
-                    aux += string.Format(", arg{0} = {{{1}}}", i, i);
+                    format += string.Format(", arg{0} = {{{1}}}", i, i);
                 }
             }
 
-            if (args == null || args.Length == 0) return aux;  //arguments are null so, no need to format
+            if (args == null || args.Length == 0) return format;  //arguments are null so, no need to format
 
             // 3. format string using argumens - C# 4.0 approach  
-            return string.Format(aux, args);
+            return string.Format(format, args);
         }
 
         /// <summary>

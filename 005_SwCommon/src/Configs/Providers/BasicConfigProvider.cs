@@ -47,8 +47,6 @@ namespace SW.Common.Configs.Providers
 		
 		public string SerializeSectionToString(BasicConfigSection section)
 		{
-			StringBuilder sb = new StringBuilder();
-
 			// Section name comes from ConfigurationSectionAttribute and becomes the root tag of
 			// the written XML.
 			string sectionName = section.GetSectionName();
@@ -68,8 +66,7 @@ namespace SW.Common.Configs.Providers
 
 			// The output has only the section root, no XML declaration, so one source holds
 			// exactly one section when written this way.
-			sb.Append(root.ToString());
-			return sb.ToString();
+			return root.ToString();
 		}
 
 		public BasicConfigSection DeserializeSectionFromString(string sourceString, string sectionName)

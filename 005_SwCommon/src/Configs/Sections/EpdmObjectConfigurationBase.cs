@@ -203,15 +203,12 @@ namespace SW.Common.Configs.Sections
                     ToSwPdm : FromSwPdm;
                 FieldsConfiguration targetFieldsList = newDirection == FieldMappingDirection.FromPDM ?
                         FromSwPdm : ToSwPdm;
-                // The old key is kept because Name is replaced by the variable next, and removal
-                // must use the key the rule was stored under.
-                var oldName = rule.Name;
                 rule.MappingDirection = newDirection;
                 rule.Name = var;
                 // The rule's former name becomes the new rule text, bound to the context computed
                 // above.
                 rule.Value = RuleEvaluator.FormatRule(ruleName, targetContext);
-                origFieldsList.RemoveElement(oldName);
+                origFieldsList.RemoveElement(ruleName);
                 targetFieldsList.AddElement(rule.Name, rule);
                 result = true;
             }

@@ -650,13 +650,13 @@ namespace SW.Common.Helpers.Validate
         {
             var result = new List<FieldError>();
 
-            dynamic nindsFolders = epdmConfig.Folders;
+            dynamic epdmFolders = epdmConfig.Folders;
 
-            dynamic nindsFiles = epdmConfig.Files;
+            dynamic epdmFiles = epdmConfig.Files;
 
-            GetDuplicatedMappings(dorvodorConfig, ((EpdmFoldersConfiguration)nindsFolders).GetEnumerator(), result, false);
+            GetDuplicatedMappings(dorvodorConfig, ((EpdmFoldersConfiguration)epdmFolders).GetEnumerator(), result, false);
 
-            GetDuplicatedMappings(dorvodorConfig, ((EpdmFilesConfiguration)nindsFiles).GetEnumerator(), result, true);
+            GetDuplicatedMappings(dorvodorConfig, ((EpdmFilesConfiguration)epdmFiles).GetEnumerator(), result, true);
 
             return result;
         }
@@ -708,37 +708,37 @@ namespace SW.Common.Helpers.Validate
         {
             while (configEnum.MoveNext())
             {
-                var fromExcelIds = new List<string>();
+                var toSwPdmIds = new List<string>();
                 var fromSwPdmIds = new List<string>();
 
                 dynamic epdmFolder = configEnum.Current;
 
-                var enumOfToExcelFields = (IEnumerator)epdmFolder.ToSwPdm.GetEnumerator();
-                var enumOfFromExcelFields = (IEnumerator)epdmFolder.FromSwPdm.GetEnumerator();
+                var toSwPdmFields = (IEnumerator)epdmFolder.ToSwPdm.GetEnumerator();
+                var fromSwPdmFields = (IEnumerator)epdmFolder.FromSwPdm.GetEnumerator();
 
-                while (enumOfToExcelFields.MoveNext())
+                while (toSwPdmFields.MoveNext())
                 {
-                    FieldConfiguration fieldMapping = (FieldConfiguration)enumOfToExcelFields.Current;
+                    FieldConfiguration fieldMapping = (FieldConfiguration)toSwPdmFields.Current;
 
                     // Only one outer brace pair is removed: "{Ctx.Title}" becomes "Ctx.Title";
                     // values with several blocks or an argument will not match a FromSwPdm id.
-                    fromExcelIds.Add(StripBraces(fieldMapping.Value));
+                    toSwPdmIds.Add(StripBraces(fieldMapping.Value));
                 }
 
                 // The FromPDM target context is resolved once per block and prefixed to every
                 // FromSwPdm name, e.g. "Ctx" and "Title" give "Ctx.Title".
                 string targetContext = ConfigurationHelper.GetTargetContext(epdmFolder.ModelId, epdmFolder.ObjectType, FieldMappingDirection.FromPDM, dorvodorConfig);
 
-                while (enumOfFromExcelFields.MoveNext())
+                while (fromSwPdmFields.MoveNext())
                 {
-                    var fieldMapping = (FieldConfiguration)enumOfFromExcelFields.Current;
+                    var fieldMapping = (FieldConfiguration)fromSwPdmFields.Current;
                     var fromSwPdm = targetContext + "." + fieldMapping.Name;
                     fromSwPdmIds.Add(fromSwPdm);
                 }
 
                 var duplicates = new List<string>();
                 // Intersect removes repeats, so each duplicated id is reported once per block.
-                duplicates.AddRange(fromExcelIds.Intersect(fromSwPdmIds));
+                duplicates.AddRange(toSwPdmIds.Intersect(fromSwPdmIds));
 
                 foreach (var duplicate in duplicates)
                 {
