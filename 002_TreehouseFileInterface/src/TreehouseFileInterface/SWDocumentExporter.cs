@@ -339,15 +339,15 @@ namespace TreehouseFileInterface
                         // original folder is searched instead.
                         if (missingReferencePathsAreNew)
                         {
-                            string folderPath2 = Path.GetDirectoryName(node.ExistingFullPath);
-                            if (!SearchFolderPaths.Contains(folderPath2))
+                            string assemblyFolderPath = Path.GetDirectoryName(node.ExistingFullPath);
+                            if (!SearchFolderPaths.Contains(assemblyFolderPath))
                             {
-                                if (folderPath2.EndsWith(":\\"))
+                                if (assemblyFolderPath.EndsWith(":\\"))
                                 {
-                                    int index = folderPath2.IndexOf(':');
-                                    folderPath2 = folderPath2.Remove(index + 1);
+                                    int index = assemblyFolderPath.IndexOf(':');
+                                    assemblyFolderPath = assemblyFolderPath.Remove(index + 1);
                                 }
-                                SearchFolderPaths.Add(folderPath2);
+                                SearchFolderPaths.Add(assemblyFolderPath);
                             }
                         }
                     }
@@ -516,7 +516,6 @@ namespace TreehouseFileInterface
                     foreach (string configName in thedocConfigs)
                         thedocConfigurations.Add(configName);
 
-                // LTW-784
                 // we only add configurations that don't exist (or the document doesn't have)
                 // when we do this, we need to check if the parent of that configuration
                 // exists
@@ -679,7 +678,7 @@ namespace TreehouseFileInterface
                                     // because every configuration yields its child components for
                                     // this document in the same order with the same instance
                                     // counts.
-                                    int o = 0;
+                                    int addedIndex = 0;
                                     foreach (ChildComponent com in config.ChildComponentsForDocument(childClass))
                                     {
                                         if (com.NewInstanceCount >= 1)
@@ -690,10 +689,10 @@ namespace TreehouseFileInterface
                                                 // configuration has been handled, so a configuration
                                                 // that asks for more instances than were added never
                                                 // indexes past the end of the list.
-                                                if (o >= newlyAdded.Count)
+                                                if (addedIndex >= newlyAdded.Count)
                                                     break;
 
-                                                string currentNewName = newlyAdded[o++] + "@" + rootComponentName;
+                                                string currentNewName = newlyAdded[addedIndex++] + "@" + rootComponentName;
                                                 if (!theDoc.Extension.SelectByID2(currentNewName, "COMPONENT", 0, 0, 0, false, 0, null, 0))
                                                     throw new DocumentExportException(Application.Current.FindResource("Failed to select an added component.").ToString());
                                                 // Uses the same split as the adding pass, so the
@@ -730,10 +729,10 @@ namespace TreehouseFileInterface
                 UpdateCustomAndDefaultProperties(node, theDoc); // add new properties
             }
 
-            int openErrors = 0;
-            int openWarnings = 0;
+            int modelSaveErrors = 0;
+            int modelSaveWarnings = 0;
 
-            if (!theDoc.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref openErrors, ref openWarnings))
+            if (!theDoc.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref modelSaveErrors, ref modelSaveWarnings))
                 throw new DocumentExportException(string.Format(Application.Current.FindResource("Failed to save {0}. Please ensure this file is not write-protected.").ToString(), theDoc.GetPathName()));
 
             // Marks the node written so later visits through other parents only open it, which
@@ -813,7 +812,7 @@ namespace TreehouseFileInterface
             // Saves again only when drawings or a SpeedPak switch changed the document after the
             // first save.
             if (didEnterDrawingLoop || setSpeedPakConfiguration)
-                theDoc.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref openErrors, ref openWarnings);
+                theDoc.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref modelSaveErrors, ref modelSaveWarnings);
             #endregion
 
             //Return the ModelDoc to be used in a higher node up the tree.
@@ -837,7 +836,7 @@ namespace TreehouseFileInterface
             foreach (object component in components)
             {
                 bool componentExistsInNode = false;
-                Component2 asm2 = component as Component2;
+                Component2 swComponent = component as Component2;
 
                 // A SpeedPak active configuration has its child list read from its parent
                 // configuration.
@@ -853,18 +852,18 @@ namespace TreehouseFileInterface
                         {
                             // Non-virtual children are matched by file name without extension
                             // against the component's path.
-                            if (System.IO.Path.GetFileNameWithoutExtension(asm2.GetPathName()) != cc.Document.Name)
+                            if (System.IO.Path.GetFileNameWithoutExtension(swComponent.GetPathName()) != cc.Document.Name)
                                 continue;
 
                             componentExistsInNode = true;
                             break;
                         }
-                        else if (asm2.IsVirtual)
+                        else if (swComponent.IsVirtual)
                         {
                             // Virtual components are matched by the text before the first '^' in
                             // both names. Both names must contain '^', otherwise Substring is
                             // given a negative length and throws.
-                            string asmName = asm2.Name2;
+                            string asmName = swComponent.Name2;
                             string firstPartName = asmName.Substring(0, asmName.IndexOf('^'));
                             string childName = cc.Document.Name2;
                             string secondPartName = childName.Substring(0, childName.IndexOf('^'));
@@ -880,7 +879,7 @@ namespace TreehouseFileInterface
                 if (!componentExistsInNode)
                 {
                     string rootComponentName = (theDoc.ConfigurationManager.ActiveConfiguration.GetRootComponent() as Component).Name2;
-                    string full = asm2.Name2 + "@" + rootComponentName;
+                    string full = swComponent.Name2 + "@" + rootComponentName;
 
                     // Deletes with the absorbed option, which also removes features absorbed into
                     // the component.

@@ -150,11 +150,11 @@ namespace TreehouseFileInterface
             }
         }
 
-        static string rcfs; //read component from SW
+        static string readingComponentFormat;
         private static void ReaderThreadStart(object importerObj)
         {
-            SWDocumentImporter readerThread = importerObj as SWDocumentImporter;
-            if (readerThread == null)
+            SWDocumentImporter importer = importerObj as SWDocumentImporter;
+            if (importer == null)
             {
                 // Anything other than an SWDocumentImporter passed as the thread argument stops
                 // the thread with this exception.
@@ -166,7 +166,7 @@ namespace TreehouseFileInterface
                     // The export button is disabled on the UI thread before any file is imported.
                     TreehouseClient.Client?.EnableExcelExportButton(false);
                 }));
-            readerThread.StartImporting();
+            importer.StartImporting();
         }
 
         private void AddExistingDocument(DocumentNode node)
@@ -215,12 +215,12 @@ namespace TreehouseFileInterface
                 }
 
                 // read the document file for all the external references to other documents.
-                if(string.IsNullOrWhiteSpace(rcfs))
+                if(string.IsNullOrWhiteSpace(readingComponentFormat))
                 {
-                    rcfs = Application.Current.FindResource("Reading component {0}").ToString();
+                    readingComponentFormat = Application.Current.FindResource("Reading component {0}").ToString();
                 }
 
-                SolidWorksIOHelper.SendStatusUpdate(string.Format(rcfs,Path.GetFileName(dmDoc.FullName)));
+                SolidWorksIOHelper.SendStatusUpdate(string.Format(readingComponentFormat,Path.GetFileName(dmDoc.FullName)));
 
                 node = new DocumentNode(dmDoc.FullName, Settings);
                 // The node is registered before its references and components are walked. When a
@@ -276,21 +276,21 @@ namespace TreehouseFileInterface
             SwDmDocumentType documentType = GetDocumentType(documentPath);
             if (documentType != SwDmDocumentType.swDmDocumentUnknown)
             {
-                SwDmDocumentOpenError swDmDocOpenErrorHandler = SwDmDocumentOpenError.swDmDocumentOpenErrorNone;
+                SwDmDocumentOpenError openError = SwDmDocumentOpenError.swDmDocumentOpenErrorNone;
 
                 if (file_exists)
                 {
-                    ISwDMDocument swDMDocument = _solidworksDocumentManager.GetDocument(documentPath, documentType, true, out swDmDocOpenErrorHandler);
+                    ISwDMDocument swDMDocument = _solidworksDocumentManager.GetDocument(documentPath, documentType, true, out openError);
                     if (swDMDocument != null)
                     {
-                        if (swDmDocOpenErrorHandler == SwDmDocumentOpenError.swDmDocumentOpenErrorNone)
+                        if (openError == SwDmDocumentOpenError.swDmDocumentOpenErrorNone)
                         {
                             // The document is walked only when it opened without error. Other open
                             // errors leave n null, except for file-not-found, which is handled
                             // below.
                             n = WalkDocument(swDMDocument);
                         }
-                        else if (swDmDocOpenErrorHandler == SwDmDocumentOpenError.swDmDocumentOpenErrorFileNotFound)
+                        else if (openError == SwDmDocumentOpenError.swDmDocumentOpenErrorFileNotFound)
                         {
                             // A missing file gets a node marked as not existing. Registering it
                             // means later references to the same path reuse it instead of trying
@@ -527,13 +527,13 @@ namespace TreehouseFileInterface
                     (byte)ReadFileTypes.None, false, false, 0, 0,
                     0, 0, false, null); // walk args to get the external references (drawings), and it does not need to walk drawings or assemblies its own-self
 
-                SwDmDocumentOpenError swDmDocOpenErrorHandler = SwDmDocumentOpenError.swDmDocumentOpenErrorNone;
-                ISwDMDocument swDMDocument = _solidworksDocumentManager.GetDocument(doc.ExistingFullPath, documentType, true, out swDmDocOpenErrorHandler);
+                SwDmDocumentOpenError openError = SwDmDocumentOpenError.swDmDocumentOpenErrorNone;
+                ISwDMDocument swDMDocument = _solidworksDocumentManager.GetDocument(doc.ExistingFullPath, documentType, true, out openError);
                 if (swDMDocument != null)
                 {
                     // Properties are replaced only when the file opened without error, and the
                     // document is closed in either case.
-                    if (swDmDocOpenErrorHandler == SwDmDocumentOpenError.swDmDocumentOpenErrorNone)
+                    if (openError == SwDmDocumentOpenError.swDmDocumentOpenErrorNone)
                     {
                         doc.SetCustomProperties(SWPropertiesGetter.GetDocumentCustomPropertiesFromDocMan(swDMDocument, false));
                         doc.DefaultProperties = SWPropertiesGetter.GetDocumentDefaultPropertiesFromDocMan(swDMDocument, false);
@@ -1115,14 +1115,13 @@ namespace TreehouseFileInterface
             object refList = null;
             object implicitRef = null;
 
-            SwDMApplication documentManager = _solidworksDocumentManager;
 
-            SwDMSearchOption searchOption = documentManager.GetSearchOptionObject();
+            SwDMSearchOption searchOption = _solidworksDocumentManager.GetSearchOptionObject();
             SwDmDocumentOpenError opError = SwDmDocumentOpenError.swDmDocumentOpenErrorNone;
             SwDmDocumentType docType = GetDocumentType(drawingFilePath);
 
             // The document type comes from the extension, so the drawing is opened as a drawing.
-            SwDMDocument18 doc = (SwDMDocument18)(documentManager.GetDocument(drawingFilePath, docType, true, out opError));
+            SwDMDocument18 doc = (SwDMDocument18)(_solidworksDocumentManager.GetDocument(drawingFilePath, docType, true, out opError));
 
             try
             {

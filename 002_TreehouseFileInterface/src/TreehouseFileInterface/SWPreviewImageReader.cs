@@ -170,17 +170,17 @@ namespace TreehouseFileInterface
 
             SwDMClassFactory swClassFact = (SwDMClassFactory)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00AB5D8D-2B8F-416B-9761-92FACC8872BE")));
 
-            SwDMApplication swDocMgrFactory = swClassFact.GetApplication(SwVersion.SwDocumentManagerLicenseKey());
+            SwDMApplication swDocMgrApp = swClassFact.GetApplication(SwVersion.SwDocumentManagerLicenseKey());
             
             // No Document Manager application means no preview; the document is left without one.
-            if (swDocMgrFactory == null)
+            if (swDocMgrApp == null)
             { 
                 return; 
             }
 
             SwDmDocumentOpenError nRetVal = SwDmDocumentOpenError.swDmDocumentOpenErrorNone;
 
-            ISwDMDocument swDMDocumentToWalk = swDocMgrFactory.GetDocument(doc.ExistingFullPath, SWDocumentImporter.GetDocumentType(doc.ExistingFullPath), /*Read only*/true, out nRetVal);
+            ISwDMDocument swDMDocumentToWalk = swDocMgrApp.GetDocument(doc.ExistingFullPath, SWDocumentImporter.GetDocumentType(doc.ExistingFullPath), /*Read only*/true, out nRetVal);
 
             if (swDMDocumentToWalk != null)
             {
@@ -206,21 +206,21 @@ namespace TreehouseFileInterface
         {
             try
             {
-                SwDmPreviewError pError = SwDmPreviewError.swDmPreviewErrorNone;
-                SwDmPreviewError pErrorPNG = SwDmPreviewError.swDmPreviewErrorNone;
+                SwDmPreviewError pngError = SwDmPreviewError.swDmPreviewErrorNone;
+                SwDmPreviewError bitmapError = SwDmPreviewError.swDmPreviewErrorNone;
                 ISwDMDocument11 doc11 = swDMDocumentToWalk as ISwDMDocument11;
                 if (doc11 != null)
                 {
-                    object pngImage = doc11.GetPreviewPNGBitmapBytes(out pError);
-                    if (pngImage == null || pError == SwDmPreviewError.swDmPreviewErrorNoPreview)
+                    object pngImage = doc11.GetPreviewPNGBitmapBytes(out pngError);
+                    if (pngImage == null || pngError == SwDmPreviewError.swDmPreviewErrorNoPreview)
                     {
-                        pError = SwDmPreviewError.swDmPreviewErrorNone;
-                        pngImage = doc11.GetPreviewBitmapBytes(out pErrorPNG);
+                        pngError = SwDmPreviewError.swDmPreviewErrorNone;
+                        pngImage = doc11.GetPreviewBitmapBytes(out bitmapError);
                     }
 
-                    // pErrorPNG is only set by the fallback call, so on the PNG path it stays at
+                    // bitmapError is only set by the fallback call, so on the PNG path it stays at
                     // None and only the null check applies.
-                    if (pngImage != null && pErrorPNG == SwDmPreviewError.swDmPreviewErrorNone)
+                    if (pngImage != null && bitmapError == SwDmPreviewError.swDmPreviewErrorNone)
                     {
                         byte[] imageBuffer = (byte[])pngImage;
                         System.IO.MemoryStream imageStream = new System.IO.MemoryStream(imageBuffer, 0, imageBuffer.Length, false, false);
@@ -421,8 +421,7 @@ namespace TreehouseFileInterface
             if (input == null) return null;
             Bitmap final = null;
             Color background = FindBackgroundColor(input);
-            // Despite the name, this counts pixels that match the background RGB, ignoring alpha.
-            int nonBackgroundPixels = 0;
+            int backgroundPixels = 0;
             // p holds the minimum x and y of non-background pixels and q the maximum.
             int[] p = new int[2], q = new int[2];
             q[0] = q[1] = 0;
@@ -435,7 +434,7 @@ namespace TreehouseFileInterface
                     Color temp = input.GetPixel(i, j);
                     if (temp.R == background.R && temp.G == background.G && temp.B == background.B)
                     {
-                        nonBackgroundPixels++;
+                        backgroundPixels++;
                     }
                     else
                     {
@@ -446,14 +445,14 @@ namespace TreehouseFileInterface
                     }
                 }
             }
-            if (nonBackgroundPixels == (input.Width * input.Height))
+            if (backgroundPixels == (input.Width * input.Height))
             {
                 // Don't process this bitmap since it is entirely the background color
                 return null;
             }
             // Crops only when more than 10% of the pixels are background; for example a 100x100
             // image needs over 1000 background pixels.
-            bool colorsExtracted = nonBackgroundPixels > (0.1 * input.Width * input.Height);
+            bool colorsExtracted = backgroundPixels > (0.1 * input.Width * input.Height);
             Rectangle crop = Rectangle.Empty;
             if (colorsExtracted)
             {
@@ -478,7 +477,7 @@ namespace TreehouseFileInterface
                     {
                         // New approach: add spaces on each side of the non transparent part of the image, 
                         // until the picture becomes square.
-                        int divDelta = (int)((deltaY - deltaX) / 2);
+                        int divDelta = (deltaY - deltaX) / 2;
                         crop = new Rectangle(p[0] - divDelta, p[1], deltaY, deltaY);
                     }
                     else
@@ -492,7 +491,7 @@ namespace TreehouseFileInterface
                     // Horizontal resizings
                     if (deltaX <= input.Height)
                     {
-                        int divDelta = (int)((deltaX - deltaY) / 2);
+                        int divDelta = (deltaX - deltaY) / 2;
                         crop = new Rectangle(p[0], p[1] - divDelta, deltaX, deltaX);
                     }
                     else

@@ -184,11 +184,9 @@ namespace TreehouseFileInterface
                 var names = (string[])swDocument.GetCustomPropertyNames();
                 if (names.Length > 0)
                 {
-                    var names_list = new List<string>(names);
-
                     // Properties are read in parallel, so results go into a concurrent dictionary
                     // keyed by name and come back in no fixed order.
-                    Parallel.ForEach(names_list, (customPropertyName) =>
+                    Parallel.ForEach(names, (customPropertyName) =>
                     {
                         if (!string.IsNullOrEmpty(customPropertyName))
                         {
@@ -197,11 +195,11 @@ namespace TreehouseFileInterface
                             SwDmCustomInfoType propertyType = SwDmCustomInfoType.swDmCustomInfoUnknown;
 
                             // If GetCustomPropertyValues is present, use that otherwise revert to GetCustomProperty
-                            ISwDMDocument5 document11 = swDocument as ISwDMDocument5;
+                            ISwDMDocument5 document5 = swDocument as ISwDMDocument5;
 
-                            if (document11 != null)
+                            if (document5 != null)
                             {
-                                customPropertyValue = document11.GetCustomPropertyValues(customPropertyName, out propertyType,
+                                customPropertyValue = document5.GetCustomPropertyValues(customPropertyName, out propertyType,
                                                                                   out customPropertyResolvedValue);
                             }
                             else
@@ -239,15 +237,11 @@ namespace TreehouseFileInterface
                 var names = (string[])swConfiguration.GetCustomPropertyNames();
                 if (names.Length > 0)
                 {
-                    var names_list = new List<string>(names);
-                    string customProperty = string.Empty;
                     string customPropertyValue = string.Empty;
 
-                    foreach(string name in names_list)
+                    foreach(string name in names)
                     {
-                        customProperty = name;
-
-                        if (!string.IsNullOrEmpty(customProperty))
+                        if (!string.IsNullOrEmpty(name))
                         {
                             string customPropertyResolvedValue = string.Empty;
                             
@@ -258,15 +252,15 @@ namespace TreehouseFileInterface
 
                             if (configuration5 != null)
                             {
-                                customPropertyValue = configuration5.GetCustomPropertyValues(customProperty, out propertyType,
+                                customPropertyValue = configuration5.GetCustomPropertyValues(name, out propertyType,
                                                                                   out customPropertyResolvedValue);
                             }
                             else
                             {
-                                customPropertyValue = swConfiguration.GetCustomProperty(customProperty, out propertyType);
+                                customPropertyValue = swConfiguration.GetCustomProperty(name, out propertyType);
                             }  
 
-                            UnparsedCustomProperty p = new UnparsedCustomProperty(customProperty, customPropertyValue, GetPropertyType(propertyType), customPropertyResolvedValue);
+                            UnparsedCustomProperty p = new UnparsedCustomProperty(name, customPropertyValue, GetPropertyType(propertyType), customPropertyResolvedValue);
                             if (p.name == "UNIT_OF_MEASURE" && p.type == UnparsedCustomProperty.PropertyType.Unknown)
                                 continue;
                             props.Add(p);

@@ -46,7 +46,7 @@ namespace TreehouseFileInterface
             // 1 sec/attempt, ~3 minutes if things are really slow...
             TimeSpan attemptPeriod     = new TimeSpan(0, 0, 1);
             TimeSpan totalAttemptPeriod = new TimeSpan(0, 3, 0);
-            TimeSpan totalAttemptCount = TimeSpan.Zero;
+            TimeSpan totalWaited = TimeSpan.Zero;
 
             while (sw == null)
             {
@@ -80,11 +80,11 @@ namespace TreehouseFileInterface
 
                     }
                     System.Threading.Thread.Sleep(attemptPeriod);
-                    totalAttemptCount += attemptPeriod;
+                    totalWaited += attemptPeriod;
 
                     // Breaking leaves sw null, which the check after the loop turns into an
                     // exception.
-                    if (totalAttemptCount > totalAttemptPeriod) // ~3 minute timeout
+                    if (totalWaited > totalAttemptPeriod) // ~3 minute timeout
                         break;
                 }
                 if (sw != null)
@@ -117,8 +117,7 @@ namespace TreehouseFileInterface
             {
                 // A process-name check only; it does not show that the COM object is available
                 // yet.
-                Process[] localByName = Process.GetProcessesByName("SLDWORKS");
-                return localByName.Length > 0;
+                return Process.GetProcessesByName("SLDWORKS").Length > 0;
             }
         }
         

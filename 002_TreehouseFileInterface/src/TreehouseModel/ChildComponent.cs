@@ -216,11 +216,11 @@ namespace TreehouseModel
 
             // Only new suppressed instances are released, and at most decrementBy of them.
             // Example: Suppressed 4, Existing suppressed 1, decrementBy 5 releases 3.
-            long envelopeDecrement = Math.Min(decrementBy, this.SuppressedCount - this.ExistingSuppressedCount);
+            long suppressedToRelease = Math.Min(decrementBy, this.SuppressedCount - this.ExistingSuppressedCount);
 
-            if (envelopeDecrement > 0)
+            if (suppressedToRelease > 0)
             {
-                this.SuppressedCount -= envelopeDecrement;
+                this.SuppressedCount -= suppressedToRelease;
                 if(SuppressedCountChanged != null)
                     SuppressedCountChanged(this, new ComponentSuppressedCountChangeEventArgs(this.SuppressedCount));
             }

@@ -350,9 +350,9 @@ namespace TreehouseModel
                 Dictionary<string, ChildComponent> byConfig = childDocuments[child];
                 childDocuments.Remove(child);
                 childDocuments[loaded] = byConfig;
-                int drawing = drawings.IndexOf(child);
-                if (drawing >= 0)
-                    drawings[drawing] = loaded;
+                int drawingIndex = drawings.IndexOf(child);
+                if (drawingIndex >= 0)
+                    drawings[drawingIndex] = loaded;
                 foreach (ChildComponent comp in byConfig.Values)
                 {
                     comp.SwitchExistingDocumentStubForLoadedExistingDocument(loaded);

@@ -649,12 +649,12 @@ namespace TreehouseModel
         {
             this.name = info.GetString("name");
             this.isRoot = info.GetBoolean("isRoot");
-            if ((int)SerializationHelper.Singleton.Version >= 3)
+            if (SerializationHelper.Singleton.Version >= SerializationHelper.FileVersion.Version0003)
             {//isSaveAsNewDoc was introduced to node in version 3, which is why we have to do a version check.
                 this.isSaveAsNewDoc = info.GetBoolean("isSaveAsNewDoc");
             }
 
-            if ((int)SerializationHelper.Singleton.Version < 1)
+            if (SerializationHelper.Singleton.Version < SerializationHelper.FileVersion.Version0001)
             {
                 version0Children = info.GetValue("children", typeof(Dictionary<DocumentNode, int>)) as Dictionary<DocumentNode, int>;
                 this.customProperties = info.GetValue("customProperties", typeof(HashSet<CustomProperty>)) as HashSet<CustomProperty>;
@@ -674,7 +674,7 @@ namespace TreehouseModel
                 return;
             }
             IsExistingDocument = info.GetBoolean("IsExistingDocument");
-            if ((int)SerializationHelper.Singleton.Version >= 6)
+            if (SerializationHelper.Singleton.Version >= SerializationHelper.FileVersion.Version0010)
                 this.SaveAsNewPath = info.GetString("SaveAsNewPath");
             if (!IsExistingDocument && !this.IsSaveAsNewDoc)
             {
@@ -682,13 +682,13 @@ namespace TreehouseModel
                 this.customProperties = info.GetValue("customProperties", typeof(HashSet<CustomProperty>)) as HashSet<CustomProperty>;
                 this.defaultProperties = info.GetValue("defaultProperties", typeof(SWDefaultProperties)) as SWDefaultProperties;
                 template = info.GetValue("template", typeof(DocumentTemplate)) as DocumentTemplate;
-                if ((int)SerializationHelper.Singleton.Version >= 5)
+                if (SerializationHelper.Singleton.Version >= SerializationHelper.FileVersion.Version0005)
                     this.activeConfiguration = info.GetString("activeConfiguration");
                 this.parentChildRelationships = info.GetValue("parentChildRelationships", typeof(Dictionary<DocumentNode, Dictionary<string, HashSet<ChildComponent>>>)) as Dictionary<DocumentNode, Dictionary<string, HashSet<ChildComponent>>>;//We only want this relationship if it is a new doc. Otherwise, we are just importing an existing one.
             }
             else 
             {
-                if ((int)SerializationHelper.Singleton.Version >= 2) { this.Name2 = info.GetString("Name2"); }
+                if (SerializationHelper.Singleton.Version >= SerializationHelper.FileVersion.Version0002) { this.Name2 = info.GetString("Name2"); }
                 this.existingFullPath = info.GetString("existingFullPath");
 
                 this.ExistingChildNodesThatContainChanges = info.GetValue("ExistingChildNodesThatContainChanges", typeof(HashSet<DocumentNode>)) as HashSet<DocumentNode>;
@@ -703,7 +703,7 @@ namespace TreehouseModel
                     this.defaultProperties = info.GetValue("defaultProperties", typeof(SWDefaultProperties)) as SWDefaultProperties;
                     this.customProperties = info.GetValue("customProperties", typeof(HashSet<CustomProperty>)) as HashSet<CustomProperty>;
                 }
-                if ((int)SerializationHelper.Singleton.Version >= 3)
+                if (SerializationHelper.Singleton.Version >= SerializationHelper.FileVersion.Version0003)
                     this.removedChildNodes = info.GetValue("removedChildNodes", typeof(Dictionary<string, List<string>>)) as Dictionary<string, List<string>>;
 
                 isExistingLoaded = false;
@@ -825,21 +825,21 @@ namespace TreehouseModel
         public static DocumentNode ReadDocumentNode(string filename, AppSettings settings, out String rootConfigName)
         {
             System.Runtime.Serialization.IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            bool driveLetterSuccess = true;
+            bool headerRead = true;
             System.IO.Stream stream = null;
             rootConfigName = "";
             DocumentNode finalDocumentNode = null;
             SerializationHelper helper = null;
             bool bDeserializationException = false;
-            driveLetterSuccess = DeserializeData(out stream, filename, ref formatter, out helper, ref bDeserializationException);
+            headerRead = DeserializeData(out stream, filename, ref formatter, out helper, ref bDeserializationException);
             if (bDeserializationException)
             {
                 formatter.Binder = new AllowAllAssemblyVersionsDeserializationBinder();
-                driveLetterSuccess = DeserializeData(out stream, filename, ref formatter, out helper, ref bDeserializationException);
+                headerRead = DeserializeData(out stream, filename, ref formatter, out helper, ref bDeserializationException);
             }
-            if (driveLetterSuccess)
+            if (headerRead)
             {
-                if ((int)helper.Version >= 1)//introduced in version 1 of serialization and created null placeholder in version 0
+                if (helper.Version >= SerializationHelper.FileVersion.Version0001)//introduced in version 1 of serialization and created null placeholder in version 0
                     rootConfigName = (string)formatter.Deserialize(stream);
 
                 finalDocumentNode = (DocumentNode)formatter.Deserialize(stream);

@@ -51,7 +51,7 @@ namespace TreehouseModel
         {
             this.ConfigurationName = (string)info.GetValue("ConfigurationName", typeof(String));
             this.ParentConfigurationName = (string)info.GetValue("ParentConfigurationName", typeof(String));
-            this.IsActive = (Boolean)info.GetBoolean("IsActive");
+            this.IsActive = info.GetBoolean("IsActive");
             if(SerializationHelper.Singleton.Version > SerializationHelper.FileVersion.Version0002)
                 this.customProperties = (CustomProperties)info.GetValue("customProperties", typeof(CustomProperties));
         }
