@@ -322,7 +322,7 @@ internal partial class CallbackHandlers: IDisposable
     {
         BitmapSource nodeImage;
 
-        BitmapImage link = null;
+        BitmapImage drawingIcon = null;
         BitmapImage assy = null;
         BitmapImage part = null;
 
@@ -339,10 +339,10 @@ internal partial class CallbackHandlers: IDisposable
                 //we need special custom icons for these types which get mangled at certain zoom levels
                 if (node.DocumentType.ToLower().Equals("drawing"))
                 {
-                    link = new BitmapImage(new Uri("pack://application:,,,/TreehouseLibrary;Component/Images/I_DrawingBatch_32.png", UriKind.RelativeOrAbsolute));
-                    link.CacheOption = BitmapCacheOption.OnLoad;
+                    drawingIcon = new BitmapImage(new Uri("pack://application:,,,/TreehouseLibrary;Component/Images/I_DrawingBatch_32.png", UriKind.RelativeOrAbsolute));
+                    drawingIcon.CacheOption = BitmapCacheOption.OnLoad;
                     GC.KeepAlive(this);
-                    return link;
+                    return drawingIcon;
                 }
 
                 if (node.DocumentType.ToLower().Equals("assembly"))
@@ -379,10 +379,10 @@ internal partial class CallbackHandlers: IDisposable
                 //we need special custom icons for these types which get mangled at certain zoom levels
                 if (node.DocumentType.ToLower().Equals("drawing"))
                 {
-                    link = new BitmapImage(new Uri("pack://application:,,,/TreehouseLibrary;Component/Images/drawing.png", UriKind.RelativeOrAbsolute));
-                    link.CacheOption = BitmapCacheOption.OnLoad;
+                    drawingIcon = new BitmapImage(new Uri("pack://application:,,,/TreehouseLibrary;Component/Images/drawing.png", UriKind.RelativeOrAbsolute));
+                    drawingIcon.CacheOption = BitmapCacheOption.OnLoad;
                     GC.KeepAlive(this);
-                    return link;
+                    return drawingIcon;
                 }
 
                 if (node.DocumentType.ToLower().Equals("assembly"))
@@ -460,8 +460,8 @@ internal partial class CallbackHandlers: IDisposable
             menuConfiguration.RightClickChoice = MenuChoice.None;
 
             //load a custom icon from application
-            BitmapImage tdrop = new BitmapImage(new Uri("pack://application:,,,/TreehouseLibrary;Component/Images/checkin.png", UriKind.RelativeOrAbsolute));
-            tdrop.CacheOption = BitmapCacheOption.OnLoad;
+            BitmapImage checkinIcon = new BitmapImage(new Uri("pack://application:,,,/TreehouseLibrary;Component/Images/checkin.png", UriKind.RelativeOrAbsolute));
+            checkinIcon.CacheOption = BitmapCacheOption.OnLoad;
             MenuItemCallback mcallback = new MenuItemCallback(CheckinCallback);
 
             //hardcode interface callback
@@ -472,8 +472,8 @@ internal partial class CallbackHandlers: IDisposable
 
             menuConfiguration.CustomMenuItems.Add(item);
 
-            BitmapImage export = new BitmapImage(new Uri("pack://application:,,,/TreehouseLibrary;Component/Images/checkout.png", UriKind.RelativeOrAbsolute));
-            export.CacheOption = BitmapCacheOption.OnLoad;
+            BitmapImage checkoutIcon = new BitmapImage(new Uri("pack://application:,,,/TreehouseLibrary;Component/Images/checkout.png", UriKind.RelativeOrAbsolute));
+            checkoutIcon.CacheOption = BitmapCacheOption.OnLoad;
             MenuItemCallback ocallback = new MenuItemCallback(CheckoutCallback);
 
             //hardcode interface callback

@@ -253,7 +253,7 @@ namespace TreehouseLibrary
             // Properties that compare equal as keys share one group. Nodes holding {A,B} and {B,C}
             // give rows A, B, C numbered 1 to 3, and the placeholder row is numbered 4.
             Dictionary<CustomProperty, CustomPropertyGroup> mappedProperties = new Dictionary<CustomProperty, CustomPropertyGroup>();
-            int flag = 0;
+            int rowNumber = 0;
             SelectedNode = viewedNodes.First;
             RowDeleteButton = false;
             NewAddedProperties.Clear();
@@ -289,7 +289,7 @@ namespace TreehouseLibrary
                 {
                     if (!mappedProperties.ContainsKey(prop))
                     {
-                        mappedProperties.Add(prop, new CustomPropertyGroup(prop, ++flag));
+                        mappedProperties.Add(prop, new CustomPropertyGroup(prop, ++rowNumber));
                     }
                     else
                     {
@@ -318,7 +318,7 @@ namespace TreehouseLibrary
             customBOMCombo.SelectedIndex = customBOMCombo.Items.Count - 1;
 
             // New Rows
-            CustomPropertyGroup newProp = new CustomPropertyGroup(++flag);
+            CustomPropertyGroup newProp = new CustomPropertyGroup(++rowNumber);
             // Every grid ends with one placeholder row. Naming it in dataGrid_CellEditEnding turns
             // it into a real property and appends a new placeholder.
             customProperties.Add(newProp);
@@ -337,7 +337,7 @@ namespace TreehouseLibrary
                     foreach (string name in names)
                     {
                         // Row numbers restart at 1 for each configuration.
-                        flag = 0;
+                        rowNumber = 0;
                         Dictionary<CustomProperty, CustomPropertyGroup> configProps = new Dictionary<CustomProperty, CustomPropertyGroup>();
                         // Decorated names can carry leading spaces, which are trimmed for the
                         // lookup. The decorated name stays the key in configVsCustomProperties.
@@ -350,7 +350,7 @@ namespace TreehouseLibrary
                                 // first occurrence.
                                 if (!configProps.ContainsKey(prop))
                                 {
-                                    configProps.Add(prop, new CustomPropertyGroup(prop, ++flag));
+                                    configProps.Add(prop, new CustomPropertyGroup(prop, ++rowNumber));
                                 }
                             }
                         }
@@ -363,7 +363,7 @@ namespace TreehouseLibrary
                             childCustomProperties.Add(pair.Value);
                         }
                         //Creating new rows
-                        newProp = new CustomPropertyGroup(++flag);
+                        newProp = new CustomPropertyGroup(++rowNumber);
                         childCustomProperties.Add(newProp);
                         configVsCustomProperties.Add(new KeyValuePair<string, ObservableCollection<CustomPropertyGroup>>(name, childCustomProperties));
                     }

@@ -696,9 +696,9 @@ namespace TreehouseLibrary
       }
       else
       {
-        var customToolbar = new ExportToMultipleFolders(ParentWindow);
+        var exportDialog = new ExportToMultipleFolders(ParentWindow);
         ParentWindow.IsEnabled = false;
-        customToolbar.ShowDialog();
+        exportDialog.ShowDialog();
         ParentWindow.IsEnabled = true;
       }
     }

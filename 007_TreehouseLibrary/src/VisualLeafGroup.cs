@@ -335,22 +335,22 @@ namespace TreehouseLibrary
             // Each element is checked for being a child before adding or removing, because adding
             // a visual child twice or removing one that is not there would corrupt the visual
             // tree.
-            bool youHaveAChildrenRemotely = multiNode.IsDescendantOf(this);
+            bool isVisualChild = multiNode.IsDescendantOf(this);
             if (expand)
             {
-                if (youHaveAChildrenRemotely)
+                if (isVisualChild)
                 {
                     this.RemoveVisualChild(multiNode);
                     multiNode.Visibility = Visibility.Hidden;
                 }
-                youHaveAChildrenRemotely = border.IsDescendantOf(this);
-                if (!youHaveAChildrenRemotely)
+                isVisualChild = border.IsDescendantOf(this);
+                if (!isVisualChild)
                 {
                     this.AddVisualChild(border);
                 }
                 border.Visibility = Visibility.Visible;
-                youHaveAChildrenRemotely = LineCanvas.IsDescendantOf(this);
-                if (!youHaveAChildrenRemotely)
+                isVisualChild = LineCanvas.IsDescendantOf(this);
+                if (!isVisualChild)
                 {
                     this.AddVisualChild(LineCanvas);
                 }
@@ -379,20 +379,20 @@ namespace TreehouseLibrary
                     }
                     vtn.Visibility = Visibility.Hidden;
                 }
-                youHaveAChildrenRemotely = border.IsDescendantOf(this);
-                if (youHaveAChildrenRemotely)
+                isVisualChild = border.IsDescendantOf(this);
+                if (isVisualChild)
                 {
                     this.RemoveVisualChild(border);
                 }
                 border.Visibility = Visibility.Hidden;
-                youHaveAChildrenRemotely = LineCanvas.IsDescendantOf(this);
-                if (youHaveAChildrenRemotely)
+                isVisualChild = LineCanvas.IsDescendantOf(this);
+                if (isVisualChild)
                 {
                     this.RemoveVisualChild(LineCanvas);
                 }
                 LineCanvas.Visibility = Visibility.Hidden;
-                youHaveAChildrenRemotely = multiNode.IsDescendantOf(this);
-                if (!youHaveAChildrenRemotely)
+                isVisualChild = multiNode.IsDescendantOf(this);
+                if (!isVisualChild)
                 {
                     this.AddVisualChild(multiNode);
                     multiNode.Visibility = Visibility.Visible;
@@ -450,7 +450,7 @@ namespace TreehouseLibrary
             if (!Collapsed || leaves.Count == 1)
             {
                 int i = 0;
-                double senecaFalls = 160;
+                double rightmostLeafEdge = 160;
                 foreach (VisualTreeNode vtn in leaves)
                 {
                     if (i++ == 0)
@@ -468,12 +468,12 @@ namespace TreehouseLibrary
                     {
                         SingleInstanceWidth = vtn.DesiredSize.Width - vtn.NodeMargin.Top;
                     }
-                    double newBuffalo = vtn.Location.X;
+                    double leafLeft = vtn.Location.X;
                     // Tracks the rightmost extent of any leaf, starting at 160, so the border is
                     // at least that wide plus 18.
-                    if (senecaFalls < newBuffalo + vtn.DesiredSize.Width)
+                    if (rightmostLeafEdge < leafLeft + vtn.DesiredSize.Width)
                     {
-                        senecaFalls = newBuffalo + vtn.DesiredSize.Width;
+                        rightmostLeafEdge = leafLeft + vtn.DesiredSize.Width;
                     }
                 }
                 if (leaves.Count > 1)
@@ -484,7 +484,7 @@ namespace TreehouseLibrary
                         // Border size subtracts its thickness because ArrangeOverride offsets it
                         // by half the thickness on each side.
                         double bt = border.BorderThickness.Bottom;
-                        border.Width = Math.Max(groupSize.Width - bt, (senecaFalls + 18));
+                        border.Width = Math.Max(groupSize.Width - bt, (rightmostLeafEdge + 18));
                         border.Height = groupSize.Height - bt;
                     }
                     border.Measure(size);
@@ -1013,10 +1013,10 @@ namespace TreehouseLibrary
 
         public void ShowVisualChild(bool bShow, VisualTreeNode vtn)
         {
-            bool youHaveAChildrenRemotely = vtn.IsDescendantOf(this);
+            bool isVisualChild = vtn.IsDescendantOf(this);
             if (bShow)
             {
-                if (!youHaveAChildrenRemotely)
+                if (!isVisualChild)
                 {
                     this.AddVisualChild(vtn);
                 }
@@ -1024,7 +1024,7 @@ namespace TreehouseLibrary
             }
             else
             {
-                if (youHaveAChildrenRemotely)
+                if (isVisualChild)
                 {
                     this.RemoveVisualChild(vtn);
                 }

@@ -4666,16 +4666,16 @@ namespace TreehouseLibrary
             //change handler to prevent infinite recursion
             tb.TextChanged -= new TextChangedEventHandler(NameTextChanged);
 
-            string lowerTB;
+            string fileNameWithExtension;
             // Builds the name with its extension for the uniqueness checks. Text that already ends
             // with the extension, compared in lower case, is used as is.
             if (tb.Text.ToLower().EndsWith(this.Node.Extension))
             {
-                lowerTB = tb.Text;
+                fileNameWithExtension = tb.Text;
             }
             else
             {
-                lowerTB = tb.Text + this.Node.Extension;
+                fileNameWithExtension = tb.Text + this.Node.Extension;
             }
 
             // Illegal filename characters, or text over 249 characters, restore the last accepted
@@ -4692,7 +4692,7 @@ namespace TreehouseLibrary
             }
             //if the new text does not conflict with an existing file
             //and the text is not blank, update
-            else if (DocumentNode.FilenameIsUnique(lowerTB) && tb.Text != "")
+            else if (DocumentNode.FilenameIsUnique(fileNameWithExtension) && tb.Text != "")
             {
                 Node.Name = tb.Text;
                 tb.Background = Brushes.White;
@@ -4725,7 +4725,7 @@ namespace TreehouseLibrary
             //but does not conflict with this file's node
             //(i.e., is not just a different name for the same file)
             //don't update but mark the text box red if the lost focus was an explicit action.
-            else if (DocumentNode.DocumentNodeWithFilename(lowerTB) != Node)
+            else if (DocumentNode.DocumentNodeWithFilename(fileNameWithExtension) != Node)
             {
                 if (tb.IsFocused)
                 {

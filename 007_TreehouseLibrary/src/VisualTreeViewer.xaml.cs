@@ -2310,7 +2310,7 @@ namespace TreehouseLibrary
             DragScope.AllowDrop = true;
             GiveFeedbackEventHandler feedbackhandler = new GiveFeedbackEventHandler(DragSource_GiveFeedback);
             (sender as FrameworkElement).GiveFeedback += feedbackhandler;
-            DragEventHandler draghandler = new DragEventHandler(Window1_DragOver);
+            DragEventHandler draghandler = new DragEventHandler(DragScope_PreviewDragOver);
             DragScope.PreviewDragOver += draghandler;
             DragEventHandler leavehandler = new DragEventHandler(DragScope_DragLeave);
             DragScope.DragLeave += leavehandler;
@@ -2364,7 +2364,7 @@ namespace TreehouseLibrary
             DragScope = dragScope;
             _previousDrop = DragScope.AllowDrop;
             DragScope.AllowDrop = true;
-            DragEventHandler draghandler = new DragEventHandler(Window1_DragOver);
+            DragEventHandler draghandler = new DragEventHandler(DragScope_PreviewDragOver);
             DragScope.PreviewDragOver += draghandler;
             DragEventHandler leavehandler = new DragEventHandler(DragScope_DragLeave);
             DragScope.DragLeave += leavehandler;
@@ -2395,7 +2395,7 @@ namespace TreehouseLibrary
 
             DragScope.DragLeave -= new DragEventHandler(DragScope_DragLeave);
             DragScope.QueryContinueDrag -= new QueryContinueDragEventHandler(DragScope_QueryContinueDrag);
-            DragScope.PreviewDragOver -= new DragEventHandler(Window1_DragOver);
+            DragScope.PreviewDragOver -= new DragEventHandler(DragScope_PreviewDragOver);
             IsDragging = false;
         }
 
@@ -2444,7 +2444,7 @@ namespace TreehouseLibrary
             }
         }
 
-        private void Window1_DragOver(object sender, DragEventArgs args)
+        private void DragScope_PreviewDragOver(object sender, DragEventArgs args)
         {
             if (adorner != null)
             {
@@ -3211,8 +3211,8 @@ namespace TreehouseLibrary
                     }
                     else if (MessageBox.Show(string.Format(FindResource("Template {0} was not found on disk. Do you want to try to locate it?").ToString(), Path.GetFileName(dn.Template.TemplatePath)), FindResource("Template not found.").ToString(), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                     {
-                        bool loop = false;
-                        while (loop == false)
+                        bool templateLocated = false;
+                        while (templateLocated == false)
                         {
                             Forms.OpenFileDialog fileDialog = new Forms.OpenFileDialog();
                             string filter = Path.GetExtension(dn.Template.TemplatePath).ToLower();
@@ -3234,7 +3234,7 @@ namespace TreehouseLibrary
                                 {
                                     templateMapping[dn.Template.TemplatePath] = fileDialog.FileName;
                                     dn.Template.TemplatePath = fileDialog.FileName;
-                                    loop = true;
+                                    templateLocated = true;
                                 }
                             }
                             else
@@ -3280,9 +3280,9 @@ namespace TreehouseLibrary
                     if (Settings.LastExportDirectory != "")
                         folderpicker.InitialDirectory = Settings.LastExportDirectory;
                     folderpicker.Description = FindResource("Select destination folder for backup.").ToString();
-                    IntPtr test = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
+                    IntPtr ownerWindow = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
 
-                    if (!folderpicker.ShowDialog(test))
+                    if (!folderpicker.ShowDialog(ownerWindow))
                     {
                         rootNode.ResetOverwriteAction();
                         return;
