@@ -1448,14 +1448,14 @@ namespace TreehouseLibrary
 
                     double moveTop = 0;
                     double moveLeft = 0;
-                    double moveBottom = 0;
                     double moveRight = 0;
+                    double moveBottom = 0;
                     if(zoomedMax.X > ActualWidth)
-                        moveBottom = zoomedMax.X - ActualWidth;
+                        moveRight = zoomedMax.X - ActualWidth;
                     if(zoomedMin.X < 0)
                         moveLeft = -zoomedMin.X;
                     if(zoomedMax.Y > ActualHeight)
-                        moveRight = zoomedMax.Y - ActualHeight;
+                        moveBottom = zoomedMax.Y - ActualHeight;
                     if(zoomedMin.Y < 0)
                         moveTop = -zoomedMin.Y;
 
@@ -1466,17 +1466,17 @@ namespace TreehouseLibrary
                     {
                         newOffsetX = -moveLeft;
                     }
-                    else if (moveBottom != 0)
+                    else if (moveRight != 0)
                     {
-                        newOffsetX = moveBottom;
+                        newOffsetX = moveRight;
                     }
                     if (moveTop != 0)
                     {
                         newOffsetY = -moveTop;
                     }
-                    else if (moveRight != 0)
+                    else if (moveBottom != 0)
                     {
-                        newOffsetY = moveRight;
+                        newOffsetY = moveBottom;
                     }
                     else
                     {
@@ -1486,35 +1486,35 @@ namespace TreehouseLibrary
                 }
                 else
                 {
-                    double moveTop = 0;
-                    double moveLeft = 0;
                     double moveBottom = 0;
+                    double moveLeft = 0;
                     double moveRight = 0;
+                    double moveTop = 0;
                     if (maxInViewport.X > ActualWidth)
-                        moveBottom = maxInViewport.X - ActualWidth;
+                        moveRight = maxInViewport.X - ActualWidth;
                     if (minInViewport.X < 0)
                         moveLeft = -minInViewport.X;
                     if (maxInViewport.Y > ActualHeight)
-                        moveTop = maxInViewport.Y - ActualHeight;
+                        moveBottom = maxInViewport.Y - ActualHeight;
                     if (minInViewport.Y < 0)
-                        moveRight = -minInViewport.Y;
+                        moveTop = -minInViewport.Y;
 
-                    if (moveRight != 0)
+                    if (moveTop != 0)
                     {
-                        ScrollViewer.ScrollToVerticalOffset(ScrollViewer.VerticalOffset - moveRight);
+                        ScrollViewer.ScrollToVerticalOffset(ScrollViewer.VerticalOffset - moveTop);
                     }
-                    else if (moveTop != 0)
+                    else if (moveBottom != 0)
                     {
-                        ScrollViewer.ScrollToVerticalOffset(ScrollViewer.VerticalOffset + moveTop);
+                        ScrollViewer.ScrollToVerticalOffset(ScrollViewer.VerticalOffset + moveBottom);
                     }
 
                     if (moveLeft != 0)
                     {
                         ScrollViewer.ScrollToHorizontalOffset(ScrollViewer.HorizontalOffset - moveLeft);
                     }
-                    else if (moveBottom != 0)
+                    else if (moveRight != 0)
                     {
-                        ScrollViewer.ScrollToHorizontalOffset(ScrollViewer.HorizontalOffset + moveBottom);
+                        ScrollViewer.ScrollToHorizontalOffset(ScrollViewer.HorizontalOffset + moveRight);
                     }
                 }
             }
