@@ -136,17 +136,14 @@ internal partial class CallbackHandlers: IDisposable
 
             appearance.ExpanderButtonVisibility = Custom.CustomSettings.NodeAppearance.ExpanderButtonVisibility;
 
-            Color tileBackground = Custom.CustomSettings.NodeAppearance.TileBackground;
-            appearance.TileBackground = tileBackground;
+            appearance.TileBackground = Custom.CustomSettings.NodeAppearance.TileBackground;
             appearance.TileBackgroundOpacity = Custom.CustomSettings.NodeAppearance.TileBackgroundOpacity;
 
-            Color tileBoarderColor = Custom.CustomSettings.NodeAppearance.TileBoarderColor;
-            appearance.TileBoarderColor = tileBoarderColor;
+            appearance.TileBoarderColor = Custom.CustomSettings.NodeAppearance.TileBoarderColor;
             appearance.TileBoarderStyle = Custom.CustomSettings.NodeAppearance.TileBoarderStyle;
             appearance.TileBoarderThickness = Custom.CustomSettings.NodeAppearance.TileBoarderThickness;
 
-            Color tileLeftStripeColor = Custom.CustomSettings.NodeAppearance.TileLeftStripeColor;
-            appearance.TileLeftStripeColor = tileLeftStripeColor;
+            appearance.TileLeftStripeColor = Custom.CustomSettings.NodeAppearance.TileLeftStripeColor;
 
             appearance.CountsVisibility = Custom.CustomSettings.NodeAppearance.CountsVisibility;
             appearance.CountsReadOnly = Custom.CustomSettings.NodeAppearance.CountsReadOnly;
@@ -159,8 +156,7 @@ internal partial class CallbackHandlers: IDisposable
             appearance.NodeTemplateName = "ThreeOrMoreNodeTemplate";
             appearance.ExpanderButtonVisibility = ExpanderButtonVisibility.VisibleOnHover;
             appearance.TileLeftStripeWidth = 8;
-            Color tileLeftStripeColor = Colors.Red;
-            appearance.TileLeftStripeColor = tileLeftStripeColor;
+            appearance.TileLeftStripeColor = Colors.Red;
             appearance.CountsVisibility = ActionButtonVisibility.VisibleOnHover;
             appearance.CountsReadOnly = true;
         }
@@ -196,7 +192,7 @@ internal partial class CallbackHandlers: IDisposable
                 expanderItem.IconImage = node.StateIcon;
             }
 
-            // LiveXref rows use the same grey for label and value. Other types pair a grey label
+            // Attachment rows use the same grey for label and value. Other types pair a grey label
             // with a black value.
             if (node.DocumentTypeEnum == DocumentTypeEnum.Attachment)
             {

@@ -201,10 +201,7 @@ namespace TreehouseLibrary
 
             // The element name encoding cannot be reversed, so the node name is read from the
             // node itself.
-            var valueString =
-                _node.Name ?? string.Empty;
-
-            _item?.ExpanderItemChanged(valueString, _item);
+            _item?.ExpanderItemChanged(_node.Name ?? string.Empty, _item);
 
         }
 

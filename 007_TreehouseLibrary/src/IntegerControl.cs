@@ -84,7 +84,7 @@ namespace TreehouseLibrary
       }
     }
 
-    public static DependencyProperty UpdateOnlyOnFocusLossProperty = DependencyProperty.Register("UpdateOnlyOnFocusLoss", typeof(bool), typeof(IntegerControl), new FrameworkPropertyMetadata((bool) true, FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(OnUpdateOnlyOnFocusLossChange)));
+    public static DependencyProperty UpdateOnlyOnFocusLossProperty = DependencyProperty.Register("UpdateOnlyOnFocusLoss", typeof(bool), typeof(IntegerControl), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(OnUpdateOnlyOnFocusLossChange)));
 
     public VisualTreeViewer ParentWindow
     {

@@ -56,7 +56,7 @@ namespace TreehouseLibrary
                 // leaves the last stored value in place.
                 if (value != null)
                 {
-                    SetValue(ValueProperty, (object)value);
+                    SetValue(ValueProperty, value);
                 }
             }
         }

@@ -298,7 +298,7 @@ namespace TreehouseLibrary
         {
             // If it is the root of a visual tree, it can't go into a leaf group
             // If it is a drawing we only want to use a group if the settings say to
-            if (UseLeafGroups == false || componentConfig.Document.DocumentTypeEnum == DocumentTypeEnum.Drawing || componentConfig.Document.DocumentTypeEnum == DocumentTypeEnum.Drawing)
+            if (UseLeafGroups == false || componentConfig.Document.DocumentTypeEnum == DocumentTypeEnum.Drawing)
             {
                 return false;
             }
@@ -1011,7 +1011,7 @@ namespace TreehouseLibrary
             Rect arrangeRect = new Rect();
             Size result = new Size(0, 0);
 
-            double spacing = 40; //How much space there is between each node
+            double spacing = LevelSpacing; //How much space there is between each node
 
             double totalSubTreeWidth = 0; // How much space all the subTree occupy
             levelOffsetWidths = new List<OffsetWidth>(); // Will store the offsets from the center of each respective descendent

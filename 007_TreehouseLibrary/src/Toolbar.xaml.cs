@@ -759,7 +759,7 @@ namespace TreehouseLibrary
 
     private void nodeStyle_ContextMenu(object sender, RoutedEventArgs e)
     {
-      nodeStyleLeftContextMenu.Visibility = (Visibility)Visibility.Visible;
+      nodeStyleLeftContextMenu.Visibility = Visibility.Visible;
       nodeStyleLeftContextMenu.IsOpen = true;
 
       var highlight = new SolidColorBrush(System.Windows.Media.Colors.DarkGray);
@@ -781,7 +781,7 @@ namespace TreehouseLibrary
 
     private void viewOptions_ContextMenu(object sender, RoutedEventArgs e)
     {
-      viewOptionsContextMenu.Visibility = (Visibility)Visibility.Visible;
+      viewOptionsContextMenu.Visibility = Visibility.Visible;
       viewOptionsContextMenu.IsOpen = true;
 
     }

@@ -77,7 +77,7 @@ namespace TreehouseLibrary
 			set
 			{
 				// Parsing matches the localized resource text exactly. Any other string, including
-				// an empty one, becomes PROP_UNKNOWN.
+				// an empty one, becomes Unknown.
 				if (value == Application.Current.FindResource("Text").ToString()) // default
 					propertyType = CustomProperty.PropertyTypes.String;
 				else if (value == Application.Current.FindResource("Date").ToString())

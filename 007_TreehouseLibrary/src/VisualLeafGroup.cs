@@ -660,7 +660,7 @@ namespace TreehouseLibrary
 
             // Estimates how many tree levels the grid spans, counting 40 units of spacing per
             // level; a 250-high grid with 96-high nodes gives ceil(210 / 136) = 2 levels.
-            int levels = (int)Math.Ceiling((arrangeSize.Height - 40) / (nodeSize.Height + 40));
+            int levels = (int)Math.Ceiling((arrangeSize.Height - LevelSpacing) / (nodeSize.Height + LevelSpacing));
             // Every level the grid covers reports the full grid width, and stale entries beyond
             // the current level count are dropped.
             if (levelOffsetWidths.Count > levels)

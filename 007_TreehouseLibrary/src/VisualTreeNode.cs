@@ -586,8 +586,7 @@ namespace TreehouseLibrary
         {
             get
             {
-                string ret = string.Format(Application.Current.FindResource("Active configuration: {0}. Click to change.").ToString(), this.Configuration.Name);
-                return ret;
+                return string.Format(Application.Current.FindResource("Active configuration: {0}. Click to change.").ToString(), this.Configuration.Name);
             }
         }
 
@@ -595,8 +594,7 @@ namespace TreehouseLibrary
         {
             get
             {
-                string ret = string.Format(Application.Current.FindResource("Active configuration: {0}.").ToString(), Configuration.Name);
-                return ret;
+                return string.Format(Application.Current.FindResource("Active configuration: {0}.").ToString(), Configuration.Name);
             }
         }
 
@@ -4796,8 +4794,8 @@ namespace TreehouseLibrary
         }
 
         /// <summary>
-        /// Writes text into an existing property according to its type. NUMBER and DATE are
-        /// replaced only when they already hold a value. YESNO accepts "yes" or "no" in any case
+        /// Writes text into an existing property according to its type. Number and Date are
+        /// replaced only when they already hold a value. YesNo accepts "yes" or "no" in any case
         /// and ignores anything else. Callers validate the text first, so Double.Parse gets a valid
         /// number.
         /// </summary>

@@ -468,7 +468,7 @@ namespace TreehouseLibrary
         #region Common Highlight/Unhighlight methods
         internal void ShowTopLevel()
         {
-            ParentSubTree root = this.VisualTree.Root as ParentSubTree;
+            ParentSubTree root = this.VisualTree.Root;
             if (root != null)
             {
                 foreach (ComponentTree ct in root.SubTrees)
@@ -2176,8 +2176,8 @@ namespace TreehouseLibrary
 
                 Point tl = TranslatePoint(anchor, visualTree);
                 Point moveToPoint = anchor;
-                moveToPoint.X -= 0;
-                moveToPoint.Y -= 0;
+                moveToPoint.X -= ZoomXOffset;
+                moveToPoint.Y -= ZoomYOffset;
                 MoveViewTreePoinToViewportPoint(tl, moveToPoint);
 
                 if (newImagesLoaded)
