@@ -78,6 +78,14 @@ namespace TreehouseLibrary
         #region Private Methods
 
         /// <summary>
+        /// True while the text is empty or only a leading decimal point or minus sign: valid, but no number yet.
+        /// </summary>
+        private bool HasNoNumberYet
+        {
+            get { return Text.Length == 0 || (Text.Length == 1 && ((Text[0] == '.') || (Text[0] == '-'))); }
+        }
+
+        /// <summary>
         /// Converts the user-entered text into a number.
         /// </summary>
         /// <returns>NaN if user-entered text is not a valid number, otherwise the value of the user-entered text.</returns>
@@ -86,7 +94,7 @@ namespace TreehouseLibrary
             Double num = Double.NaN;
 
             // Empty string is valid, but won't set any value.
-            if (Text.Length == 0 || (Text.Length == 1 && ((Text[0] == '.') || (Text[0] == '-')))) // Leading decimal or negative sign is also ok.
+            if (HasNoNumberYet) // Leading decimal or negative sign is also ok.
             {
                 return 0;
             }
@@ -157,7 +165,7 @@ namespace TreehouseLibrary
             {
                 // The first valid text change after construction does not update the value, so the
                 // initial text does not write back to the binding.
-                if (!numberResetting && !(Text.Length == 0 || (Text.Length == 1 && ((Text[0] == '.') || (Text[0] == '-')))))
+                if (!numberResetting && !HasNoNumberYet)
                 {
                     UpdateValue(dbl);
                 }
