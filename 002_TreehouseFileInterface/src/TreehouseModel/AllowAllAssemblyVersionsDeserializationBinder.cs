@@ -40,7 +40,7 @@ namespace TreehouseModel
             {
                 result = Type.GetType(typeName);
             }
-            return result;
+            return TreeFileBinder.Allowed(result, typeName);
         }
     }
 }

@@ -825,6 +825,7 @@ namespace TreehouseModel
         public static DocumentNode ReadDocumentNode(string filename, AppSettings settings, out String rootConfigName)
         {
             System.Runtime.Serialization.IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            formatter.Binder = new TreeFileBinder();
             bool headerRead = true;
             System.IO.Stream stream = null;
             rootConfigName = "";
