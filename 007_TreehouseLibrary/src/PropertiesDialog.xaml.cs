@@ -435,13 +435,20 @@ namespace TreehouseLibrary
                     node.DefaultProperties.title = defaultProperties.Title;
                 }
 
-                // In save-as mode every viewed node gets the same name and location from the
-                // dialog, so with several nodes they all take the joined text.
+                // In save-as mode a single node takes the name and location from the dialog. With
+                // several nodes the boxes hold their joined names and locations, so each node keeps
+                // its own name, and takes the location only when a folder was chosen.
                 if (isForSaveAsNewDoc)
                 {
                     node.IsSaveAsNewDoc = true;
-                    node.Name = nameBox.Text;
-                    node.SaveAsNewPath = this.fileLocation;
+                    if (viewedNodes.Count == 1)
+                    {
+                        node.Name = nameBox.Text;
+                    }
+                    if (viewedNodes.Count == 1 || Directory.Exists(this.fileLocation))
+                    {
+                        node.SaveAsNewPath = this.fileLocation;
+                    }
                     Notify("NodeNames");
                     node.Notify("SavedAsNewDoc");
                 }
