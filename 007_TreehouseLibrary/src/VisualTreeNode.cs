@@ -1992,11 +1992,11 @@ namespace TreehouseLibrary
         }
 
         /// <summary>
-        /// Tile for a configuration shown outside the tree. Its configuration name row keeps its
-        /// space but stays hidden.
+        /// Tile for a configuration shown outside the tree, in the given viewer. Its configuration
+        /// name row keeps its space but stays hidden.
         /// </summary>
-        public VisualTreeNode(Configuration dummyConfig)
-            : this(dummyConfig, null, null)
+        public VisualTreeNode(Configuration dummyConfig, VisualTreeViewer parentWindow)
+            : this(dummyConfig, null, null, parentWindow)
         {
             this.overrideConfigNameVisibilityAsHidden = true;
         }
@@ -2006,11 +2006,12 @@ namespace TreehouseLibrary
         /// Everything runs in one try block whose catch discards exceptions. A failure partway
         /// through leaves the remaining members at their defaults.
         /// </summary>
-        public VisualTreeNode(Configuration configuration, ChildComponent componentRep, VisualSubTree tree)
+        public VisualTreeNode(Configuration configuration, ChildComponent componentRep, VisualSubTree tree, VisualTreeViewer parentWindow = null)
         {
             try
             {
-                ParentWindow = tree.TopTree.ParentView;
+                // A tile outside the tree has no subtree and takes the viewer it is given.
+                ParentWindow = tree?.TopTree.ParentView ?? parentWindow;
                 // A tile without a child component stands for a single, unsuppressed instance.
                 long initialInstanceCount = componentRep != null ? componentRep.TotalInstanceCount : 1;
                 this.suppressedCount = (componentRep != null) ? componentRep.SuppressedCount : 0;

@@ -2521,7 +2521,7 @@ namespace TreehouseLibrary
                 if (TreehouseFileInterface.SolidWorksPath.IsFileSolidworksAssembly(filename) ||
                     (visualTree.Root != null && TreehouseFileInterface.SolidWorksPath.IsFileSolidworksPart(filename)))
                 {
-                    VisualTreeNode dragNode = new VisualTreeNode(new DocumentNode(filename, true, true, Settings).AddConfiguration("Default", "", true, "", false));
+                    VisualTreeNode dragNode = new VisualTreeNode(new DocumentNode(filename, true, true, Settings).AddConfiguration("Default", "", true, "", false), this);
                     StartDragAdorner(sender, this, dragNode, 0.75);
                 }
                 return;
@@ -3712,8 +3712,8 @@ namespace TreehouseLibrary
                             }
                         }
                     }
-                    UpdateNodeNames(dn);
                 }
+                UpdateNodeNames(dn);
             }
         }
         #endregion
