@@ -377,9 +377,8 @@ namespace TreehouseLibrary
 
       // If the file is read-only, automatically use saveAs
       string fn = parentWindow.OpenFile;
-      // Ctrl held or a read-only file both route to save-as. GetAttributes throws if the path no
-      // longer exists.
-      if (!string.IsNullOrEmpty(fn) && (File.GetAttributes(fn) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+      // Ctrl held, a read-only file or a file that no longer exists all route to save-as.
+      if (!string.IsNullOrEmpty(fn) && (!File.Exists(fn) || (File.GetAttributes(fn) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly))
       {
         saveAs = true;
       }
@@ -582,11 +581,12 @@ namespace TreehouseLibrary
       }
 
       // The preview image is written by PrintPreviewTree under PrintHelper's temp name and renamed
-      // to a .png here, so PrintDocument_PrintPage reads docName rather than the temp name.
-      // File.Move throws if the destination already exists or the source is missing, for example
-      // when parentWindow is null or Root is null and nothing was rendered.
+      // to a .png here, so PrintDocument_PrintPage reads docName rather than the temp name. The
+      // previous preview's .png is deleted first. File.Move throws if the source is missing, for
+      // example when parentWindow is null or Root is null and nothing was rendered.
       docName = PrintHelper.tempPrintPreviewBMPfile;
       docName = Path.ChangeExtension(docName, ".png");
+      File.Delete(docName);
       File.Move(PrintHelper.tempPrintPreviewBMPfile, docName);
 
       printDoc.PrintPage += new PrintPageEventHandler(PrintDocument_PrintPage);
@@ -647,14 +647,16 @@ namespace TreehouseLibrary
     /// <param name="eventArgs"></param>
     private void PrintDocument_PrintPage(object sender, PrintPageEventArgs eventArgs)
     {
-      // The image is loaded from disk each time a page is printed or previewed. Only one page is
-      // ever produced, drawn at a 10,10 offset in page units.
+      // The image is loaded from disk each time a page is printed or previewed, and released
+      // after drawing so the next preview can replace the file. Only one page is ever produced,
+      // drawn at a 10,10 offset in page units.
       System.Drawing.Image pImage = System.Drawing.Image.FromFile(docName, true);
       System.Drawing.Point printLocation = new System.Drawing.Point();
 
       printLocation.X = 10;
       printLocation.Y = 10;
       eventArgs.Graphics.DrawImage(pImage, printLocation);
+      pImage.Dispose();
 
 
       eventArgs.HasMorePages = false;
