@@ -62,12 +62,16 @@ namespace TreehouseLibrary
 		// string representation for serializing 
 		public string PropertyTypeStr
 		{
-			// Text and Yes/No return localized resource text, Date and Number return the enum
-			// name, and unknown returns an empty string.
+			// Text, Date, Number and Yes/No return localized resource text, the text that the
+			// setter reads back, and unknown returns an empty string.
 			get
 			{
 				if (propertyType == CustomProperty.PropertyTypes.String)
 					return Application.Current.FindResource("Text").ToString();
+				else if (propertyType == CustomProperty.PropertyTypes.Date)
+					return Application.Current.FindResource("Date").ToString();
+				else if (propertyType == CustomProperty.PropertyTypes.Number)
+					return Application.Current.FindResource("Number").ToString();
 				else if (propertyType == CustomProperty.PropertyTypes.YesNo)
 					return Application.Current.FindResource("Yes or No").ToString();
 				else if (propertyType == CustomProperty.PropertyTypes.Unknown)
@@ -318,8 +322,8 @@ namespace TreehouseLibrary
 		}
 
 		public override int GetHashCode()
-		{ // implemented because Equals is
-			return this.Exemplar.GetHashCode();
+		{ // implemented because Equals is, from the same name and type
+			return (this.Exemplar.PropertyName, this.Exemplar.PropertyType).GetHashCode();
 		}
 	}
 

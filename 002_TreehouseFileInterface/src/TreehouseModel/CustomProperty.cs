@@ -301,7 +301,7 @@ namespace TreehouseModel
         }
 
         /// <summary>
-        /// If the text does not match the thread culture's short date pattern exactly, every field
+        /// The text is read as a date of the thread culture. If it is no such date, every field
         /// stays at 0 and dateString stays null. The date text is then rebuilt from those zeros.
         /// </summary>
         public Date(String unparsed)
@@ -312,7 +312,7 @@ namespace TreehouseModel
             DateTime parsedDate;
             CultureInfo threadCulture = new CultureInfo(Date.DateReaderThread.CurrentCulture.Name);
 
-            if (DateTime.TryParseExact(unparsed, threadCulture.DateTimeFormat.ShortDatePattern, threadCulture, System.Globalization.DateTimeStyles.None, out parsedDate))
+            if (DateTime.TryParse(unparsed, threadCulture, System.Globalization.DateTimeStyles.None, out parsedDate))
             {
                 this.month = parsedDate.Month;
                 this.day = parsedDate.Day;
