@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
+using System.Windows.Controls;
 using TreehouseModel;
 
 /// <summary>
@@ -15,6 +16,7 @@ internal partial class CallbackHandlers
     public const int HostRequestCheckout = 3;
     public const int HostRequestContextMenu = 4;
     public const int HostRequestToolbarButton = 5;
+    public const int HostRequestMenuItem = 6;
 
     private const int WM_COPYDATA = 0x004A;
 
@@ -44,6 +46,12 @@ internal partial class CallbackHandlers
     public void CheckoutCallback(object sender, RoutedEventArgs e)
     {
         SendToHost(HostRequestCheckout, (sender as FrameworkElement)?.Name ?? "");
+    }
+
+    /// <summary>A menu item from the settings: its header, a tab, the menu item's name.</summary>
+    public void CustomMenuItemCallback(object sender, RoutedEventArgs e)
+    {
+        SendToHost(HostRequestMenuItem, (sender as MenuItem)?.Header + "\t" + (sender as FrameworkElement)?.Name);
     }
 
     /// <summary>The node's menu, which the host shows: the node's name and the screen point (x,y), split by a tab.</summary>

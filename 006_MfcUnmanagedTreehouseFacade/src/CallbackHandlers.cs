@@ -445,6 +445,7 @@ internal partial class CallbackHandlers: IDisposable
                 item.Enabled = custom.Enabled;
                 item.Header = custom.Header;
                 item.IconImage = icon;
+                item.Callback = new MenuItemCallback(CustomMenuItemCallback);
 
                 menuConfiguration.CustomMenuItems.Add(item);
             }
