@@ -37,6 +37,15 @@ namespace SW.Common.Tests
         }
 
         [Fact]
+        public void FolderThatNeedsNoNameRuleMayLeaveItEmpty()
+        {
+            var epdm = Epdm();
+            Assert.Equal("", epdm.Folders["LibraryFolder"].NameRule ?? "");
+
+            Assert.Empty(ValidateHelper.ValidateFolders(epdm, Dorvodor()));
+        }
+
+        [Fact]
         public void MappingBackAFieldSentToTheVaultIsCyclic()
         {
             var epdm = Epdm();

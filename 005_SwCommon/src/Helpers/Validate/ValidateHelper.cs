@@ -178,10 +178,6 @@ namespace SW.Common.Helpers.Validate
 
             var epdmFolders = epdm.Folders.Cast<EpdmFolderConfiguration>();
 
-            // Folders with an empty NameRule are also reported by ValidateMandatoryFields, so the
-            // same folder can appear twice in Validate's output.
-            result.AddRange(epdmFolders.Where(a => string.IsNullOrEmpty(a.NameRule)).Select(a => new FolderError { Info = MESSAGE_EMPTY_NAMERULE, Target = a }));
-
             result.AddRange(epdmFolders.Where(a => !string.IsNullOrEmpty(a.NameRule))
                     .GroupBy(a => a.NameRule)
                     .Where(a => a.Count() > 1)
